@@ -160,20 +160,20 @@ namespace WINPhoneSocket
     {
         public static bool ConnectAsync(this SocketPackage socket, SocketAsyncEventArgs_WinRT e)
         {
-            e.ConnectAsync(socket);
+            return e.ConnectAsync(socket);
             
             return true;
         }
 
         public static bool SendAsync(this SocketPackage socket, SocketAsyncEventArgs_WinRT e)
         {
-            e.SendAsync(socket);
+            return e.SendAsync(socket);
             return true;
         }
 
         public static bool ReceiveAsync(this SocketPackage socket, SocketAsyncEventArgs_WinRT e)
         {
-            e.ReceiveAsync(socket);
+            return e.ReceiveAsync(socket);
             return true;
         }
 
@@ -183,7 +183,7 @@ namespace WINPhoneSocket
 
         public static bool Connect(this SocketAsyncEventArgs_WinRT args, SocketPackage socket)
         {
-            socket.ConnectAsync(args);
+            return socket.ConnectAsync(args);
             return true;
         }
     }

@@ -374,6 +374,7 @@ public class LevelControl : MonoBehaviour
         bigCharaRoot.transform.parent = Camera.main.transform;
         bigCharaRoot.transform.localPosition = new Vector3(-6.7f, -0.22f, 10f);
         bigCharaRoot.transform.localScale = Vector3.one;
+        SetBigCharaGameObject();
 
         InfinityFloor = new GameObject("InfinityFloor");
         BoxCollider2D coll = InfinityFloor.AddComponent<BoxCollider2D>();
@@ -415,6 +416,7 @@ public class LevelControl : MonoBehaviour
         #endregion
 
         SceneDestroyer = FindObjectOfType<Destroyer>();
+        StartCoroutine(LoadAllScene());
     }
 
 
@@ -442,6 +444,7 @@ public class LevelControl : MonoBehaviour
         }
 
         MainPlayerControl.UseExtraItemSkill();
+        UseBoost();
         MainPlayerControl.MainSkillMeterIsShow = true;
 
         if (UnitySingleton<TutorialManager>.Instance.IsInTutorial)
@@ -598,6 +601,8 @@ public class LevelControl : MonoBehaviour
             return;
 
         LevelProgress = 0;
+        if (energyChangeCallBack != null) energyChangeCallBack(CurrentEnergy / MaxEnergy);
+        if (gameStarted && !finished && Enemy == null && EnemyList.Count > 0 && Time.time >= SpawnTime) SpawnEnemy();
 
 
         if (updateFunction != null)
@@ -705,6 +710,8 @@ public class LevelControl : MonoBehaviour
                 Time.timeScale = 1.0f;
 
             UnitySingleton<BackgroundManager>.Instance.StopScroll();
+            if (!useRelay) { UseRelay(); if (useRelay) return; }
+            if (!MainPlayerControl.Revivable) { updateFunction += WaitingRelay; return; }
             MainPlayerControl.StartRunRevive(reviveAtTop);
         }
 
@@ -768,6 +775,7 @@ public class LevelControl : MonoBehaviour
                 break;
         }
         currentScore = (uint)(30600 - 100 * (int)(reachGoalTime - StartRunningTime) + (int)(100 * totalDamage) + 3 * orbCounter + extraScore);
+        if (scoreChangeCallBack != null) scoreChangeCallBack(currentScore);
     }
 
     public void LeaveStage()
@@ -794,10 +802,10 @@ public class LevelControl : MonoBehaviour
             PlayerPrefs.SetInt("player-cachedresult", 1);
             PlayerPrefs.SetString("player-score", CurrentScore.ToString());
 
-            PlayerPrefs.SetString("player-gainedexp", CollectedCoins.ToString());
+            PlayerPrefs.SetString("player-collectedcoins", CollectedCoins.ToString());
             GainedExp += mainAttribute.EXPBonus;
             GainedExp += GainedExp * mainAttribute.EXPBonusRate;
-            PlayerPrefs.SetString("player-collectedcoins", ((uint)GainedExp).ToString());
+            PlayerPrefs.SetString("player-gainedexp", ((uint)GainedExp).ToString());
             PlayerPrefs.SetInt("player-useboost", useBoost == true ? 1 : 0);
             PlayerPrefs.SetInt("player-userelay", useRelay == true ? 1 : 0);
         }
@@ -864,6 +872,7 @@ public class LevelControl : MonoBehaviour
         PlayerControl relayControl = PlayerControlGenerater.GetPlayer(relayChara, UnitySingleton<GameManager>.Instance.CurrentSkateboard);
 
         mainAttribute.ChangeCharacter(relayChara);
+        SetBigCharaGameObject();
 
         relayControl.transform.position = Player.transform.position + new Vector3(-3, 3);
         relayControl.Attribute = mainAttribute;
@@ -1229,7 +1238,7 @@ public class LevelControl : MonoBehaviour
             }
             else
             {
-                Collider2D poCollider = GetComponent<Collider2D>();
+                Collider2D poCollider = pogo.GetComponent<Collider2D>();
                 if (poCollider) poCollider.enabled = false;
             }
             intTag = po.intTag;
@@ -1307,11 +1316,12 @@ public class LevelControl : MonoBehaviour
                 {
                     SpawnTime += 0.5f;
                     backGroundChangeCounter = 0;
+                    UnitySingleton<BackgroundManager>.Instance.NextBackground();
                 }
                 Rigidbody2D ebody = Enemy.GetComponent<Rigidbody2D>();
                 ebody.isKinematic = false;
                 ebody.constraints = RigidbodyConstraints2D.FreezeRotation;
-                ebody.AddForceAtPosition(pos, poRight * damage);
+                ebody.AddForceAtPosition(poRight * damage, pos);
 
                 if (EnemyControl.animator)
                 {
@@ -1344,6 +1354,20 @@ public class LevelControl : MonoBehaviour
         EffectPool.RecycleInstance(po, 0.4f);
     }
 
+
+    private void SpawnEnemy()
+    {
+        MobDebut debut = EnemyList[EnemyCounter++ % EnemyList.Count];
+        Enemy = GameObject.Instantiate(ResourceCenter.Load("Prefabs/Mob/" + debut.MobObject)) as GameObject;
+        EnemyControl = Enemy.GetComponent<NPCControl>() ? Enemy.GetComponent<NPCControl>() : Enemy.AddComponent<NPCControl>();
+        if (!Enemy.GetComponent<Rigidbody2D>()) Enemy.AddComponent<Rigidbody2D>().isKinematic = true;
+        npc = new NPC(debut);
+        EnemyControl.npcData = npc;
+        EnemyControl.player = Player;
+        EnemyControl.TriggerEnterCallBack = ProjectileObjectHit;
+        backGroundChangeCounter++;
+        SendEnemyChange();
+    }
 
     #region 替主角製造拍打效果
     private void SetBigCharaGameObject()
@@ -1693,6 +1717,7 @@ public class LevelControl : MonoBehaviour
     }
     public void TriggerInfinityFloor(bool open)
     {
+        if (InfinityFloor) InfinityFloor.SetActive(open);
     }
 
     private float totalDamage;
@@ -1771,7 +1796,7 @@ public class LevelControl : MonoBehaviour
         if (effectGO)
         {
             effectGO.SetActive(false);
-            effectGO.transform.position = transform.position;
+            effectGO.transform.position = projectile.transform.position;
             effectGO.SetActive(true);
             Destroy(effectGO, 3);
         }

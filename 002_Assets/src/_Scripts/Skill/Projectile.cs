@@ -275,6 +275,8 @@ public class Projectile : SkillCarrier
     {
         switch (DurationType)
         {
+            case DurationTypes.SpeedAdd:
+            case DurationTypes.Hit:
             case DurationTypes.Speed:
                 Position = Vector3.MoveTowards(Position, TargetPosition, Time.deltaTime * moveSpeed); 
                 if(Position == TargetPosition) {
@@ -315,6 +317,8 @@ public class Projectile : SkillCarrier
 
         switch (DurationType)
         {
+            case DurationTypes.SpeedAdd:
+            case DurationTypes.Hit:
             case DurationTypes.Speed:
                 float step = 0.01f;
                 Vector3 p = HelpMathTool.GetBezierPoint(BezierPoints, Mathf.Clamp01(counter + step));
@@ -454,7 +458,7 @@ public class Projectile : SkillCarrier
         PlayerControl player = gameObject.GetComponent<PlayerControl>();
         if (player)
 		{
-            if(CarrySkill != null && player.photonView.isMine && player != CarrySkill.Caster) {
+            if(CarrySkill != null && (player.photonView.isMine || ExplodeRange > 0) && player != CarrySkill.Caster) {
 			    // Hit!
                 player.HitBySkillCarrier(this);
                 if(ExplodeRange > 0) {
@@ -492,6 +496,7 @@ public class Projectile : SkillCarrier
     void StopMove() {     
         isMoveEnd = true;
         enabled = false;
+        Finished();
 	}
 
     public void Finished()

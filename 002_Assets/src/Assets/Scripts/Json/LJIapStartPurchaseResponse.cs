@@ -29,7 +29,7 @@ public class LJIapStartPurchaseResponse : IProcessJsonResult
             StoreData storeData = DataTableManager.GetData(EnumDataTables.Store, storeId) as StoreData;
             if (storeData.ID == storeId)
             {
-                int price = (int)storeData.CNYPrice * 100;
+                int price = (int)Math.Round(storeData.CNYPrice * 100);
                 LJSDK.OnPayed = (isSucess, msg) =>
                 {
                     UnityEngine.Debug.LogWarning(msg);

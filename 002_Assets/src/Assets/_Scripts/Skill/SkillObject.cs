@@ -139,6 +139,7 @@ public class SkillObject : MonoBehaviour
         }
 
 		isHit = false;
+		SkillEndEffect = false;
     }
 
     public void StopPlay()

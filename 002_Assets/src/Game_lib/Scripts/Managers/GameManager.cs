@@ -196,6 +196,7 @@ public class GameManager : UnitySingleton<GameManager>
         if (checkADAfterLevelLoaded && Application.loadedLevelName == "StartScreen")
         {
             checkADAfterLevelLoaded = false;
+            CheckAndShowAD();
         }
     }
 

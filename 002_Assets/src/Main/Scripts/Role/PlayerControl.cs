@@ -1004,7 +1004,7 @@ public class PlayerControl : Photon.MonoBehaviour
         }
         if (Attribute.ControlConfusion)
         {
-            Jump();
+            if (isSliding) Jump();
             return;
         }
 
@@ -1321,7 +1321,7 @@ public class PlayerControl : Photon.MonoBehaviour
                 HP += value;
                 break;
             case BuffEffectTypes.RegHPPercentage:
-                HP += GameManager.Instance.MainLevelControl.MaxEnergy * value;
+                HP += MaxHP * value;
                 break;
             case BuffEffectTypes.TimeBombExplosion:
             case BuffEffectTypes.Explosion:
@@ -2156,7 +2156,7 @@ public class PlayerControl : Photon.MonoBehaviour
 
         if (photonView.isMine)
         {
-            photonView.RPC("HitBySkill", PhotonTargets.Others, (int)skill.ID, attackerID, PhotonNetwork.player.ID);
+            photonView.RPC("HitBySkill", PhotonTargets.Others, (int)skill.ID, attackerID, ID);
         }
     }
 
@@ -2209,6 +2209,8 @@ public class PlayerControl : Photon.MonoBehaviour
         if (Attribute != null)
         {
             Attribute.UnregeisterEffectChange(EffectChange);
+            Attribute.UnregeisterBuffEffectTriggered(BuffEffectTriggered);
+            if (Attribute.SkillTriggerCallback == (Action<Skill>)OnSkillTrigger) Attribute.SkillTriggerCallback = null;
         }
     }
 

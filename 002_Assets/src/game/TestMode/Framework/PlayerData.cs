@@ -244,7 +244,7 @@ public class PlayerData
             {
                 PlayerPrefs.SetString(KEY_RELAYCHARACTER, _currentRelayCharacter.ID.ToString());
             }
-            SendValueChange(KEY_CURRENTCHARACTER, CurrentRelayCharacter);
+            SendValueChange(KEY_RELAYCHARACTER, CurrentRelayCharacter);
         }
     }
 
@@ -541,7 +541,7 @@ public class PlayerData
                     if (mailData is Dictionary<string, object>)
                     {
                         MailData data = DataUtility.CreateObject<MailData>(mailData as Dictionary<string, object>);
-                        m_data.MailBox.Add(data.sender_fbid,data);
+                        m_data.MailBox.Add(data.mailguid,data);
                     }
                 }
                 break;

@@ -65,7 +65,7 @@ public class ResourceCenter : MonoBehaviour
 
 	public static void InitialInstance(string url)
 	{
-		DefaultUpdateURL = url;
+		DefaultUpdateURL = SpeedRunning.Config.GameConfig.FileServerUrl ?? url;
 		InitialInstance();
 	}
 
@@ -422,7 +422,7 @@ public class ResourceCenter : MonoBehaviour
 			yield return null;
 		}
 
-		int retryCount = 0;
+		Dictionary<string, int> retryCount = new Dictionary<string, int>();
 
 		while (asyncLoadRequire.Count > 0)
 		{
@@ -442,6 +442,8 @@ public class ResourceCenter : MonoBehaviour
 					if (cb.CallBack != null && cb.CallBack.Target != null && !cb.CallBack.Target.Equals(null))
 						cb.CallBack(rName, cb.Tag, resource);
 				}
+				asyncLoadRequire.Remove(rName);
+				continue;
 			}
 
 			string filePath = GetFilePath(rName);
@@ -509,8 +511,8 @@ public class ResourceCenter : MonoBehaviour
 			}
 			else
 			{
-				retryCount++;
-				if (retryCount > LOADING_COUNT)
+				retryCount[rName] = retryCount.ContainsKey(rName) ? retryCount[rName] + 1 : 1;
+				if (retryCount[rName] > LOADING_COUNT)
 				{
 					asyncLoadRequire.Remove(rName);
 				}
@@ -650,12 +652,12 @@ public class ResourceCenter : MonoBehaviour
 	public static void LoadLevel(string name)
 	{
 		LoadSceneAssetBundle(name);
-		Application.LoadLevel(name.ToLower());
+		Application.LoadLevel(name);
 	}
 	public static void LoadLevelAdditive(string name)
 	{
 		LoadSceneAssetBundle(name);
-		Application.LoadLevelAdditive(name.ToLower());
+		Application.LoadLevelAdditive(name);
 	}
 
 	public static Coroutine LoadLevelAsync(string name)
@@ -669,7 +671,7 @@ public class ResourceCenter : MonoBehaviour
 	public static IEnumerator LoadLevelAsync_Coroutine(string name)
 	{
 		yield return Instance_StartCoroutine(LoadSceneAssetBundleAsync(name));
-		yield return Application.LoadLevelAsync(name.ToLower());
+		yield return Application.LoadLevelAsync(name);
 	}
 	public static Coroutine LoadLevelAdditiveAsync(string name)
 	{
@@ -682,7 +684,7 @@ public class ResourceCenter : MonoBehaviour
 	public static IEnumerator LoadLevelAdditiveAsync_Coroutine(string name)
 	{
 		yield return Instance_StartCoroutine(LoadSceneAssetBundleAsync(name));
-		yield return Application.LoadLevelAdditiveAsync(name.ToLower());
+		yield return Application.LoadLevelAdditiveAsync(name);
 	}
 
 	private static void LoadSceneAssetBundle(string name)

@@ -23,6 +23,7 @@ public class UPointQueryPriceResult : IProcessJsonResult
             if (objProductPrice != null) {
                 List<object> priceList = MiniJSON.Json.Deserialize(objProductPrice as string) as List<object>;
                 if (priceList != null) {
+                    Cynelor.Store.StoreInfo.MarketItems.Clear();
                     for (int i = 0; i < priceList.Count; i++) {
                         Dictionary<string, object> skuInfo = priceList[i] as Dictionary<string, object>;
                         int price = System.Convert.ToInt32(skuInfo["price_ind"]);
@@ -30,11 +31,11 @@ public class UPointQueryPriceResult : IProcessJsonResult
                         marketItem.ProductID = skuInfo["store_id"].ToString();
                         marketItem.MarketPriceAndCurrency = "$" + price;
                         Cynelor.Store.StoreInfo.MarketItems.Add(marketItem);
+                    }
                         JewelShopUI shopUI = UnitySingleton<UIManager>.Instance.DiamondShopUI.GetComponent<JewelShopUI>();
                         shopUI.OnMarketItemsRefreshFinished(string.Empty);
                         OpenCloseUICmd cmd = new OpenCloseUICmd(true, UIType.JewelShop);
                         cmd.Do();
-                    }
                 }
             }
         }

@@ -16,7 +16,7 @@ public class DownloadingRecorder
 
     public bool AddItem(DownloadingProcess item)
     {
-        string path = item.RelatedPath;
+        string path = item.Info.FileName;
         if (_items.Contains(path))
         {
             CommonFunction.DebugMsg("重複紀錄下載檔案 : " + path);

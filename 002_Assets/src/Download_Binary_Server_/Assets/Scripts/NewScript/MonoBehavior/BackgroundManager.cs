@@ -20,6 +20,8 @@ public class BackgroundManager : UnitySingleton<BackgroundManager> {
     private float screenFaderAlpha = 0.0f;
 
 
+    void Awake () { if (this.BlackFader == null) this.BlackFader = this.gameObject.AddComponent<BlackFader>(); }
+
 	// Use this for initialization
 	void Start () {
         this.currentBackgroundIndex = 0;
@@ -77,6 +79,7 @@ public class BackgroundManager : UnitySingleton<BackgroundManager> {
         pos.z = 10.0f;
         pic.transform.localPosition = pos;
         this.BackgroundPrefab = pic.GetComponent<ParallaxScrollingControl>();
+        if (this.BackgroundPrefab == null) this.BackgroundPrefab = pic.AddComponent<ParallaxScrollingControl>();
         this.m_currentLoadPicState = LoadPicState.FadeInToWhite;
         this.m_isLoadingPic = false;
     }

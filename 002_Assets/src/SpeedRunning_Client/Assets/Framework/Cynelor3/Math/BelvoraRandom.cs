@@ -9,7 +9,7 @@ namespace Cynelor {
         public static int Next() {
             _generator.GetBytes(_randomBytes);
             int value = BitConverter.ToInt32(_randomBytes, 0);
-            return value < 0 ? -value : value;
+            return value & int.MaxValue;
         }
 
         public static int Next(int max) {

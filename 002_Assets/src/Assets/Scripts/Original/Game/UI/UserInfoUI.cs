@@ -1,0 +1,7 @@
+using UnityEngine;
+
+// A player's profile card.
+public class UserInfoUI : MonoBehaviour
+{
+	public UserInfoData Info;
+}

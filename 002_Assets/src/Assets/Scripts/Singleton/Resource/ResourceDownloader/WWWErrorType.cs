@@ -1,0 +1,9 @@
+/// <summary>
+/// 下載結果的錯誤類型
+/// </summary>
+public enum WWWErrorType
+{
+    None,
+    AccessFailed,
+    NotFound,
+}

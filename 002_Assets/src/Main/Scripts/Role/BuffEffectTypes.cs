@@ -1,0 +1,36 @@
+/// <summary>
+/// Buff效果種類.
+/// </summary>
+public enum BuffEffectTypes
+{
+    None,
+    Sprint,
+    HighSprint,
+    Magnet,
+    MinMagnet,
+    Enlarge,
+    SpecileBackground,
+    CreateFollowSkillObject,
+    SpeedBonus,
+    EncounterCloneBuff,
+    EncounterShiftBuff,
+    TimeBomb,
+    TimeBombExplosion,
+    Transform,
+    RegenHP,
+    RegHPPercentage,
+    Explosion,
+    CommonHPCost,
+    ObstacleInvincible,
+    ReviveHPModify,
+    MaxRevive,
+    ModifyStats_HP,
+    TimeStop,
+    ExtraExp,
+    ModifyStats_PlayerLvHp,
+    ExtraCoin,
+    Stun,
+    Confusion,
+    Shield,
+    HPRestoreBonus,
+}

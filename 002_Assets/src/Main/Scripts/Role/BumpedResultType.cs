@@ -1,0 +1,10 @@
+/// <summary>
+/// 撞到障礙物的結果.
+/// </summary>
+public enum BumpedResultType
+{
+    None,
+    Damage,
+    Destroy,
+    BumpAway,
+}

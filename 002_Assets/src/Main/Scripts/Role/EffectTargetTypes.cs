@@ -1,0 +1,8 @@
+/// <summary>
+/// 技能效果的對象.
+/// </summary>
+public enum EffectTargetTypes
+{
+    Self,
+    Other,
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Buff持續方式.
+/// </summary>
+public enum LastingTypes
+{
+    Forever,
+    Time,
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Projectile會與哪些物件互動.
+/// </summary>
+public enum InterActiveTypes
+{
+    Player,
+    EveryThing,
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// Projectile的移動方式.
+/// </summary>
+public enum MoveTypes
+{
+    Fixed,
+    Linear,
+    Bezier,
+    Parabola,
+}

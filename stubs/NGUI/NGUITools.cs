@@ -1,0 +1,13 @@
+// Replacement for NGUI's NGUITools helpers used by the game.
+using UnityEngine;
+
+public static class NGUITools
+{
+	public static void SetLayer(GameObject go, int layer)
+	{
+		go.layer = layer;
+		Transform t = go.transform;
+		for (int i = 0; i < t.childCount; ++i)
+			SetLayer(t.GetChild(i).gameObject, layer);
+	}
+}

@@ -1,0 +1,85 @@
+// Replacement for NGUI's UITweener: runs a factor from 0 to 1 (or back) over `duration` in Update, samples it, then runs onFinished.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace AnimationOrTween
+{
+	public enum Direction { Reverse = -1, Toggle = 0, Forward = 1 }
+	public enum DisableCondition { DisableAfterReverse = -1, DoNotDisable = 0, DisableAfterForward = 1 }
+}
+
+public abstract class UITweener : MonoBehaviour
+{
+	public static UITweener current;
+
+	public float delay = 0f;
+	public float duration = 1f;
+	public int tweenGroup = 0;
+	public List<EventDelegate> onFinished = new List<EventDelegate>();
+
+	bool mStarted;
+	float mStartTime;
+	float mFactor;
+	float mAmountPerDelta = 1f;
+
+	public float tweenFactor { get { return mFactor; } }
+
+	public AnimationOrTween.Direction direction
+	{
+		get { return mAmountPerDelta < 0f ? AnimationOrTween.Direction.Reverse : AnimationOrTween.Direction.Forward; }
+	}
+
+	public void PlayForward() { Play(true); }
+
+	public void PlayReverse() { Play(false); }
+
+	public void Play(bool forward)
+	{
+		float amount = Mathf.Abs(mAmountPerDelta);
+		mAmountPerDelta = forward ? amount : -amount;
+		enabled = true;
+		Update();
+	}
+
+	public void ResetToBeginning()
+	{
+		mStarted = false;
+		mFactor = mAmountPerDelta < 0f ? 1f : 0f;
+		Sample(mFactor, false);
+	}
+
+	void Update()
+	{
+		if (!mStarted)
+		{
+			mStarted = true;
+			mStartTime = Time.time + delay;
+		}
+		if (Time.time < mStartTime) return;
+
+		mAmountPerDelta = (duration > 0f ? 1f / duration : 1000f) * Mathf.Sign(mAmountPerDelta);
+		mFactor += mAmountPerDelta * Time.deltaTime;
+
+		if (mFactor > 1f || mFactor < 0f)
+		{
+			mFactor = Mathf.Clamp01(mFactor);
+			Sample(mFactor, true);
+			enabled = false;
+			if (current != this)
+			{
+				UITweener before = current;
+				current = this;
+				EventDelegate.Execute(onFinished);
+				current = before;
+			}
+		}
+		else Sample(mFactor, false);
+	}
+
+	public void Sample(float factor, bool isFinished)
+	{
+		OnUpdate(Mathf.Clamp01(factor), isFinished);
+	}
+
+	protected abstract void OnUpdate(float factor, bool isFinished);
+}

@@ -1,0 +1,95 @@
+// Stand-in for the Unity engine (UnityEngine): asset types (TextAsset, Texture, Texture2D, Sprite, AudioClip, Material, Shader); no pixels are drawn.
+using System.Text;
+
+namespace UnityEngine
+{
+	public class TextAsset : Object
+	{
+		readonly byte[] m_Bytes;
+		public TextAsset() : this(new byte[0]) { }
+		public TextAsset(string text) : this(Encoding.UTF8.GetBytes(text)) { }
+		internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
+		public byte[] bytes { get { return m_Bytes; } }
+		public string text { get { return WWW.DecodeText(m_Bytes); } }
+		public override string ToString() { return text; }
+	}
+
+	public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+	public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
+	public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
+
+	public class Texture : Object
+	{
+		public virtual int width { get; set; }
+		public virtual int height { get; set; }
+		public FilterMode filterMode { get; set; }
+		public TextureWrapMode wrapMode { get; set; }
+	}
+
+	public class Texture2D : Texture
+	{
+		internal byte[] m_Png;
+		public Texture2D(int width, int height) { this.width = width; this.height = height; }
+		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { }
+
+		public bool LoadImage(byte[] data)
+		{
+			Texture2D t = FromPng(data);
+			if (t == null) return false;
+			width = t.width;
+			height = t.height;
+			m_Png = data;
+			return true;
+		}
+		public byte[] EncodeToPNG() { return m_Png; }
+
+		// Reads the size from a PNG header; null when the bytes are not a PNG image.
+		internal static Texture2D FromPng(byte[] d)
+		{
+			if (d == null || d.Length < 24 || d[0] != 0x89 || d[1] != (byte)'P' || d[2] != (byte)'N' || d[3] != (byte)'G') return null;
+			int w = (d[16] << 24) | (d[17] << 16) | (d[18] << 8) | d[19];
+			int h = (d[20] << 24) | (d[21] << 16) | (d[22] << 8) | d[23];
+			return new Texture2D(w, h) { m_Png = d };
+		}
+	}
+
+	public sealed class Sprite : Object
+	{
+		public Texture2D texture { get; private set; }
+		public Rect rect { get; private set; }
+		public Rect textureRect { get { return rect; } }
+		public Vector2 pivot { get; private set; }
+		public float pixelsPerUnit { get; private set; }
+		public Bounds bounds
+		{
+			get { return new Bounds(new Vector3((rect.width * 0.5f - pivot.x) / pixelsPerUnit, (rect.height * 0.5f - pivot.y) / pixelsPerUnit, 0f), new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f)); }
+		}
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return Create(texture, rect, pivot, 100f); }
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
+		{
+			return new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, name = texture == null ? "" : texture.name };
+		}
+	}
+
+	public sealed class AudioClip : Object
+	{
+		public float length { get; internal set; }
+		public int samples { get; internal set; }
+		public int channels { get; internal set; }
+		public int frequency { get; internal set; }
+	}
+
+	public sealed class Shader : Object
+	{
+		public static Shader Find(string name) { return new Shader { name = name }; }
+	}
+
+	public class Material : Object
+	{
+		public Material(Shader shader) { this.shader = shader; color = Color.white; }
+		public Material(Material source) { shader = source.shader; color = source.color; mainTexture = source.mainTexture; name = source.name; }
+		public Shader shader { get; set; }
+		public Color color { get; set; }
+		public Texture mainTexture { get; set; }
+	}
+}

@@ -1,0 +1,155 @@
+// Stand-in for the Unity engine (UnityEngine): 2D bodies and colliders keep their values; queries test lines and circles against collider bounds. No simulation besides velocity moving a body.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public enum ForceMode2D { Force = 0, Impulse = 1 }
+	public enum RigidbodyConstraints2D { None = 0, FreezePositionX = 1, FreezePositionY = 2, FreezePosition = 3, FreezeRotation = 4, FreezeAll = 7 }
+
+	public class Rigidbody2D : Component
+	{
+		public Vector2 velocity { get; set; }
+		public float angularVelocity { get; set; }
+		public bool isKinematic { get; set; }
+		public float gravityScale { get; set; } = 1f;
+		public float mass { get; set; } = 1f;
+		public float drag { get; set; }
+		public RigidbodyConstraints2D constraints { get; set; }
+		public Vector2 position { get { return transform.position; } set { transform.position = new Vector3(value.x, value.y, transform.position.z); } }
+
+		public void AddForce(Vector2 force) { AddForce(force, ForceMode2D.Force); }
+		public void AddForce(Vector2 force, ForceMode2D mode)
+		{
+			if (isKinematic || mass <= 0f) return;
+			velocity += force / mass * (mode == ForceMode2D.Impulse ? 1f : Time.fixedDeltaTime);
+		}
+		public void AddForceAtPosition(Vector2 force, Vector2 position) { AddForce(force, ForceMode2D.Force); }
+		public void AddForceAtPosition(Vector2 force, Vector2 position, ForceMode2D mode) { AddForce(force, mode); }
+		public void MovePosition(Vector2 position) { this.position = position; }
+
+		internal void Step(float dt)
+		{
+			if (isKinematic) return;
+			Vector2 v = velocity;
+			if ((constraints & RigidbodyConstraints2D.FreezePositionX) != 0) v.x = 0f;
+			if ((constraints & RigidbodyConstraints2D.FreezePositionY) != 0) v.y = 0f;
+			if (v != Vector2.zero) transform.position += (Vector3)(v * dt);
+		}
+	}
+
+	public class Collider2D : Behaviour
+	{
+		public bool isTrigger { get; set; }
+		public Vector2 offset { get; set; }
+		public Rigidbody2D attachedRigidbody { get { return GetComponentInParent<Rigidbody2D>(); } }
+		internal virtual Vector2 LocalSize { get { return Vector2.zero; } }
+		public Bounds bounds
+		{
+			get
+			{
+				Vector3 s = transform.lossyScale;
+				Vector2 size = LocalSize;
+				return new Bounds(transform.TransformPoint(offset), new Vector3(Mathf.Abs(size.x * s.x), Mathf.Abs(size.y * s.y), 0f));
+			}
+		}
+		public bool OverlapPoint(Vector2 point) { return bounds.Contains(new Vector3(point.x, point.y, bounds.center.z)); }
+	}
+
+	public class BoxCollider2D : Collider2D
+	{
+		public Vector2 size { get; set; } = Vector2.one;
+		internal override Vector2 LocalSize { get { return size; } }
+	}
+
+	public class CircleCollider2D : Collider2D
+	{
+		public float radius { get; set; } = 0.5f;
+		internal override Vector2 LocalSize { get { return new Vector2(radius * 2f, radius * 2f); } }
+	}
+
+	public class Collision2D
+	{
+		public Collider2D collider { get; set; }
+		public Rigidbody2D rigidbody { get { return collider == null ? null : collider.attachedRigidbody; } }
+		public GameObject gameObject { get { return collider == null ? null : collider.gameObject; } }
+		public Transform transform { get { return collider == null ? null : collider.transform; } }
+		public Vector2 relativeVelocity { get; set; }
+	}
+
+	public struct RaycastHit2D
+	{
+		public Collider2D collider { get; set; }
+		public Vector2 point { get; set; }
+		public Vector2 normal { get; set; }
+		public float distance { get; set; }
+		public float fraction { get; set; }
+		public Transform transform { get { return collider == null ? null : collider.transform; } }
+		public Rigidbody2D rigidbody { get { return collider == null ? null : collider.attachedRigidbody; } }
+		public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
+	}
+
+	public static class Physics2D
+	{
+		public const int DefaultRaycastLayers = -5;
+		public const int AllLayers = -1;
+		public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
+
+		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) { return Raycast(origin, direction, float.PositiveInfinity, DefaultRaycastLayers); }
+		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance) { return Raycast(origin, direction, distance, DefaultRaycastLayers); }
+		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask)
+		{
+			List<RaycastHit2D> hits = Cast(origin, direction.normalized, distance, 0f, layerMask);
+			return hits.Count > 0 ? hits[0] : new RaycastHit2D();
+		}
+		public static RaycastHit2D Linecast(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers)
+		{
+			List<RaycastHit2D> hits = Cast(start, (end - start).normalized, (end - start).magnitude, 0f, layerMask);
+			return hits.Count > 0 ? hits[0] : new RaycastHit2D();
+		}
+		public static int LinecastNonAlloc(Vector2 start, Vector2 end, RaycastHit2D[] results, int layerMask = DefaultRaycastLayers)
+		{
+			return Fill(Cast(start, (end - start).normalized, (end - start).magnitude, 0f, layerMask), results);
+		}
+		public static int CircleCastNonAlloc(Vector2 origin, float radius, Vector2 direction, RaycastHit2D[] results, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+		{
+			Vector2 dir = direction.sqrMagnitude > 0f ? direction.normalized : Vector2.zero;
+			return Fill(Cast(origin, dir, dir == Vector2.zero ? 0f : distance, radius, layerMask), results);
+		}
+
+		static int Fill(List<RaycastHit2D> hits, RaycastHit2D[] results)
+		{
+			int n = System.Math.Min(hits.Count, results.Length);
+			for (int i = 0; i < n; i++) results[i] = hits[i];
+			return n;
+		}
+
+		// Sweeps a point or circle along a segment and reports the colliders whose bounds it touches, nearest first.
+		static List<RaycastHit2D> Cast(Vector2 origin, Vector2 dir, float distance, float radius, int layerMask)
+		{
+			List<RaycastHit2D> hits = new List<RaycastHit2D>();
+			foreach (Object o in EngineLoop.FindObjects(typeof(Collider2D), false))
+			{
+				Collider2D c = (Collider2D)o;
+				if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
+				Bounds b = c.bounds;
+				Vector2 min = (Vector2)b.min - new Vector2(radius, radius), max = (Vector2)b.max + new Vector2(radius, radius);
+				float tMin = 0f, tMax = float.IsInfinity(distance) ? float.MaxValue : distance;
+				if (!Slab(origin.x, dir.x, min.x, max.x, ref tMin, ref tMax) || !Slab(origin.y, dir.y, min.y, max.y, ref tMin, ref tMax)) continue;
+				float frac = float.IsInfinity(distance) || distance == 0f ? 0f : tMin / distance;
+				hits.Add(new RaycastHit2D { collider = c, point = origin + dir * tMin, distance = tMin, fraction = frac, normal = -dir });
+			}
+			hits.Sort((a, b) => a.distance.CompareTo(b.distance));
+			return hits;
+		}
+
+		static bool Slab(float o, float d, float min, float max, ref float tMin, ref float tMax)
+		{
+			if (System.Math.Abs(d) < 1e-8f) return o >= min && o <= max;
+			float t1 = (min - o) / d, t2 = (max - o) / d;
+			if (t1 > t2) { float t = t1; t1 = t2; t2 = t; }
+			tMin = System.Math.Max(tMin, t1);
+			tMax = System.Math.Min(tMax, t2);
+			return tMin <= tMax;
+		}
+	}
+}

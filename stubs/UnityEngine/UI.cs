@@ -1,0 +1,8 @@
+// Stand-in for the Unity engine (UnityEngine.UI): the uGUI namespace; the game draws its UI with NGUI, so only a text holder is here.
+namespace UnityEngine.UI
+{
+	public class Text : Behaviour
+	{
+		public string text { get; set; } = "";
+	}
+}

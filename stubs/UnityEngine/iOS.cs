@@ -1,0 +1,8 @@
+// Stand-in for the Unity engine (UnityEngine.iOS): the iOS device namespace; this host is not an iOS device.
+namespace UnityEngine.iOS
+{
+	public static class Device
+	{
+		public static string systemVersion { get { return SystemInfo.operatingSystem; } }
+	}
+}

@@ -1,0 +1,398 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using ExitGames.Client.Photon;
+using UnityEngine;
+using Xunit;
+
+// Multiplayer room over the Photon stand-in: joining, the room platforms, NPCs, start, goal, chat, leaving; race HUD and popups.
+public class MultiplayerTests
+{
+	readonly GameManager gm;
+	readonly MultiplayerManager mm;
+	readonly MultiplayerRoomUI room;
+
+	public MultiplayerTests()
+	{
+		EngineLoop.Reset();
+		gm = GameManager.Instance;
+		EngineLoop.Frame();
+		gm.UpdatePlayerData(new Dictionary<string, object>
+		{
+			{ "Guid", "guid-me" }, { "AccessToken", "token" }, { "QuickId", "Q1" }, { "Level", 1L },
+			{ "Characters", new List<object> { new Dictionary<string, object> { { "Id", 1L }, { "Level", 1L } } } },
+			{ "SkateBoards", new List<object> { new Dictionary<string, object> { { "Id", 1L }, { "Level", 1L } } } },
+		});
+		// The scene's part: the manager sits on the GameManager object with a PhotonView; the room UI's widgets are wired.
+		gm.gameObject.AddComponent<PhotonView>();
+		mm = gm.gameObject.AddComponent<MultiplayerManager>();
+		room = UIManager.Instance.MultiplayerRoomUI.GetComponent<MultiplayerRoomUI>();
+		for (int i = 0; i < 4; i++)
+		{
+			GameObject platform = new GameObject("Platform" + i);
+			room.PlayerRoots[i] = new GameObject("Root" + i);
+			room.PlayerRoots[i].transform.parent = platform.transform;
+			platform.SetActive(i == 0);
+			room.PlayerNames[i] = Widget<UILabel>("Name" + i);
+			room.PlayerIcons[i] = Widget<FBIconDisplayer>("Icon" + i);
+			room.TempCharacterSprites[i] = Widget<UI2DSprite>("Chara" + i);
+			room.ColorPlatformBases[i] = Widget<UI2DSprite>("Base" + i);
+			room.ColorLamps[i] = Widget<UI2DSprite>("Lamp" + i);
+		}
+		room.StartButton = new GameObject("Start");
+		room.StartButton.SetActive(false);
+		room.lastChatText = Widget<UITextList>("LastChat");
+		room.lastChatText.textLabel = Widget<UILabel>("LastChatLabel");
+		room.lastChatExpressionText = Widget<UITextList>("LastExpression");
+		room.lastChatPlayerIcon = Widget<UISprite>("LastChatIcon");
+		EngineLoop.Frame();
+	}
+
+	static T Widget<T>(string name) where T : Component
+	{
+		return new GameObject(name).AddComponent<T>();
+	}
+
+	static void Wire(object target, string field, object value)
+	{
+		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+	}
+
+	static Hashtable Props(int color, string name)
+	{
+		return new Hashtable { { "CI", "2" }, { "PI", "1" }, { "NM", name }, { "CL", color }, { "FB", string.Empty }, { "ID", "guid-" + name } };
+	}
+
+	void Join(string password)
+	{
+		mm.ConnectToPhoton(password);
+		Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.room != null && mm.MyPlayer != null));
+	}
+
+	// A remote player in the room, with its avatar instantiated here as its Instantiate event would do.
+	static PhotonPlayer Remote(string roomName, int color, string name, bool avatar = true)
+	{
+		PhotonPlayer p = PhotonNetwork.AddRemotePlayer(roomName, Props(color, name), new RoomOptions { maxPlayers = 4 });
+		if (avatar) PhotonNetwork.InstantiateFor(p, PlayerControlGenerater.PlayerPrefabName, Vector3.zero, Quaternion.identity, null);
+		EngineLoop.Frame();
+		return p;
+	}
+
+	[Fact]
+	public void PasswordJoin_SixDigitsJoinHiddenRoomAndSpawnOwnAvatarOnFirstPlatform()
+	{
+		GameObject dialog = new GameObject("Password");
+		dialog.SetActive(false);
+		MultiplayerPasswordUI pwd = dialog.AddComponent<MultiplayerPasswordUI>();
+		UILabel label = Widget<UILabel>("PasswordLabel");
+		UIInput input = Widget<UIInput>("PasswordInput");
+		input.label = label;
+		Wire(pwd, "passwordLabel", label);
+		Wire(pwd, "passwordInputField", input);
+		dialog.SetActive(true);
+		Assert.True(input.isSelected);
+
+		input.value = "12345";
+		pwd.SetPassword();
+		Assert.Equal(ConnectionState.Disconnected, PhotonNetwork.connectionState);
+
+		input.value = "123456";
+		pwd.SetPassword();
+		Assert.False(dialog.activeSelf);
+		Assert.True(EngineLoop.RunUntil(() => mm.MyPlayer != null));
+
+		Assert.Equal("ROOM123456", PhotonNetwork.room.name);
+		Assert.False(PhotonNetwork.room.visible);
+		Assert.Equal(4, PhotonNetwork.room.maxPlayers);
+		Assert.True(UIManager.Instance.IsShowing(UIType.MultiplayerRoom));
+		Assert.False(SharedMsgUI.Instance.IsLoading);
+		Assert.Equal(1, System.Convert.ToInt32(PhotonNetwork.player.customProperties["CL"]));
+		Assert.Equal("Q1", PhotonNetwork.player.customProperties["NM"]);
+		Assert.Same(room.PlayerRoots[0].transform, mm.MyPlayer.transform.parent);
+		Assert.Equal(PhotonNetwork.player.ID, mm.MyPlayer.ID);
+		Assert.Equal("Q1", room.PlayerNames[0].text);
+		Assert.Equal("guid-me", room.PlayerGUID[0]);
+		Assert.True(room.StartButton.activeSelf);
+	}
+
+	[Fact]
+	public void PasswordJoin_FullRoom_FailsWithMessageAndDisconnects()
+	{
+		for (int i = 1; i <= 4; i++) Remote("ROOM654321", i, "P" + i, false);
+
+		mm.ConnectToPhoton("654321");
+		Assert.True(EngineLoop.RunUntil(() => SharedMsgUI.Instance.IsShowing));
+
+		Assert.StartsWith("Join Room Failed!", SharedMsgUI.Instance.Message);
+		Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.connectionState == ConnectionState.Disconnected));
+		Assert.Null(mm.MyPlayer);
+	}
+
+	[Fact]
+	public void QuickJoin_NoFreeRoom_CreatesAVisibleRoom()
+	{
+		Join(string.Empty);
+
+		Assert.True(PhotonNetwork.room.visible);
+		Assert.True(PhotonNetwork.isMasterClient);
+	}
+
+	[Fact]
+	public void QuickJoin_TakesAFreeRoomAndTheNextFreeColour_OthersShownOnNextPlatform()
+	{
+		PhotonPlayer remote = Remote("open room", 1, "Ann", false);
+
+		Join(string.Empty);
+		Assert.Equal("open room", PhotonNetwork.room.name);
+		Assert.Equal(2, mm.MyPlayer.ColorIdx);
+		Assert.False(room.StartButton.activeSelf);
+
+		PhotonNetwork.InstantiateFor(remote, PlayerControlGenerater.PlayerPrefabName, Vector3.zero, Quaternion.identity, null);
+		PlayerControl ann = MultiplayerManager.NetworkPlayers.Single(p => p.ID == remote.ID);
+		Assert.Same(room.PlayerRoots[1].transform, ann.transform.parent);
+		Assert.True(room.PlayerRoots[1].transform.parent.gameObject.activeSelf);
+		Assert.Equal("Ann", room.PlayerNames[1].text);
+		Assert.Equal("guid-Ann", room.PlayerGUID[1]);
+		Assert.Equal(1, ann.ColorIdx);
+	}
+
+	[Fact]
+	public void PlayerLeaves_SpotClearedAvatarRemoved_NextPlayerShownAgain()
+	{
+		Join("111111");
+		PhotonPlayer ann = Remote(PhotonNetwork.room.name, 2, "Ann");
+		PlayerControl annAvatar = MultiplayerManager.NetworkPlayers.Single(p => p.ID == ann.ID);
+
+		PhotonNetwork.RemoveRemotePlayer(ann);
+		EngineLoop.Frame();
+
+		Assert.True(annAvatar == null);
+		Assert.Single(MultiplayerManager.NetworkPlayers);
+		Assert.Equal(string.Empty, room.PlayerNames[1].text);
+		Assert.Equal(string.Empty, room.PlayerGUID[1]);
+		Assert.False(room.PlayerIcons[1].gameObject.activeSelf);
+
+		Remote(PhotonNetwork.room.name, 2, "Bob");
+		Assert.Equal("Bob", room.PlayerNames[1].text);
+		Assert.True(room.PlayerIcons[1].gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void MasterStart_WithAI_FillsTheRoomWithNPCsAndEntersTheRace()
+	{
+		Join("222222");
+		// The art's part: the colour arrow prefab holds a sprite.
+		new GameObject("arrow").AddComponent<SpriteRenderer>().transform.parent = ((GameObject)ResourceCenter.Load("Prefabs/SpeedRunning2_new/role_remind")).transform;
+
+		mm.OnStartGameButtonClicked();
+		Assert.Equal(DataTableManager.GetString(7834), SharedMsgUI.Instance.Message);
+		SharedMsgUI.Instance.Confirm();
+
+		List<PlayerControl> npcs = MultiplayerManager.NetworkPlayers.Where(p => p.IsNPC).ToList();
+		Assert.Equal(3, npcs.Count);
+		Assert.Equal(new[] { 10001, 10002, 10003 }, npcs.Select(p => p.ID));
+		Assert.Equal(new[] { 1, 2, 3, 4 }, MultiplayerManager.NetworkPlayers.Select(p => p.ColorIdx).OrderBy(c => c));
+		Assert.False(PhotonNetwork.room.open);
+		Assert.False(PhotonNetwork.room.visible);
+		Assert.True((double)PhotonNetwork.room.customProperties["ST"] > PhotonNetwork.time);
+		Assert.Equal(1, PhotonNetwork.room.customProperties["BG"]);
+		Assert.NotEmpty((int[])PhotonNetwork.room.customProperties["SO"]);
+
+		Assert.True(EngineLoop.RunUntil(() => Application.loadedLevelName == gm.StartLevelName));
+		EngineLoop.Frame();
+		Assert.False(UIManager.Instance.IsShowing(UIType.MultiplayerRoom));
+		Assert.True(PhotonNetwork.isMessageQueueRunning);
+	}
+
+	[Fact]
+	public void StartButton_OnlyTheMasterStarts()
+	{
+		Remote("master's room", 1, "Ann", false);
+		Join(string.Empty);
+
+		mm.OnStartGameButtonClicked();
+
+		Assert.False(SharedMsgUI.Instance.IsShowing);
+		Assert.True(PhotonNetwork.room.open);
+	}
+
+	[Fact]
+	public void StartButton_WithoutAI_NeedsASecondPlayer_FullRoomStartsWithoutAsking()
+	{
+		Join("333333");
+		mm.OnStartGameButtonClicked();
+		SharedMsgUI.Instance.Cancel();
+		Assert.True(PhotonNetwork.room.open);
+
+		for (int i = 2; i <= 4; i++) Remote(PhotonNetwork.room.name, i, "P" + i);
+		SharedMsgUI.Instance.Closed();
+		mm.OnStartGameButtonClicked();
+
+		Assert.False(SharedMsgUI.Instance.IsShowing);
+		Assert.False(PhotonNetwork.room.open);
+		Assert.Null(PhotonNetwork.AddRemotePlayer(PhotonNetwork.room.name, Props(1, "Late")));
+	}
+
+	[Fact]
+	public void MasterLeaves_TheNextPlayerGetsTheStartButton()
+	{
+		PhotonPlayer ann = Remote("ann's room", 1, "Ann", false);
+		Join(string.Empty);
+		PhotonNetwork.InstantiateFor(ann, PlayerControlGenerater.PlayerPrefabName, Vector3.zero, Quaternion.identity, null);
+		Assert.False(room.StartButton.activeSelf);
+
+		PhotonNetwork.RemoveRemotePlayer(ann);
+		EngineLoop.Frame();
+
+		Assert.True(PhotonNetwork.isMasterClient);
+		Assert.True(room.StartButton.activeSelf);
+	}
+
+	[Fact]
+	public void Chat_SubmittedLineReachesChatWindowAndRoomInPlayerColour()
+	{
+		ChatWindowUI chat = UIManager.Instance.ChatWindowUI.GetComponent<ChatWindowUI>();
+		UITextList lines = Widget<UITextList>("ChatLines");
+		lines.textLabel = Widget<UILabel>("ChatLabel");
+		UIInput input = Widget<UIInput>("ChatInput");
+		UILabel[] names = { Widget<UILabel>("N1"), Widget<UILabel>("N2"), Widget<UILabel>("N3"), Widget<UILabel>("N4") };
+		Wire(chat, "chatTextList", lines);
+		Wire(chat, "chatInput", input);
+		Wire(chat, "playerNameLabels", names);
+		EventDelegate.Add(input.onSubmit, chat.OnSubmit, false);
+		Join("444444");
+		Assert.Equal("[ff0000]Q1[-]", names[0].text);
+
+		input.value = "hi all";
+		input.Submit();
+
+		Assert.Equal("[ff0000]Q1:hi all[-]", lines.textLabel.text);
+		Assert.Equal("[ff0000]Q1:hi all[-]", room.lastChatText.textLabel.text);
+		Assert.Equal("icon_status_chara1", room.lastChatPlayerIcon.spriteName);
+		Assert.True(room.lastChatPlayerIcon.gameObject.activeSelf);
+		Assert.Equal(string.Empty, input.value);
+	}
+
+	[Fact]
+	public void BackButton_LeavesAndDisconnects_RoomScreenReset()
+	{
+		Join("555555");
+		PlayerControl me = mm.MyPlayer;
+		Remote(PhotonNetwork.room.name, 2, "Ann");
+
+		mm.OnBackButtonClicked();
+		Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.connectionState == ConnectionState.Disconnected));
+		EngineLoop.Frame();
+
+		Assert.Empty(MultiplayerManager.NetworkPlayers);
+		Assert.True(me == null);
+		Assert.False(UIManager.Instance.IsShowing(UIType.MultiplayerRoom));
+		Assert.Equal(string.Empty, room.PlayerNames[0].text);
+		Assert.False(room.PlayerRoots[1].transform.parent.gameObject.activeSelf);
+		Assert.False(room.StartButton.activeSelf);
+		Assert.Empty(PhotonNetwork.player.customProperties);
+	}
+
+	[Fact]
+	public void RoomUI_ShowUserInfo_OwnSpotShowsOwnProfile()
+	{
+		Join("666666");
+		gm.MyRankAndScore["rank"] = 7L;
+
+		room.ShowUserInfo_1();
+
+		Assert.True(UIManager.Instance.IsShowing(UIType.UserInfoUI));
+	}
+
+	[Fact]
+	public void ReachedGoal_RanksEachPlayerOnceAndScoresTheLocalOne()
+	{
+		Join("777777");
+		GameObject level = new GameObject("LevelControl");
+		level.SetActive(false);
+		LevelControl lc = level.AddComponent<LevelControl>();
+		lc.MainPlayerControl = mm.MyPlayer;
+		gm.MainLevelControl = lc;
+
+		mm.ReachedGoal(10001);
+		mm.ReachedGoal();
+		mm.ReachedGoal();
+		EngineLoop.Frame();
+
+		Assert.Equal(2, PlayerPrefs.GetInt("player-rank"));
+		Assert.True(mm.MyPlayer.HasReachedGoal);
+	}
+	[Fact]
+	public void NumberPopup_TweensToTheValueThenHidesAndReturnsToItsPool()
+	{
+		GameObject popup = new GameObject("Popup");
+		GameObject number = new GameObject("Number");
+		number.transform.parent = popup.transform;
+		UILabel label = number.AddComponent<UILabel>();
+		number.AddComponent<NumberUI>();
+		TweenNumberUI tween = number.AddComponent<TweenNumberUI>();
+		tween.duration = 0.5f;
+		tween.enabled = false;
+		popup.AddComponent<UIPlayTween>().includeChildren = true;
+		NumberDisplayEffect effect = popup.AddComponent<NumberDisplayEffect>();
+		popup.SetActive(false);
+		var returned = new List<NumberDisplayEffect>();
+		effect.RegisterOnDisableEvent(returned.Add);
+
+		effect.Show(250, new Vector3(3f, 4f, 0f));
+		Assert.True(popup.activeSelf);
+		Assert.True(EngineLoop.RunUntil(() => !popup.activeSelf, 100));
+
+		Assert.Equal("250", label.text);
+		Assert.Equal(new Vector3(3f, 4f, 0f), popup.transform.position);
+		Assert.Equal(new[] { effect }, returned);
+	}
+
+	[Fact]
+	public void NumberPopup_WithoutTween_ShowsTheNumberAndHidesAfterASecond()
+	{
+		GameObject popup = new GameObject("Popup");
+		UILabel label = popup.AddComponent<UILabel>();
+		popup.AddComponent<NumberUI>();
+		NumberDisplayEffect effect = popup.AddComponent<NumberDisplayEffect>();
+
+		effect.Show(42);
+		Assert.Equal("42", label.text);
+		EngineLoop.Run(45);
+		Assert.True(popup.activeSelf);
+		Assert.True(EngineLoop.RunUntil(() => !popup.activeSelf, 10));
+	}
+
+	[Fact]
+	public void PetCard_ShowsNameRewardSkillsAndBestPartner()
+	{
+		GameObject card = new GameObject("PetCard");
+		PetInfoFromWikiUI pet = card.AddComponent<PetInfoFromWikiUI>();
+		pet.PetNameLabel = Widget<UILabel>("Name");
+		pet.RareSprite = Widget<UISprite>("Rare");
+		pet.Pet2DSprite = Widget<UI2DSprite>("Pet");
+		pet.Skateboard2DSprite = Widget<UI2DSprite>("Board");
+		pet.MaxLvItemInfoLabel = Widget<UILabel>("MaxInfo");
+		pet.MaxLvItemNameLabel = Widget<UILabel>("MaxName");
+		pet.MaxLvItemSprite = Widget<UISprite>("MaxIcon");
+		pet.GotMaxLvItemGameObject = new GameObject("Got");
+		pet.InfoLabel = Widget<UILabel>("Info");
+		pet.SkillInfoLabels = new[] { Widget<UILabel>("S1"), Widget<UILabel>("S2"), Widget<UILabel>("S3") };
+		pet.SkillIcons = new[] { Widget<UISprite>("I1"), Widget<UISprite>("I2"), Widget<UISprite>("I3") };
+		pet.ToggleIcon = Widget<MultiStateSprite>("Border");
+
+		pet.SetSkateBoardData(new Skateboard(1, 1));
+
+		Assert.Equal(DataTableManager.GetString(2001), pet.PetNameLabel.text);
+		Assert.Equal(string.Format(DataTableManager.GetString(5241), 20), pet.MaxLvItemInfoLabel.text);
+		Assert.Equal(DataTableManager.GetString(3002), pet.MaxLvItemNameLabel.text);
+		Assert.Equal("treasure_02", pet.MaxLvItemSprite.spriteName);
+		Assert.Equal(1, pet.ToggleIcon.State);
+		Assert.False(pet.GotMaxLvItemGameObject.activeSelf);
+		Assert.Equal(new[] { "skill_01", "skill_02", "skill_03" }, pet.SkillIcons.Select(i => i.spriteName));
+		Assert.EndsWith(DataTableManager.GetString(5059) + DataTableManager.GetString(1001), pet.InfoLabel.text);
+
+		pet.SetSkateBoardData(null);
+		Assert.False(card.activeSelf);
+	}
+}
