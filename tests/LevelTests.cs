@@ -17,6 +17,13 @@ public class LevelTests
 		return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 	}
 
+	static T Widget<T>(Component parent, string name) where T : Component
+	{
+		T w = new GameObject(name).AddComponent<T>();
+		w.transform.parent = parent.transform;
+		return w;
+	}
+
 	// The scene's main camera.
 	static Camera MainCamera()
 	{
@@ -47,8 +54,24 @@ public class LevelTests
 			{ "Characters", new List<object> { new Dictionary<string, object> { { "Id", 1L }, { "Level", 1L } } } },
 			{ "SkateBoards", new List<object> { new Dictionary<string, object> { { "Id", 1L }, { "Level", 1L } } } },
 		});
+		// The scenes' part: the manager on the GameManager object; the room UI's platforms carry the avatars into the race.
 		gm.gameObject.AddComponent<PhotonView>();
 		MultiplayerManager mm = gm.gameObject.AddComponent<MultiplayerManager>();
+		MultiplayerRoomUI room = UIManager.Instance.MultiplayerRoomUI.GetComponent<MultiplayerRoomUI>();
+		for (int i = 0; i < 4; i++)
+		{
+			GameObject platform = new GameObject("Platform" + i);
+			platform.transform.parent = room.transform;
+			room.PlayerRoots[i] = new GameObject("Root" + i);
+			room.PlayerRoots[i].transform.parent = platform.transform;
+			room.PlayerNames[i] = Widget<UILabel>(room, "Name");
+			room.PlayerIcons[i] = Widget<FBIconDisplayer>(room, "Icon");
+			room.TempCharacterSprites[i] = Widget<UI2DSprite>(room, "Chara");
+			room.ColorPlatformBases[i] = Widget<UI2DSprite>(room, "Base");
+			room.ColorLamps[i] = Widget<UI2DSprite>(room, "Lamp");
+		}
+		room.StartButton = Widget<UIButton>(room, "Start").gameObject;
+		new GameObject("arrow").AddComponent<SpriteRenderer>().transform.parent = ((GameObject)ResourceCenter.Load("Prefabs/SpeedRunning2_new/role_remind")).transform;
 		EngineLoop.Frame();
 		if (offline)
 		{

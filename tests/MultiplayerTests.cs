@@ -189,6 +189,7 @@ public class MultiplayerTests
 		SharedMsgUI.Instance.Confirm();
 
 		List<PlayerControl> npcs = MultiplayerManager.NetworkPlayers.Where(p => p.IsNPC).ToList();
+		System.Console.WriteLine("DBG " + string.Join(",", MultiplayerManager.NetworkPlayers.Select(p => p.ID + ":" + p.IsNPC + ":" + p.ColorIdx + ":" + p.name)));
 		Assert.Equal(3, npcs.Count);
 		Assert.Equal(new[] { 10001, 10002, 10003 }, npcs.Select(p => p.ID));
 		Assert.Equal(new[] { 1, 2, 3, 4 }, MultiplayerManager.NetworkPlayers.Select(p => p.ColorIdx).OrderBy(c => c));

@@ -152,6 +152,7 @@ public class NetworkTests : IDisposable
     public void EnterLevel_ChargesTheRunOnceCountsUseAndContinues()
     {
         GuestLogin();
+        Until(() => SceneManager.Instance.CurrentLoadSceneState == SceneManager.LoadSceneState.Normal);
         bool continued = false;
         EnterLevelResult.EnterLevelResultCallBack = () => continued = true;
         SR.EnterLevel();
@@ -198,13 +199,14 @@ public class NetworkTests : IDisposable
         GuestLogin();
         SR.ExpandTreasureBox();
         SR.BuyTreasure(1);
-        Until(() => GM.TreasureBoxCapacity == 25 && GM.TreasureCount == 1);
+        SR.BuyTreasure(1);
+        Until(() => GM.TreasureBoxCapacity == 25 && GM.TreasureCount == 2);
         uint money = GM.Money;
 
         SR.SellTreasure(2);
         SR.TreasureSlotUnlock(0, 2);
         Until(() => GM.TreasureUseSlot2 == 1);
-        Assert.Equal(0, GM.TreasureCount);
+        Assert.Null(GM.GetTreasure(2));
         Assert.Equal(money + 200 - 1000, GM.Money);
     }
 

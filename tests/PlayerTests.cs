@@ -221,15 +221,43 @@ public class PlayerTests
 	{
 		Room();
 		PlayerControl pc = Npc(1, 0f);
+		PlayerControl other = Npc(2, 0f);
 		pc.StartRunning();
 		pc.GainCoinCount = 10;
 		Step(1);
 		Assert.Equal(0, pc.GainCoinCount);
-		Assert.True(pc.Attribute.ControlConfusion == false);
+		Assert.True(other.Attribute.ControlConfusion);
+		Assert.False(pc.Attribute.ControlConfusion);
+		Step(160);
+		Assert.False(other.Attribute.ControlConfusion);
+	}
+
+	[Fact]
+	public void Buffs_SameSkillRefreshesInsteadOfStacking()
+	{
+		PlayerControl pc = Runner();
+		pc.GetSpeedBoostItem();
+		Step(100);
 		pc.GetSpeedBoostItem();
 		Assert.Equal(6.5f + 5f, pc.Speed);
-		Step(160);
+		Step(100);
+		Assert.Equal(6.5f + 5f, pc.Speed);
+		Step(60);
 		Assert.Equal(6.5f, pc.Speed);
+	}
+
+	[Fact]
+	public void AutoControl_NpcJumpsObstacleAhead()
+	{
+		Room();
+		PlayerControl npc = Npc(3, 0f);
+		Assert.True(npc.IsAutoControl);
+		npc.StartRunning();
+		Step(5);
+		Obstacle(npc.transform.position + new Vector3(2f, 0, 0));
+		Step(3);
+		Assert.False(npc.IsGround);
+		Assert.True(npc.GetComponent<AutoControl>().enabled);
 	}
 
 	[Fact]

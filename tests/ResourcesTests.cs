@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using SpeedRunning.Config;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -15,7 +16,7 @@ using FileInfoData = FileListInfoGenerator.FileInfoData;
 public class ResourcesTests : IDisposable
 {
     private FileServer m_server;
-    private readonly int m_maxCharacterLevel = SpeedRunning.Config.GameConfig.MaxCharacterLevel;
+    private readonly int[] m_maxLevels = { GameConfig.MaxCharacterLevel, GameConfig.MaxSkateBoardLevel, GameConfig.MaxTreasureLevel };
 
     public ResourcesTests()
     {
@@ -28,7 +29,9 @@ public class ResourcesTests : IDisposable
         if (m_server != null) m_server.Dispose();
         ClearDownloads();
         DataTableManager.Instance.ReloadAllData();
-        SpeedRunning.Config.GameConfig.MaxCharacterLevel = m_maxCharacterLevel;
+        GameConfig.MaxCharacterLevel = m_maxLevels[0];
+        GameConfig.MaxSkateBoardLevel = m_maxLevels[1];
+        GameConfig.MaxTreasureLevel = m_maxLevels[2];
     }
 
     private static void ClearDownloads()
@@ -43,7 +46,7 @@ public class ResourcesTests : IDisposable
 
     private void UpdateFromFileServer()
     {
-        ResourceCenter.InitialInstance(SpeedRunning.Config.GameConfig.FileServerUrl ?? Server.Url);
+        ResourceCenter.InitialInstance(GameConfig.FileServerUrl ?? Server.Url);
         ResourceCenter.StartUpdate();
         Assert.True(ResourceCenter.IsUpdating);
         Assert.True(EngineLoop.RunUntil(() => !ResourceCenter.IsUpdating, 2000));
@@ -73,7 +76,7 @@ public class ResourcesTests : IDisposable
         UpdateFromFileServer();
 
         Assert.True(UnitySingleton<GameManager>.Instance.IsFileUpdateFinished);
-        Assert.Equal(30, SpeedRunning.Config.GameConfig.MaxCharacterLevel);
+        Assert.Equal(30, GameConfig.MaxCharacterLevel);
         Assert.Equal("http://127.0.0.1:8000/global/notice.html", UnitySingleton<GameManager>.Instance.GameNoticeUrl);
         Assert.Equal(221, ResourceCenter.GetFileSize("speedline"));
         Assert.Contains("\"Numerical\":30", ResourceCenter.LoadText("Data/constant.json"));

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// AI控制: 看到前方的障礙物時跳過或滑過 (AIData.AI_Chances 為反應成功的機率).
+/// AI控制: 看到前方的障礙物時跳過或滑過 (AIData.AI_Chances 為反應成功的機率, 百分比).
 /// </summary>
 public class AutoControl : MonoBehaviour
 {
@@ -18,7 +18,7 @@ public class AutoControl : MonoBehaviour
         {
             if (value != null && value.AI_Chances > 0f)
             {
-                reactChance = value.AI_Chances;
+                reactChance = value.AI_Chances * 0.01f;
             }
         }
     }

@@ -283,7 +283,7 @@ public class PlayerAttribute
         }
         if (!buff.Stackable)
         {
-            BuffEffect same = buffs.Find(b => b != buff && b.Source != null && b.Source == buff.Source && b.EffectType == buff.EffectType);
+            BuffEffect same = buffs.Find(b => b != buff && SameSource(b.Source, buff.Source) && b.EffectType == buff.EffectType);
             if (same != null)
             {
                 same.RemainTime = Mathf.Max(same.RemainTime, buff.LastingValue);
@@ -310,6 +310,15 @@ public class PlayerAttribute
         }
         buffs.Add(buff);
         SendEffectChange(buff, true);
+    }
+
+    private static bool SameSource(object a, object b)
+    {
+        if (a == null || b == null)
+        {
+            return false;
+        }
+        return a == b || (a is Skill && b is Skill && ((Skill)a).ID == ((Skill)b).ID);
     }
 
     private static bool IsInstant(BuffEffectTypes type)
