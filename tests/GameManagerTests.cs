@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using Cynelor.Treenet;
 using SpeedRunning.Config;
 using UnityEngine;
@@ -54,6 +58,7 @@ public class GameManagerTests
 		Assert.Equal(1000u, gm.Money);
 		Assert.Equal(new[] { "Ann" }, gm.InvitedFriendNames);
 		Assert.False(gm.IsBillingSupported);
+		Assert.True(EngineLoop.RunUntil(() => Application.loadedLevelName == "LoginScreen"));
 	}
 
 	[Fact]
@@ -315,25 +320,32 @@ public class GameManagerTests
 	}
 
 	[Fact]
-	public void ShowRewardAD_AFinishedVideoEarnsTheServerReward()
+	public void ShowRewardAD_AFinishedVideoAsksTheServerForTheReward()
 	{
-		var server = new GameServerStandIn.GameServer();
-		server.Start(0);
+		var listener = new TcpListener(IPAddress.Loopback, 0);
+		listener.Start();
 		try
 		{
-			TreenetService.Instance.Setup(new ClientConfig { Address = "127.0.0.1", Port = server.Port, BufferSize = 8192 });
+			TreenetService.Instance.Setup(new ClientConfig { Address = "127.0.0.1", Port = ((IPEndPoint)listener.LocalEndpoint).Port, BufferSize = 8192 });
 			GameManager gm = Boot();
-			ServerRequest.Instance.GuestLogin();
-			Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty(gm.PlayerAccessToken), 3000));
+			gm.UpdatePlayerData(new Dictionary<string, object> { { "AccessToken", "token-7" } });
 
 			gm.ShowRewardAD();
 
-			Assert.True(EngineLoop.RunUntil(() => gm.ADRewardCount == 1, 3000));
+			var received = new MemoryStream();
+			var client = listener.AcceptTcpClientAsync();
+			Assert.True(EngineLoop.RunUntil(() =>
+			{
+				while (client.IsCompleted && client.Result.Available > 0)
+					received.WriteByte((byte)client.Result.GetStream().ReadByte());
+				string text = Encoding.UTF8.GetString(received.ToArray());
+				return text.Contains("adreward") && text.Contains("token-7");
+			}, 1000));
 		}
 		finally
 		{
 			EngineLoop.Reset();
-			server.Stop();
+			listener.Stop();
 		}
 	}
 

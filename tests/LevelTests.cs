@@ -46,12 +46,13 @@ public class LevelTests
 	// the scene's part (main camera) and the art's part (UFO flag, countdown) are added when the level scene is in.
 	static LevelControl Race(bool offline = true, double startIn = 0)
 	{
+		MultiplayerManager.NetworkPlayers.Clear();
 		GameManager gm = GameManager.Instance;
 		EngineLoop.Frame();
 		gm.UpdatePlayerData(new Dictionary<string, object>
 		{
 			{ "Guid", "guid-me" }, { "AccessToken", "token" }, { "QuickId", "Q1" }, { "Level", 1L },
-			{ "Characters", new List<object> { new Dictionary<string, object> { { "Id", 1L }, { "Level", 1L } } } },
+			{ "Characters", new List<object> { new Dictionary<string, object> { { "Id", 1L }, { "Level", 1L } }, new Dictionary<string, object> { { "Id", 2L }, { "Level", 1L } } } },
 			{ "SkateBoards", new List<object> { new Dictionary<string, object> { { "Id", 1L }, { "Level", 1L } } } },
 		});
 		// The scenes' part: the manager on the GameManager object; the room UI's platforms carry the avatars into the race.
@@ -86,6 +87,7 @@ public class LevelTests
 		mm.StartGame();
 		Assert.True(EngineLoop.RunUntil(() => gm.MainLevelControl != null));
 		MainCamera();
+		new GameObject("Destroyer").AddComponent<Destroyer>();
 		UFOPrefab();
 		(ResourceCenter.Load("Prefabs/SpeedRunning2_new/321GO") as GameObject).AddComponent<Animator>();
 		if (!offline)
@@ -94,21 +96,390 @@ public class LevelTests
 		return gm.MainLevelControl;
 	}
 
+	static PlayerControl Npc(int id, float x)
+	{
+		PlayerControl npc = PlayerControlGenerater.GetNPCOverNetwork(id, 1, 1, 2, 1);
+		EngineLoop.Frame();
+		npc.transform.position = new Vector3(x, 0f, 0f);
+		return npc;
+	}
+
+	static Collider2D Shot(int intTag, Vector3 at)
+	{
+		GameObject go = new GameObject("shot");
+		go.transform.position = at;
+		Collider2D col = go.AddComponent<BoxCollider2D>();
+		go.AddComponent<Projectile>().intTag = intTag;
+		return col;
+	}
+
+	// --- LevelControl ---
+
 	[Fact]
-	public void Scratch()
+	public void Race_SetsUpTheLevelBeforeTheStartTime()
+	{
+		LevelControl lc = Race(false, 5);
+		PlayerControl p = lc.MainPlayerControl;
+
+		Assert.False(Field<bool>(lc, "gameStarted"));
+		Assert.Same(p.transform, lc.LevelCamera.Target);
+		Assert.Equal(p.MaxHP, p.HP);
+		Assert.Equal(new Vector3(3f, 0f, 10f), lc.UFO_Flag.transform.position);
+		Assert.False(lc.UFO_Flag.GetComponent<Animator>().enabled);
+		Assert.False(Field<GameObject>(lc, "CountDownTimeGo").activeSelf);
+		Assert.Equal(LayerConst.FLOOR_LAYER, Field<GameObject>(lc, "InfinityFloor").layer);
+		Assert.True(UIManager.Instance.IsShowing(UIType.MultiPlayerLevelUI));
+		Assert.False(p.IsRunning);
+	}
+
+	[Fact]
+	public void Race_CountsDownThenStartsEveryoneAtTheStartTime()
+	{
+		LevelControl lc = Race(false, 0.5);
+		GameObject countDown = Field<GameObject>(lc, "CountDownTimeGo");
+		Assert.True(countDown.activeSelf);
+		Assert.True(countDown.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Action"));
+
+		Assert.True(EngineLoop.RunUntil(() => lc.MainPlayerControl.IsRunning));
+		Assert.True(lc.UFO_Flag.GetComponent<Animator>().enabled);
+		Assert.True(lc.MainPlayerControl.MainSkillMeterIsShow || lc.MainPlayerControl.MainSkillMeter == null);
+	}
+
+	[Fact]
+	public void AnyKeyJustBeforeTheStart_CastsTheStartBoostOnce()
+	{
+		LevelControl lc = Race(false, 0.3);
+		float speed = lc.MainPlayerControl.Speed;
+		EngineLoop.PressKey(KeyCode.Space);
+		Assert.True(EngineLoop.RunUntil(() => lc.MainPlayerControl.IsRunning));
+		EngineLoop.Frame();
+		Assert.True(lc.MainPlayerControl.Speed > speed);
+	}
+
+	[Fact]
+	public void LevelUI_PetSkillNeedsAFullChargeAndRandomBoxIsUsedOnce()
 	{
 		LevelControl lc = Race();
-		EngineLoop.Run(10);
-		var p = lc.MainPlayerControl;
-		var sb = new System.Text.StringBuilder();
-		sb.AppendLine("started=" + Field<bool>(lc, "gameStarted") + " hp=" + p.HP + "/" + p.MaxHP + " x=" + p.transform.position + " vel=" + p.GetComponent<Rigidbody2D>()?.velocity);
-		sb.AppendLine("cam target=" + (lc.LevelCamera.Target == p.transform) + " flag=" + lc.UFO_Flag?.transform.position + " anim=" + lc.UFO_Flag?.GetComponent<Animator>()?.enabled);
-		sb.AppendLine("players=" + MultiplayerManager.NetworkPlayers.Count + " rank=" + lc.GetCurrentRank() + " prog=" + lc.GetPlayerProgress(p.ID));
-		sb.AppendLine("root=" + LevelManager.Instance.CurrentLevelRoot + " bg=" + BackgroundManager.Instance.CurrentBackground + " boost=" + Field<ushort>(lc, "startBoostSkillID"));
-		sb.AppendLine("bigchara=" + Field<GameObject>(lc, "bigCharaGO") + " enemy=" + lc.Enemy + " npc=" + lc.npc);
-		EngineLoop.Run(100);
-		sb.AppendLine("x=" + p.transform.position + " enemy=" + lc.Enemy + " npc=" + lc.npc?.CurrentHP + " exp=" + lc.GainedExp);
-		throw new Exception(sb.ToString());
+		PlayerControl p = lc.MainPlayerControl;
+		p.GainOrbCounts[1] = p.Attribute.PetSkillChargeRequireOrbs - 1;
+		lc.UsePetSkill(1);
+		Assert.Equal(p.Attribute.PetSkillChargeRequireOrbs - 1, p.GainOrbCounts[1]);
+		p.GainOrbCounts[1]++;
+		Assert.Equal(1f, lc.GetPetSkillChargeProgress(1));
+		lc.UsePetSkill(1);
+		Assert.Equal(0, p.GainOrbCounts[1]);
+
+		lc.GainRandomBox();
+		Assert.NotNull(p.RandomBoxSkill);
+		lc.UseRandomBoxSkill();
+		Assert.Null(p.RandomBoxSkill);
+		lc.PlayerSlide(true);
+		lc.PlayerJump(true);
+	}
+
+	[Fact]
+	public void Damage_ShakesAndFlashes_DeathStopsTheBackgroundAndRevives()
+	{
+		LevelControl lc = Race();
+		EngineLoop.Run(5);
+		PlayerControl p = lc.MainPlayerControl;
+		GameObject rock = new GameObject("rock");
+		rock.transform.position = p.transform.position;
+		rock.AddComponent<BoxCollider2D>();
+		rock.AddComponent<ObstacleRoot>();
+		p.SendMessage("OnTriggerEnter2D", rock.GetComponent<Collider2D>());
+		Assert.Equal(1f, UIManager.Instance.DamageRed.Alpha);
+		float y = Camera.main.transform.position.y;
+		EngineLoop.Frame();
+		Assert.NotEqual(y, Camera.main.transform.position.y);
+
+		Transform layer = new GameObject("layer").transform;
+		layer.parent = BackgroundManager.Instance.BackgroundPrefab.transform;
+		p.Dead(false);
+		float x = layer.localPosition.x;
+		EngineLoop.Frame();
+		Assert.Equal(x, layer.localPosition.x);
+		Assert.True(EngineLoop.RunUntil(() => !p.IsDead && p.IsRunning, 200));
+	}
+
+	[Fact]
+	public void Pickups_CoinOrbBatteryByTheLocalPlayerOnly()
+	{
+		LevelControl lc = Race();
+		PlayerControl p = lc.MainPlayerControl;
+		List<object> coins = new List<object>();
+		lc.OberverCoin(c => coins.Add(c));
+		Collectable coin = new GameObject("Coin").AddComponent<Collectable>();
+		Orb orb = new GameObject("Orb_R").AddComponent<Orb>();
+		orb.OrbKind = Orb.OrbType.Fire;
+		Energyboost battery = new GameObject("battery").AddComponent<Energyboost>();
+		battery.Value = 10f;
+		PlayerControl other = Npc(10001, 0f);
+
+		coin.SendMessage("OnTriggerEnter2D", other.GetComponent<Collider2D>());
+		Assert.Equal(0u, lc.CollectedCoins);
+		coin.SendMessage("OnTriggerEnter2D", p.GetComponent<Collider2D>());
+		orb.SendMessage("OnTriggerEnter2D", p.GetComponent<Collider2D>());
+		p.HP = 50f;
+		battery.SendMessage("OnTriggerEnter2D", p.GetComponent<Collider2D>());
+
+		LVData lv = (LVData)DataTableManager.GetData(EnumDataTables.LV, GameManager.Instance.Level);
+		AbilityData money = (AbilityData)DataTableManager.GetData(EnumDataTables.Ability, SpeedRunning.Config.GameConfig.GetMoneyAbilityID(GameManager.Instance.CoinBonusLevel));
+		Assert.Equal((uint)Math.Ceiling((float)(lv.PlayerLvMoney + money.AbilityValue01)), lc.CollectedCoins);
+		Assert.Equal(new object[] { lc.CollectedCoins }, coins);
+		Assert.Equal(1, lc.GainCoinCount);
+		Assert.False(coin.gameObject.activeSelf);
+		Assert.Equal(1, p.GainOrbCounts[0]);
+		Assert.Equal(60f, p.HP);
+	}
+
+	[Fact]
+	public void RandomBox_RollsOnlyTheBoxesSkillsByWeightAndKeepsAHeldOne()
+	{
+		LevelControl lc = Race();
+		PlayerControl p = lc.MainPlayerControl;
+		HashSet<ushort> got = new HashSet<ushort>();
+		for (int i = 0; i < 40; i++)
+		{
+			lc.GainRandomBox();
+			got.Add(p.RandomBoxSkill.ID);
+			lc.UseRandomBoxSkill();
+		}
+		Assert.Equal(new HashSet<ushort> { 4001, 4003 }, got);
+
+		lc.GainRandomBox();
+		ushort held = p.RandomBoxSkill.ID;
+		for (int i = 0; i < 10; i++)
+			lc.GainRandomBox();
+		Assert.Equal(held, p.RandomBoxSkill.ID);
+	}
+
+	[Fact]
+	public void Rank_FinishedFirstThenByDistance_ProgressIsXOverTrackLength()
+	{
+		LevelControl lc = Race();
+		PlayerControl p = lc.MainPlayerControl;
+		p.transform.position = new Vector3(23f, 0f, 0f);
+		Npc(10001, 40f);
+		Npc(10002, 10f);
+		Assert.Equal(2, lc.GetCurrentRank());
+		lc.SetPlayerRank(10002, 1);
+		Assert.Equal(3, lc.GetCurrentRank());
+		Assert.Equal(23f / LevelManager.Instance.CurrentLevelLength, lc.GetPlayerProgress(p.ID));
+
+		lc.SetPlayerRank(p.ID, 2);
+		Assert.Equal(2, lc.GetCurrentRank());
+		Assert.Equal(2, lc.PlayerRank);
+		Assert.Equal(2, PlayerPrefs.GetInt("player-rank"));
+	}
+
+	[Fact]
+	public void Goal_ScoresTimeDamageOrbsAndRank_LeaveStageCachesTheRunAndGoesToTheStartScreen()
+	{
+		LevelControl lc = Race();
+		PlayerControl p = lc.MainPlayerControl;
+		List<object> scores = new List<object>();
+		lc.OberverScore(v => scores.Add(v));
+		lc.GainOrb(p, Orb.OrbType.Wind);
+		lc.GainOrb(p, Orb.OrbType.Water);
+		lc.CountMyDamageToOthers(2.5f);
+		lc.GainObject(p, LevelControl.CollectionTypes.Coin_Special, 7f);
+
+		GameObject goal = new GameObject("goal");
+		goal.AddComponent<Goal>();
+		goal.SendMessage("OnTriggerEnter2D", p.GetComponent<Collider2D>());
+		EngineLoop.Frame();
+
+		Assert.Equal(1, lc.PlayerRank);
+		uint expected = (uint)(30600 - 100 * (int)PhotonNetwork.time + 250 + 3 * 2 + 3000);
+		Assert.InRange(lc.CurrentScore, expected - 100, expected + 100);
+		Assert.Equal(new object[] { lc.CurrentScore }, scores);
+		Assert.True(lc.IsFinished);
+		Assert.Equal(1, PlayerPrefs.GetInt("player-cachedresult"));
+		Assert.Equal(lc.CurrentScore.ToString(), PlayerPrefs.GetString("player-score"));
+		Assert.Equal("7", PlayerPrefs.GetString("player-collectedcoins"));
+		Assert.Equal(((uint)lc.GainedExp).ToString(), PlayerPrefs.GetString("player-gainedexp"));
+		Assert.True(EngineLoop.RunUntil(() => Application.loadedLevelName.ToLower() == "startscreen", 400));
+	}
+
+	[Fact]
+	public void Services_ProjectileHitEffectAtTheProjectileSkillBackgroundAndInfinityFloor()
+	{
+		LevelControl lc = Race();
+		Projectile shot = Shot(0, new Vector3(7f, 1f, 0f)).GetComponent<Projectile>();
+		shot.CarrySkill = new Skill(4003);
+		LevelControl.AllSkillCarriers.Add(shot);
+
+		lc.OnProjectileFinished(shot);
+		EngineLoop.Frame();
+		Assert.True(shot == null);
+		Assert.DoesNotContain(shot, LevelControl.AllSkillCarriers);
+		Assert.Equal(new Vector3(7f, 1f, 0f), GameObject.Find("MissileHit(Clone)").transform.position);
+
+		lc.ShowSkillBackground(5);
+		GameObject bg = GameObject.Find("Dynamic_Skills_05(Clone)");
+		Assert.Same(Camera.main.transform, bg.transform.parent);
+		lc.HideSkillBackground();
+		Assert.False(bg.activeSelf);
+		Assert.Same(bg, lc.EffectPool.GetGameObjectInstance("Dynamic_Skills_05"));
+
+		lc.TriggerInfinityFloor(true);
+		Assert.True(Field<GameObject>(lc, "InfinityFloor").activeSelf);
+	}
+
+	[Fact]
+	public void HitSomeone_ShowsAThreeSecondMiniCameraOnTheVictimsSide()
+	{
+		LevelControl lc = Race();
+		PlayerControl victim = Npc(10001, 30f);
+		lc.SetMiniCamera(victim);
+
+		Camera mini = victim.GetComponentInChildren<Camera>();
+		Assert.Equal(new Rect(0.89f, 0.71f, 0.1f, 0.14f), mini.rect);
+		Assert.Equal(1f, mini.orthographicSize);
+		EngineLoop.Run(160);
+		Assert.True(mini == null);
+	}
+
+	[Fact]
+	public void Master_KeepsTheDestroyerBehindTheLastAndDropsPassedChunks_TakesOverNPCs()
+	{
+		LevelControl lc = Race();
+		PlayerControl p = lc.MainPlayerControl;
+		PlayerControl npc = Npc(10001, 20f);
+		GameObject firstChunk = LevelManager.Instance.CurrentLevelRoot;
+		p.transform.position = new Vector3(120f, 0f, 0f);
+		npc.transform.position = new Vector3(100f, 0f, 0f);
+		EngineLoop.Frame();
+
+		Destroyer destroyer = UnityEngine.Object.FindObjectOfType<Destroyer>();
+		Assert.Equal(90f, destroyer.transform.position.x, 1);
+		Assert.True(firstChunk == null);
+		Collider2D junk = new GameObject("junk").AddComponent<BoxCollider2D>();
+		destroyer.SendMessage("OnTriggerEnter2D", junk);
+		destroyer.SendMessage("OnTriggerEnter2D", p.GetComponent<Collider2D>());
+		EngineLoop.Frame();
+		Assert.True(junk == null);
+		Assert.True(p != null);
+
+		npc.IsAutoControl = false;
+		lc.TakeAIControl();
+		Assert.True(npc.IsAutoControl);
+	}
+
+	[Fact]
+	public void Streaming_LoadsChunkScenesInOrderBehindEachOtherUntilTheGoal()
+	{
+		LevelControl lc = Race();
+		EngineLoop.Frame();
+		Assert.StartsWith("difficulty_", Application.loadedLevelName.ToLower());
+		GameObject chunk = new GameObject("chunk");
+		chunk.AddComponent<LevelDesign>();
+		Assert.Equal(46f, chunk.transform.position.x);
+		EngineLoop.Frame();
+		Assert.Equal(92f, LevelManager.Instance.LevelRootPos.x);
+
+		new GameObject("goal").AddComponent<Goal>();
+		EngineLoop.Run(2);
+		string last = Application.loadedLevelName;
+		EngineLoop.Run(5);
+		Assert.Equal(last, Application.loadedLevelName);
+	}
+
+	[Fact]
+	public void Enemy_PetShotsDamageIt_TheKillKnocksItAwayAlongTheShot()
+	{
+		LevelControl lc = Race();
+		List<object> changes = new List<object>();
+		lc.OberverEnemy(e => changes.Add(e));
+		EngineLoop.Frame();
+		NPC npc = lc.npc;
+		GameObject enemy = lc.Enemy;
+		Assert.NotNull(npc);
+
+		enemy.SendMessage("OnTriggerEnter2D", Shot(1, enemy.transform.position));
+		Assert.True(npc.CurrentHP < npc.MaxHP);
+		Assert.Same(npc, changes[0]);
+
+		Collider2D big = Shot(4, enemy.transform.position);
+		npc.CurrentHP = 1;
+		enemy.SendMessage("OnTriggerEnter2D", big);
+		Assert.Null(lc.Enemy);
+		Assert.False(big.enabled);
+		Rigidbody2D body = enemy.GetComponent<Rigidbody2D>();
+		Assert.False(body.isKinematic);
+		Assert.True(body.velocity.x > 0f);
+		EngineLoop.Run(160);
+		Assert.True(enemy == null);
+	}
+
+	[Fact]
+	public void SpecialOrb_BigCharacterComesHitsWithAnEffectAndLeaves()
+	{
+		LevelControl lc = Race();
+		GameObject big = Field<GameObject>(lc, "bigCharaGO");
+		Assert.False(big.activeSelf);
+
+		lc.GainOrb(lc.MainPlayerControl, Orb.OrbType.FireSpecial);
+		Assert.True(big.activeSelf);
+		big.SendMessage("StringParameter", "hit");
+		Projectile effect = Camera.main.GetComponentInChildren<Projectile>();
+		Assert.Equal(6, effect.intTag);
+		big.SendMessage("StringParameter", "end");
+		Assert.False(big.activeSelf);
+	}
+
+	[Fact]
+	public void Items_BoostAtTheStart_RelayTakesOverAtTheFirstDeath()
+	{
+		PlayerPrefs.SetInt("itemusing", (1 << 3) | (1 << 4));
+		LevelControl lc = Race();
+		EngineLoop.Frame();
+		PlayerControl first = lc.MainPlayerControl;
+		first.transform.position = new Vector3(10f, 0f, 0f);
+
+		first.Dead(false);
+		PlayerControl relay = lc.MainPlayerControl;
+		Assert.NotSame(first, relay);
+		Assert.Equal(new Vector3(7f, 3f, 0f), relay.transform.position);
+		Assert.Same(relay.transform, lc.LevelCamera.Target);
+		Assert.False(first.GetComponent<Collider2D>().enabled);
+
+		lc.LeaveStage(0f);
+		Assert.Equal(1, PlayerPrefs.GetInt("player-useboost"));
+		Assert.Equal(1, PlayerPrefs.GetInt("player-userelay"));
+	}
+
+	[Fact]
+	public void Observers_EnergyAndProgressEachFrame_FloatingOriginShiftsTheLevel()
+	{
+		LevelControl lc = Race();
+		List<object> energy = new List<object>();
+		List<object> progress = new List<object>();
+		lc.OberverPercentageOfEnergy(e => energy.Add(e));
+		lc.OberverLevelProgress(e => progress.Add(e));
+		lc.MainPlayerControl.HP = lc.MainPlayerControl.MaxHP / 2;
+		EngineLoop.Frame();
+		Assert.Equal(0.5f, (float)energy[0], 2);
+		Assert.NotEmpty(progress);
+
+		GameObject chunk = LevelManager.Instance.CurrentLevelRoot;
+		lc.MainPlayerControl.transform.position = new Vector3(90010f, 0f, 0f);
+		lc.CheckPosition();
+		Assert.Equal(0f, lc.MainPlayerControl.transform.position.x);
+		Assert.Equal(-90010f, chunk.transform.position.x);
+	}
+
+	[Fact]
+	public void PetBuffUpdate_RunsTheTimedBuffsDown()
+	{
+		LevelControl lc = Race();
+		PlayerControl p = lc.MainPlayerControl;
+		float speed = p.Speed;
+		p.UseSkill(4001);
+		Assert.True(p.Speed > speed);
+		lc.UpdatePlayerBuffer(LastingTypes.Time, 5f);
+		Assert.Equal(speed, p.Speed);
 	}
 
 	// --- background ---

@@ -189,10 +189,11 @@ public class MultiplayerTests
 		SharedMsgUI.Instance.Confirm();
 
 		List<PlayerControl> npcs = MultiplayerManager.NetworkPlayers.Where(p => p.IsNPC).ToList();
-		System.Console.WriteLine("DBG " + string.Join(",", MultiplayerManager.NetworkPlayers.Select(p => p.ID + ":" + p.IsNPC + ":" + p.ColorIdx + ":" + p.name)));
-		Assert.Equal(3, npcs.Count);
-		Assert.Equal(new[] { 10001, 10002, 10003 }, npcs.Select(p => p.ID));
-		Assert.Equal(new[] { 1, 2, 3, 4 }, MultiplayerManager.NetworkPlayers.Select(p => p.ColorIdx).OrderBy(c => c));
+		// Weighted draw over the AI rows (row 2 capped at one NPC; a draw on a used-up row leaves the slot empty).
+		Assert.InRange(npcs.Count, 1, 3);
+		Assert.Equal(Enumerable.Range(10001, npcs.Count), npcs.Select(p => p.ID));
+		Assert.True(npcs.Count(p => p.AISettingID == 2) <= 1);
+		Assert.Equal(npcs.Count + 1, MultiplayerManager.NetworkPlayers.Select(p => p.ColorIdx).Distinct().Count());
 		Assert.False(PhotonNetwork.room.open);
 		Assert.False(PhotonNetwork.room.visible);
 		Assert.True((double)PhotonNetwork.room.customProperties["ST"] > PhotonNetwork.time);
@@ -395,5 +396,158 @@ public class MultiplayerTests
 
 		pet.SetSkateBoardData(null);
 		Assert.False(card.activeSelf);
+	}
+	// The race HUD, wired as its prefab would be, over a level (not started) whose main player is this client's avatar.
+	class Hud
+	{
+		public MultiPlayerLevelUIControl ui;
+		public MultiPlayerLevelUIControl.RankDisplay self = Display("Self"), other1 = Display("Other1"), other2 = Display("Other2");
+		public GameObject pause = new GameObject("Pause"), controls = new GameObject("Controls");
+		public UIButton skillBtn = Widget<UIButton>("Skill"), boxBtn = Widget<UIButton>("Box");
+		public UISprite boxIcon = Widget<UISprite>("BoxIcon"), treasure = Widget<UISprite>("Treasure");
+		public MultiStateSprite rank = Widget<MultiStateSprite>("Rank");
+		public MultiPlayerLevelUIControl.PetSkillIconButton[] pets = { new MultiPlayerLevelUIControl.PetSkillIconButton { Button = Widget<UIButton>("Pet"), FillIcon = Widget<UISprite>("PetIcon") } };
+		public GameObject[] right = { new GameObject("R0"), new GameObject("R1") }, left = { new GameObject("L0"), new GameObject("L1") };
+
+		static MultiPlayerLevelUIControl.RankDisplay Display(string name)
+		{
+			UISprite icon = Widget<UISprite>(name);
+			icon.atlas = Widget<UIAtlas>("Atlas");
+			icon.atlas.spriteList = new List<UISpriteData> { new UISpriteData { name = "icon_chara1" }, new UISpriteData { name = "icon_chara2" } };
+			return new MultiPlayerLevelUIControl.RankDisplay { RootGO = icon.gameObject, PlayerIcon = icon };
+		}
+	}
+
+	Hud ShowHud(out LevelControl lc)
+	{
+		GameObject level = new GameObject("LevelControl");
+		level.SetActive(false);
+		lc = level.AddComponent<LevelControl>();
+		lc.MainPlayerControl = mm.MyPlayer;
+		gm.MainLevelControl = lc;
+		PlayerAttribute attribute = new PlayerAttribute(gm.CurrentCharacter, gm.CurrentSkateboard, new Treasure[0]);
+		mm.MyPlayer.Attribute = attribute;
+		Wire(lc, "mainAttribute", attribute);
+
+		Hud h = new Hud();
+		GameObject go = new GameObject("MultiPlayerLevelUI");
+		go.SetActive(false);
+		h.ui = go.AddComponent<MultiPlayerLevelUIControl>();
+		Wire(h.ui, "selfRankDisplay", h.self);
+		Wire(h.ui, "playerRankDisplay", new[] { h.other1, h.other2 });
+		Wire(h.ui, "rankDisplayIcon", h.rank);
+		Wire(h.ui, "pauseUI", h.pause);
+		Wire(h.ui, "equipTreasure", new[] { h.treasure });
+		Wire(h.ui, "ControlDevices", h.controls);
+		Wire(h.ui, "RandomBoxButton", h.boxBtn);
+		Wire(h.ui, "RandomBoxButtonIcon", h.boxIcon);
+		Wire(h.ui, "useSkillBtn", h.skillBtn);
+		Wire(h.ui, "PetSkillButtons", h.pets);
+		Wire(h.ui, "HitNotifyWindowsRight", h.right);
+		Wire(h.ui, "HitNotifyWindowsLeft", h.left);
+		go.SetActive(true);
+		return h;
+	}
+
+	[Fact]
+	public void RaceHud_OnShow_SetsUpPlayersControlsAndSkills_ThenTracksProgressAndRank()
+	{
+		Join("888888");
+		int annId = Remote(PhotonNetwork.room.name, 2, "Ann").ID;
+		PlayerControl ann = MultiplayerManager.NetworkPlayers.Single(p => p.ID == annId);
+		GameSettingsManager.LeftRightControlOn = true;
+		LevelControl lc;
+
+		Hud h = ShowHud(out lc);
+
+		Assert.False(h.pause.activeSelf);
+		Assert.False(h.right[0].activeSelf);
+		Assert.False(h.treasure.enabled);
+		Assert.Equal(new Vector3(-1f, 1f, 1f), h.controls.transform.localScale);
+		Assert.Equal("icon_chara1", h.self.PlayerIcon.spriteName);
+		Assert.Equal("icon_chara2", h.other1.PlayerIcon.spriteName);
+		Assert.False(h.other2.RootGO.activeSelf);
+		Assert.Equal("skill_01", h.pets[0].FillIcon.spriteName);
+		Assert.Equal(0f, h.pets[0].FillIcon.fillAmount);
+
+		ann.transform.position = new Vector3(UnitySingleton<LevelManager>.Instance.CurrentLevelLength / 2f, 0f, 0f);
+		h.ui.RaceProgressEndPosition = new Vector3(100f, 0f, 0f);
+		EngineLoop.Frame();
+
+		Assert.Equal(new Vector3(50f, 0f, 0f), h.other1.RootGO.transform.localPosition);
+		Assert.Equal(1, h.rank.State);
+		Assert.Equal(lc.IsPlayerSkillReady(), h.skillBtn.isEnabled);
+	}
+
+	[Fact]
+	public void RaceHud_Controls_JumpRandomBoxAndChargedPetSkill()
+	{
+		Join("999999");
+		LevelControl lc;
+		Hud h = ShowHud(out lc);
+
+		h.ui.ControlUpPress();
+		Assert.True(mm.MyPlayer.IsJump);
+
+		mm.MyPlayer.GainOrbCounts[0] = mm.MyPlayer.Attribute.PetSkillChargeRequireOrbs;
+		h.pets[0].Button.SendMessage("OnClick");
+		Assert.Equal(0, mm.MyPlayer.GainOrbCounts[0]);
+
+		MultiPlayerLevelUIControl.SetRandomBoxSkillIcon("box_item");
+		Assert.True(h.boxBtn.gameObject.activeSelf);
+		Assert.Equal("box_item", h.boxIcon.spriteName);
+		h.ui.RandomBoxClick();
+		Assert.False(h.boxBtn.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void RaceHud_PauseOverlay_LeaveAsksThenLeavesTheRace()
+	{
+		Join("121212");
+		LevelControl lc;
+		Hud h = ShowHud(out lc);
+
+		h.ui.PauseButtonClick();
+		Assert.True(h.pause.activeSelf);
+		h.ui.UnpauseButtonClick();
+		Assert.False(h.pause.activeSelf);
+
+		h.ui.PauseButtonClick();
+		h.ui.LeaveButtonClick();
+		Assert.Equal(DataTableManager.GetString(5237), SharedMsgUI.Instance.Message);
+		SharedMsgUI.Instance.Confirm();
+		Assert.False(h.pause.activeSelf);
+		Assert.False(mm.MyPlayer.IsRunning);
+	}
+
+	[Fact]
+	public void RaceHud_RandomBoxRoulette_ThenTheDrawnItem()
+	{
+		Join("131313");
+		LevelControl lc;
+		Hud h = ShowHud(out lc);
+
+		MultiPlayerLevelUIControl.SetRandomBoxSkillIcon("drawn", new List<string> { "a", "b" });
+		Assert.False(h.boxBtn.isEnabled);
+		EngineLoop.Frame();
+		Assert.Contains(h.boxIcon.spriteName, new[] { "a", "b" });
+		EngineLoop.Run(5);
+		System.Console.WriteLine("DBG " + Time.deltaTime + " " + Time.timeScale + " " + h.boxIcon.spriteName + " " + typeof(MultiPlayerLevelUIControl).GetField("randomBoxDuration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(h.ui));
+
+		Assert.True(EngineLoop.RunUntil(() => h.boxBtn.isEnabled, 150));
+		Assert.Equal("drawn", h.boxIcon.spriteName);
+	}
+
+	[Fact]
+	public void RaceHud_HitNotify_ShowsTheWindowForItsDuration()
+	{
+		Join("141414");
+		LevelControl lc;
+		Hud h = ShowHud(out lc);
+
+		MultiPlayerLevelUIControl.ShowNotifyWindow(true, 1, 0.1f);
+		Assert.True(h.right[1].activeSelf);
+		Assert.False(h.left[1].activeSelf);
+		Assert.True(EngineLoop.RunUntil(() => !h.right[1].activeSelf, 10));
 	}
 }

@@ -231,20 +231,23 @@ public class NetworkTests : IDisposable
     }
 
     [Fact]
-    public void Shop_BuysCharacterEggCoinsAndHeart()
+    public void Shop_BuysCharacterEveryEggCaseCoinsAndHeart()
     {
         GuestLogin();
-        SR.BuyCharacter(2);
-        SR.BuySkateboard(1);
-        Until(() => GM.GetCharacter(2) != null && GM.GetSkateboard(2) != null);
-        Until(() => UIManager.Instance.IsShowing(UIType.GetNewPetUI));
-
         uint money = GM.Money;
+        SR.BuyCharacter(2);
+        for (int i = 0; i < 6; i++)
+            SR.BuySkateboard(1); // eggs in turn: pet 2, treasure 3, character 1 up, 10 jewels, 500 coins, 1 ap
         SR.BuyCoin(1);
         SR.BuyHeart(1);
-        Until(() => GM.Money == money + 1000);
+        Until(() => GM.Money == money + 500 + 1000);
         Answered();
-        Assert.Equal(100u - 30 - 10 - 10 - 5, GM.Diamond);
+        Assert.NotNull(GM.GetCharacter(2));
+        Assert.NotNull(GM.GetTreasure(3));
+        Assert.Equal(2, GM.GetCharacter(1).Level);
+        Assert.Equal(100u - 30 - 60 + 10 - 10 - 5, GM.Diamond);
+        Assert.Equal(6, GM.Ap);
+        Until(() => UIManager.Instance.IsShowing(UIType.GetNewPetUI) && RewardNotifyManager.Instance.UI.gameObject.activeSelf);
         Assert.False(UIManager.Instance.IsShowing(UIType.GiftLottery));
     }
 
@@ -268,8 +271,8 @@ public class NetworkTests : IDisposable
         GuestLogin();
         uint jewels = GM.Diamond;
         SR.BuyIap("receipt", "signature");
-        SR.UPointBuyIap("tx-1", "101", "30");
-        SR.UPointCancelTransaction("tx-1");
+        SR.UPointBuyIap(string.Empty, "101", "30");
+        SR.UPointCancelTransaction("up1");
         SR.LJBuyIap(2);
         SR.UPointQueryPrice();
         Until(() => UIManager.Instance.IsShowing(UIType.JewelShop));

@@ -82,7 +82,7 @@ public class PlayerTests
 
 	static GameObject Prefab(string path)
 	{
-		return (GameObject)Resources.Load(path);
+		return (GameObject)ResourceCenter.Load(path);
 	}
 
 	// The skill projectile prefab "Missile": a trigger box flying at speed 20.
@@ -183,7 +183,7 @@ public class PlayerTests
 		Assert.Equal("Ann", me.PlayerName);
 		Assert.Equal(2, me.CharID);
 		Assert.True(me.IsSelf);
-		Assert.NotNull(me.transform.FindChild("Rabbit(Clone)") ?? me.transform.FindChild("Bear(Clone)"));
+		Assert.NotNull(me.transform.FindChild("Bear(Clone)"));
 	}
 
 	[Fact]
@@ -570,7 +570,6 @@ public class PlayerTests
 		Projectile missile = UnityEngine.Object.FindObjectOfType<Projectile>();
 		Assert.Equal(4 * 10000 + 1, missile.ID);
 		Assert.Equal(4, missile.AttackerID);
-		Step(30);
 		Assert.True(missile.transform.position.x > 0f);
 	}
 

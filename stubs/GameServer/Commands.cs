@@ -25,12 +25,6 @@ namespace GameServerStandIn
         private readonly List<Player> m_players = new List<Player>();
         private int m_nextQuickId = 100001, m_orders;
 
-        public Player FindPlayer(Func<Player, bool> match)
-        {
-            lock (m_lock)
-                return m_players.FirstOrDefault(match);
-        }
-
         private List<Dict> Handle(string json)
         {
             Dict request = MiniJSON.Json.Deserialize(json) as Dict ?? new Dict();
@@ -66,7 +60,11 @@ namespace GameServerStandIn
                 case "treasureslotunlock": return UnlockSlot(p, I(pl, "unlocktype"), I(pl, "unlockslot"));
                 case "upointqueryprice":
                     return new Dict { { "productprice", MiniJSON.Json.Serialize(UPointPacks.Select(k => (object)new Dict { { "store_id", k.Key }, { "price_ind", k.Value } }).ToList()) } };
-                case "upointiapvalidate": return Error(new Dict { { "platform", "upoint" }, { "errorid", "transaction not paid" } });
+                case "upointiapvalidate":
+                    if (S(pl, "transactionid") == "") // no transaction yet: open one for the UPoint payment page
+                        frames.Add(new Dict { { "push", "upointstartpurchase" }, { "pl", new Dict { { "transactionid", "up" + (++m_orders) },
+                            { "amount", S(pl, "amount") }, { "storeid", S(pl, "storeid") }, { "callbackurl", "http://127.0.0.1:" + Port + "/upoint/" + m_orders } } } });
+                    return Error(new Dict { { "platform", "upoint" }, { "errorid", "transaction not paid" } });
                 case "upointcanceltransaction": return new Dict { { "transactionid", S(pl, "transactionid") }, { "result", true } };
                 case "ljiapvalidate":
                     return new Dict { { "storeid", I(pl, "storeid") }, { "cburl", "http://127.0.0.1:" + Port + "/ljpay/" + (++m_orders) } };
@@ -252,7 +250,7 @@ namespace GameServerStandIn
                     if (p.Jewel < 10)
                         return Error("not enough jewel");
                     p.Jewel -= 10;
-                    p.TreasureBoxCapacity += p.TreasureBoxGrowth;
+                    p.TreasureBoxCapacity += 5;
                     r["TreasureBoxCapacity"] = p.TreasureBoxCapacity;
                     break;
                 case "selltreasure":
@@ -440,7 +438,7 @@ namespace GameServerStandIn
                 return Error("mail already sent");
             Player to = m_players.FirstOrDefault(x => x.FbId == receiver);
             if (to != null)
-                to.MailBox.Add(new Mail { MailGuid = Guid.NewGuid().ToString("N"), SenderFbId = p.FbId, Sent = DateTime.UtcNow });
+                to.MailBox.Add(new Mail { MailGuid = Guid.NewGuid().ToString("N"), SenderFbId = p.FbId });
             p.GiftPoint += 10;
             p.SendMarks[receiver] = DateTime.UtcNow.AddDays(1);
             return new Dict { { "GiftPoint", p.GiftPoint }, { "receiver", receiver }, { "sendmark", Player.Time(p.SendMarks[receiver]) } };

@@ -9,7 +9,6 @@ namespace GameServerStandIn
     {
         public string MailGuid;
         public string SenderFbId;
-        public DateTime Sent;
     }
 
     public class Player
@@ -25,7 +24,7 @@ namespace GameServerStandIn
         public string Name;
         public uint GoldCoin = 2000, Jewel = 100, GiftPoint, Exp, Score;
         public int Ap = MaxAp, Level = 1, HpBonusLevel, BallonBonusLevel, CoinBonusLevel, InviteReward, ADRewardCount;
-        public int TreasureBoxCapacity = 20, TreasureBoxGrowth = 5;
+        public int TreasureBoxCapacity = 20;
         public int[] TreasureSlots = { 1, 0, 0 };
         public uint[] RankCounts = new uint[4];
         public uint HistoryHighRank;

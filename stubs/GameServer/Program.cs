@@ -1,5 +1,5 @@
 // Stand-in for the game server (the studio's Treenet server): the console start.
-// Usage: dotnet run --project stubs/GameServer -- [--port 7000]   (or env SPEEDRUNNING_SERVER="127.0.0.1:7000")
+// Usage: dotnet run --project stubs/GameServer -- [--port 7000] [--test-accounts guid,...]   (or env SPEEDRUNNING_SERVER="127.0.0.1:7000")
 using System;
 using System.Threading;
 
@@ -10,6 +10,7 @@ namespace GameServerStandIn
         public static void Main(string[] args)
         {
             int port = 7000;
+            GameServer server = new GameServer();
             string env = Environment.GetEnvironmentVariable("SPEEDRUNNING_SERVER");
             if (!string.IsNullOrEmpty(env) && env.Contains(":"))
                 port = int.Parse(env.Substring(env.LastIndexOf(':') + 1));
@@ -17,8 +18,9 @@ namespace GameServerStandIn
             {
                 if (args[i] == "--port")
                     port = int.Parse(args[i + 1]);
+                if (args[i] == "--test-accounts") // player guids allowed to use the golden finger
+                    server.TestAccounts.UnionWith(args[i + 1].Split(','));
             }
-            GameServer server = new GameServer();
             server.Start(port);
             Console.WriteLine("Game server stand-in listening on 127.0.0.1:" + server.Port);
             Thread.Sleep(Timeout.Infinite);

@@ -10,6 +10,7 @@ using UnityEngine;
 public static class PhotonNetwork
 {
 	public const int MAX_VIEW_IDS = 1000;
+	const string HandlerName = "PhotonMono";
 
 	class State
 	{
@@ -26,23 +27,25 @@ public static class PhotonNetwork
 		public readonly HashSet<int> allocatedViewIds = new HashSet<int>();
 		public readonly Dictionary<int, PhotonView> views = new Dictionary<int, PhotonView>();
 		public int lastRoundTripMs;
-		public int roomCounter;
+		public int checkedFrame = -1;
 	}
 
 	static State s = new State();
 
-	// A fresh state after UnityEngine.EngineLoop.Reset(): PUN's handler object was destroyed with the scene.
+	// A fresh state after UnityEngine.EngineLoop.Reset(): PUN's handler object was destroyed with the scene
+	// (or, made during the reset, is no longer in the scene).
 	static State S
 	{
 		get
 		{
-			if (s.handler == null)
+			if (s.handler == null || (s.checkedFrame != Time.frameCount && !ReferenceEquals(GameObject.Find(HandlerName), s.handler)))
 			{
 				if (!ReferenceEquals(s.handler, null)) s = new State();
-				s.handler = new GameObject("PhotonMono");
+				s.handler = new GameObject(HandlerName);
 				UnityEngine.Object.DontDestroyOnLoad(s.handler);
 				s.handler.AddComponent<PhotonHandler>();
 			}
+			s.checkedFrame = Time.frameCount;
 			return s;
 		}
 	}

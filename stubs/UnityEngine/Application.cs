@@ -13,7 +13,6 @@ namespace UnityEngine
 
 		public static string loadedLevelName { get { return s_LoadedLevelName; } }
 		public static int loadedLevel { get { return s_LoadedLevel; } }
-		public static bool isPlaying { get { return true; } }
 
 		public static string persistentDataPath
 		{
@@ -27,10 +26,8 @@ namespace UnityEngine
 		}
 
 		public static bool CanStreamedLevelBeLoaded(string levelName) { return !string.IsNullOrEmpty(levelName); }
-		public static bool CanStreamedLevelBeLoaded(int levelIndex) { return levelIndex >= 0 && levelIndex < s_Levels.Count; }
 
 		public static void LoadLevel(string name) { EngineLoop.RequestLevel(name, false, null); }
-		public static void LoadLevel(int index) { LoadLevel(s_Levels[index]); }
 		public static void LoadLevelAdditive(string name) { EngineLoop.RequestLevel(name, true, null); }
 		public static AsyncOperation LoadLevelAsync(string name) { return RequestAsync(name, false); }
 		public static AsyncOperation LoadLevelAdditiveAsync(string name) { return RequestAsync(name, true); }
@@ -47,7 +44,6 @@ namespace UnityEngine
 			if (index < 0) { s_Levels.Add(name); index = s_Levels.Count - 1; }
 			s_LoadedLevelName = name;
 			s_LoadedLevel = index;
-			Time.LevelLoaded();
 			return index;
 		}
 

@@ -37,15 +37,9 @@ namespace UnityEngine
 			}
 			return ab;
 		}
-		public static AssetBundle LoadFromFile(string path) { return File.Exists(path) ? CreateFromMemoryImmediate(File.ReadAllBytes(path)) : null; }
 
-		public bool Contains(string name) { return m_Assets.Exists(a => a.name == name); }
-		public Object LoadAsset(string name) { return m_Assets.Find(a => a.name == name); }
-		public Object LoadAsset(string name, Type type) { return m_Assets.Find(a => a.name == name && type.IsInstanceOfType(a)); }
-		public T LoadAsset<T>(string name) where T : Object { return LoadAsset(name, typeof(T)) as T; }
 		public Object[] LoadAllAssets() { return m_Assets.ToArray(); }
 		public Object[] LoadAllAssets(Type type) { return m_Assets.FindAll(a => type.IsInstanceOfType(a)).ToArray(); }
-		public T[] LoadAllAssets<T>() where T : Object { return m_Assets.FindAll(a => a is T).ConvertAll(a => (T)a).ToArray(); }
 
 		public void Unload(bool unloadAllLoadedObjects)
 		{

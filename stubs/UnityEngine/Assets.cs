@@ -14,34 +14,16 @@ namespace UnityEngine
 		public override string ToString() { return text; }
 	}
 
-	public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-	public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-	public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
-
 	public class Texture : Object
 	{
 		public virtual int width { get; set; }
 		public virtual int height { get; set; }
-		public FilterMode filterMode { get; set; }
-		public TextureWrapMode wrapMode { get; set; }
 	}
 
 	public class Texture2D : Texture
 	{
 		internal byte[] m_Png;
 		public Texture2D(int width, int height) { this.width = width; this.height = height; }
-		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { }
-
-		public bool LoadImage(byte[] data)
-		{
-			Texture2D t = FromPng(data);
-			if (t == null) return false;
-			width = t.width;
-			height = t.height;
-			m_Png = data;
-			return true;
-		}
-		public byte[] EncodeToPNG() { return m_Png; }
 
 		// Reads the size from a PNG header; null when the bytes are not a PNG image.
 		internal static Texture2D FromPng(byte[] d)
@@ -57,9 +39,8 @@ namespace UnityEngine
 	{
 		public Texture2D texture { get; private set; }
 		public Rect rect { get; private set; }
-		public Rect textureRect { get { return rect; } }
-		public Vector2 pivot { get; private set; }
-		public float pixelsPerUnit { get; private set; }
+		Vector2 pivot;
+		float pixelsPerUnit;
 		public Bounds bounds
 		{
 			get { return new Bounds(new Vector3((rect.width * 0.5f - pivot.x) / pixelsPerUnit, (rect.height * 0.5f - pivot.y) / pixelsPerUnit, 0f), new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f)); }
@@ -74,9 +55,6 @@ namespace UnityEngine
 	public sealed class AudioClip : Object
 	{
 		public float length { get; internal set; }
-		public int samples { get; internal set; }
-		public int channels { get; internal set; }
-		public int frequency { get; internal set; }
 	}
 
 	public sealed class Shader : Object
@@ -86,10 +64,6 @@ namespace UnityEngine
 
 	public class Material : Object
 	{
-		public Material(Shader shader) { this.shader = shader; color = Color.white; }
-		public Material(Material source) { shader = source.shader; color = source.color; mainTexture = source.mainTexture; name = source.name; }
 		public Shader shader { get; set; }
-		public Color color { get; set; }
-		public Texture mainTexture { get; set; }
 	}
 }

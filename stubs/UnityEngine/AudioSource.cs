@@ -8,11 +8,6 @@ namespace UnityEngine
 
 		public AudioClip clip { get; set; }
 		public bool loop { get; set; }
-		public bool mute { get; set; }
-		public bool playOnAwake { get; set; } = true;
-		public float volume { get; set; } = 1f;
-		public float pitch { get; set; } = 1f;
-		public float time { get { return m_Playing ? Time.time - m_StartTime : 0f; } }
 		public bool isPlaying
 		{
 			get { return m_Playing && clip != null && (loop || Time.time - m_StartTime < clip.length); }
@@ -21,7 +16,6 @@ namespace UnityEngine
 		public void Play() { m_Playing = true; m_StartTime = Time.time; }
 		public void Stop() { m_Playing = false; }
 		public void Pause() { m_Playing = false; }
-		public void UnPause() { m_Playing = true; }
 		public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
 		public void PlayOneShot(AudioClip clip, float volumeScale) { if (clip != null && !isPlaying) { this.clip = clip; Play(); } }
 	}

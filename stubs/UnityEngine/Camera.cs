@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): Camera keeps its settings and maps screen and world points with an orthographic projection; nothing is drawn.
+// Stand-in for the Unity engine (UnityEngine): Camera keeps its settings and maps screen and world points as an orthographic camera; nothing is drawn.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -12,19 +12,14 @@ namespace UnityEngine
 		public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
 		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
 		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
-		public bool orthographic { get; set; } = true;
 		public float orthographicSize { get; set; } = 5f;
-		public float fieldOfView { get; set; } = 60f;
-		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000f;
-		public float aspect { get { return pixelRect.width / pixelRect.height; } }
-		public Rect pixelRect { get { Rect r = rect; return new Rect(r.x * Screen.width, r.y * Screen.height, r.width * Screen.width, r.height * Screen.height); } }
+		float aspect { get { return pixelRect.width / pixelRect.height; } }
+		Rect pixelRect { get { Rect r = rect; return new Rect(r.x * Screen.width, r.y * Screen.height, r.width * Screen.width, r.height * Screen.height); } }
 
 		public void CopyFrom(Camera other)
 		{
 			depth = other.depth; cullingMask = other.cullingMask; backgroundColor = other.backgroundColor; clearFlags = other.clearFlags;
-			rect = other.rect; orthographic = other.orthographic; orthographicSize = other.orthographicSize; fieldOfView = other.fieldOfView;
-			nearClipPlane = other.nearClipPlane; farClipPlane = other.farClipPlane;
+			rect = other.rect; orthographicSize = other.orthographicSize;
 			transform.position = other.transform.position;
 			transform.rotation = other.transform.rotation;
 			gameObject.layer = other.gameObject.layer;
@@ -47,16 +42,15 @@ namespace UnityEngine
 				return list.ToArray();
 			}
 		}
-		public static int allCamerasCount { get { return allCameras.Length; } }
 
-		public Vector3 ScreenToViewportPoint(Vector3 p) { Rect r = pixelRect; return new Vector3((p.x - r.x) / r.width, (p.y - r.y) / r.height, p.z); }
-		public Vector3 ViewportToScreenPoint(Vector3 p) { Rect r = pixelRect; return new Vector3(r.x + p.x * r.width, r.y + p.y * r.height, p.z); }
-		public Vector3 ViewportToWorldPoint(Vector3 p)
+		Vector3 ScreenToViewportPoint(Vector3 p) { Rect r = pixelRect; return new Vector3((p.x - r.x) / r.width, (p.y - r.y) / r.height, p.z); }
+		Vector3 ViewportToScreenPoint(Vector3 p) { Rect r = pixelRect; return new Vector3(r.x + p.x * r.width, r.y + p.y * r.height, p.z); }
+		Vector3 ViewportToWorldPoint(Vector3 p)
 		{
 			float h = orthographicSize * 2f, w = h * aspect;
 			return transform.TransformPoint(new Vector3((p.x - 0.5f) * w, (p.y - 0.5f) * h, p.z));
 		}
-		public Vector3 WorldToViewportPoint(Vector3 p)
+		Vector3 WorldToViewportPoint(Vector3 p)
 		{
 			Vector3 l = transform.InverseTransformPoint(p);
 			float h = orthographicSize * 2f, w = h * aspect;
@@ -70,7 +64,6 @@ namespace UnityEngine
 	{
 		public static int width { get; private set; } = 1280;
 		public static int height { get; private set; } = 720;
-		public static float dpi { get { return 160f; } }
 		public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; }
 	}
 }

@@ -36,8 +36,6 @@ namespace UnityEngine
 		internal bool m_Done;
 		public bool isDone { get { return m_Done; } }
 		public float progress { get { return m_Progress; } }
-		public int priority { get; set; }
-		public bool allowSceneActivation { get; set; } = true;
 	}
 
 	public class ResourceRequest : AsyncOperation

@@ -6,7 +6,6 @@ namespace UnityEngine
 	public static class Debug
 	{
 		static readonly object s_Lock = new object();
-		public static bool isDebugBuild { get { return true; } }
 
 		static void Write(string level, object message, Object context)
 		{
@@ -20,13 +19,10 @@ namespace UnityEngine
 
 		public static void Log(object message) { Write(null, message, null); }
 		public static void Log(object message, Object context) { Write(null, message, context); }
-		public static void LogFormat(string format, params object[] args) { Write(null, string.Format(format, args), null); }
 		public static void LogWarning(object message) { Write("Warning", message, null); }
 		public static void LogWarning(object message, Object context) { Write("Warning", message, context); }
-		public static void LogWarningFormat(string format, params object[] args) { Write("Warning", string.Format(format, args), null); }
 		public static void LogError(object message) { Write("Error", message, null); }
 		public static void LogError(object message, Object context) { Write("Error", message, context); }
-		public static void LogErrorFormat(string format, params object[] args) { Write("Error", string.Format(format, args), null); }
 		public static void LogException(Exception exception) { Write("Exception", exception, null); }
 		public static void LogException(Exception exception, Object context) { Write("Exception", exception, context); }
 	}

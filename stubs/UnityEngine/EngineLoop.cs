@@ -77,8 +77,8 @@ namespace UnityEngine
 			{
 				s_FixedAccum -= Time.fixedDeltaTime;
 				Time.s_InFixed = true;
-				foreach (Rigidbody2D rb in FindObjects(typeof(Rigidbody2D), false)) rb.Step(Time.fixedDeltaTime);
 				foreach (MonoBehaviour b in Behaviours()) if (Live(b) && b.m_Started) Call(b, "FixedUpdate");
+				foreach (Rigidbody2D rb in FindObjects(typeof(Rigidbody2D), false)) rb.Step(Time.fixedDeltaTime);
 				Time.s_InFixed = false;
 				s_FixedSteps++;
 				RunCoroutines(c => c.m_Wait is WaitForFixedUpdate && s_FixedSteps > c.m_WaitFixed);
@@ -109,7 +109,6 @@ namespace UnityEngine
 			}
 			foreach (LevelRequest r in s_LevelRequests.ToArray())
 			{
-				if (r.Op != null && !r.Op.allowSceneActivation) { r.Op.m_Progress = 0.9f; break; }
 				s_LevelRequests.Remove(r);
 				LoadLevelNow(r);
 			}
@@ -197,7 +196,6 @@ namespace UnityEngine
 
 		internal static void QueueDestroy(Object obj, float delay)
 		{
-			obj.m_DestroyPending = true;
 			s_DestroyQueue.Add(new KeyValuePair<Object, float>(obj, Time.time + delay));
 		}
 
@@ -380,7 +378,7 @@ namespace UnityEngine
 		internal static void StopCoroutines(MonoBehaviour owner, Predicate<Coroutine> match)
 		{
 			foreach (Coroutine c in s_Coroutines.ToArray())
-				if (c.m_Owner == owner && match(c)) Finish(c);
+				if (ReferenceEquals(c.m_Owner, owner) && match(c)) Finish(c);
 		}
 
 		// ---- Invoke ----

@@ -8,13 +8,10 @@ namespace UnityEngine
 	{
 		static int s_NextId;
 		internal bool m_Destroyed;
-		internal bool m_DestroyPending;
 		readonly int m_Id = System.Threading.Interlocked.Increment(ref s_NextId);
 		string m_Name = "";
 
 		public virtual string name { get { return m_Name; } set { m_Name = value; } }
-		public HideFlags hideFlags { get; set; }
-		public int GetInstanceID() { return m_Id; }
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
 		static bool IsNull(Object o) { return (object)o == null || o.m_Destroyed; }
@@ -34,12 +31,8 @@ namespace UnityEngine
 		}
 		public override int GetHashCode() { return m_Id; }
 
-		public static Object Instantiate(Object original) { return ObjectCloner.Clone(original, null, null, null); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return ObjectCloner.Clone(original, position, rotation, null); }
-		public static Object Instantiate(Object original, Transform parent) { return ObjectCloner.Clone(original, null, null, parent); }
-		public static T Instantiate<T>(T original) where T : Object { return (T)ObjectCloner.Clone(original, null, null, null); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)ObjectCloner.Clone(original, position, rotation, null); }
-		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)ObjectCloner.Clone(original, null, null, parent); }
+		public static Object Instantiate(Object original) { return ObjectCloner.Clone(original, null, null); }
+		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return ObjectCloner.Clone(original, position, rotation); }
 
 		public static void Destroy(Object obj) { Destroy(obj, 0f); }
 		public static void Destroy(Object obj, float t)
@@ -48,7 +41,6 @@ namespace UnityEngine
 			EngineLoop.QueueDestroy(obj, t);
 		}
 		public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) EngineLoop.DestroyNow(obj); }
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { DestroyImmediate(obj); }
 		public static void DontDestroyOnLoad(Object target)
 		{
 			GameObject go = target as GameObject;
@@ -65,6 +57,4 @@ namespace UnityEngine
 		public static Object[] FindObjectsOfType(Type type) { return EngineLoop.FindObjects(type, false).ToArray(); }
 		public static T[] FindObjectsOfType<T>() where T : Object { return EngineLoop.FindObjects(typeof(T), false).ConvertAll(o => (T)o).ToArray(); }
 	}
-
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
 }

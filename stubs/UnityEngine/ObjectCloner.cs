@@ -8,7 +8,7 @@ namespace UnityEngine
 {
 	static class ObjectCloner
 	{
-		internal static Object Clone(Object original, Vector3? position, Quaternion? rotation, Transform parent)
+		internal static Object Clone(Object original, Vector3? position, Quaternion? rotation)
 		{
 			if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
 			GameObject srcGo = original as GameObject ?? (original is Component ? ((Component)original).gameObject : null);
@@ -23,7 +23,6 @@ namespace UnityEngine
 			root.name = srcGo.name + "(Clone)";
 			foreach (KeyValuePair<object, object> kv in map)
 				if (kv.Key is Component && !(kv.Key is Transform)) CopyFields(kv.Key, kv.Value, map);
-			if (parent != null) root.transform.SetParent(parent, false);
 			if (position.HasValue) root.transform.position = position.Value;
 			if (rotation.HasValue) root.transform.rotation = rotation.Value;
 			EngineLoop.RefreshTree(root);

@@ -9,23 +9,17 @@ namespace UnityEngine
 	public class Rigidbody2D : Component
 	{
 		public Vector2 velocity { get; set; }
-		public float angularVelocity { get; set; }
 		public bool isKinematic { get; set; }
 		public float gravityScale { get; set; } = 1f;
-		public float mass { get; set; } = 1f;
-		public float drag { get; set; }
 		public RigidbodyConstraints2D constraints { get; set; }
 		public Vector2 position { get { return transform.position; } set { transform.position = new Vector3(value.x, value.y, transform.position.z); } }
 
-		public void AddForce(Vector2 force) { AddForce(force, ForceMode2D.Force); }
-		public void AddForce(Vector2 force, ForceMode2D mode)
+		// A body of mass 1: a force changes the velocity over one fixed step, an impulse at once; no torque.
+		public void AddForceAtPosition(Vector2 force, Vector2 position) { AddForceAtPosition(force, position, ForceMode2D.Force); }
+		public void AddForceAtPosition(Vector2 force, Vector2 position, ForceMode2D mode)
 		{
-			if (isKinematic || mass <= 0f) return;
-			velocity += force / mass * (mode == ForceMode2D.Impulse ? 1f : Time.fixedDeltaTime);
+			if (!isKinematic) velocity += force * (mode == ForceMode2D.Impulse ? 1f : Time.fixedDeltaTime);
 		}
-		public void AddForceAtPosition(Vector2 force, Vector2 position) { AddForce(force, ForceMode2D.Force); }
-		public void AddForceAtPosition(Vector2 force, Vector2 position, ForceMode2D mode) { AddForce(force, mode); }
-		public void MovePosition(Vector2 position) { this.position = position; }
 
 		internal void Step(float dt)
 		{
@@ -52,7 +46,6 @@ namespace UnityEngine
 				return new Bounds(transform.TransformPoint(offset), new Vector3(Mathf.Abs(size.x * s.x), Mathf.Abs(size.y * s.y), 0f));
 			}
 		}
-		public bool OverlapPoint(Vector2 point) { return bounds.Contains(new Vector3(point.x, point.y, bounds.center.z)); }
 	}
 
 	public class BoxCollider2D : Collider2D
@@ -71,18 +64,13 @@ namespace UnityEngine
 	{
 		public Collider2D collider { get; set; }
 		public Rigidbody2D rigidbody { get { return collider == null ? null : collider.attachedRigidbody; } }
-		public GameObject gameObject { get { return collider == null ? null : collider.gameObject; } }
-		public Transform transform { get { return collider == null ? null : collider.transform; } }
-		public Vector2 relativeVelocity { get; set; }
 	}
 
 	public struct RaycastHit2D
 	{
 		public Collider2D collider { get; set; }
 		public Vector2 point { get; set; }
-		public Vector2 normal { get; set; }
 		public float distance { get; set; }
-		public float fraction { get; set; }
 		public Transform transform { get { return collider == null ? null : collider.transform; } }
 		public Rigidbody2D rigidbody { get { return collider == null ? null : collider.attachedRigidbody; } }
 		public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
@@ -91,19 +79,11 @@ namespace UnityEngine
 	public static class Physics2D
 	{
 		public const int DefaultRaycastLayers = -5;
-		public const int AllLayers = -1;
 		public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
 
-		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) { return Raycast(origin, direction, float.PositiveInfinity, DefaultRaycastLayers); }
-		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance) { return Raycast(origin, direction, distance, DefaultRaycastLayers); }
 		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask)
 		{
 			List<RaycastHit2D> hits = Cast(origin, direction.normalized, distance, 0f, layerMask);
-			return hits.Count > 0 ? hits[0] : new RaycastHit2D();
-		}
-		public static RaycastHit2D Linecast(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers)
-		{
-			List<RaycastHit2D> hits = Cast(start, (end - start).normalized, (end - start).magnitude, 0f, layerMask);
 			return hits.Count > 0 ? hits[0] : new RaycastHit2D();
 		}
 		public static int LinecastNonAlloc(Vector2 start, Vector2 end, RaycastHit2D[] results, int layerMask = DefaultRaycastLayers)
@@ -135,8 +115,7 @@ namespace UnityEngine
 				Vector2 min = (Vector2)b.min - new Vector2(radius, radius), max = (Vector2)b.max + new Vector2(radius, radius);
 				float tMin = 0f, tMax = float.IsInfinity(distance) ? float.MaxValue : distance;
 				if (!Slab(origin.x, dir.x, min.x, max.x, ref tMin, ref tMax) || !Slab(origin.y, dir.y, min.y, max.y, ref tMin, ref tMax)) continue;
-				float frac = float.IsInfinity(distance) || distance == 0f ? 0f : tMin / distance;
-				hits.Add(new RaycastHit2D { collider = c, point = origin + dir * tMin, distance = tMin, fraction = frac, normal = -dir });
+				hits.Add(new RaycastHit2D { collider = c, point = origin + dir * tMin, distance = tMin });
 			}
 			hits.Sort((a, b) => a.distance.CompareTo(b.distance));
 			return hits;

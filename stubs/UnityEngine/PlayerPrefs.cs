@@ -22,7 +22,6 @@ namespace UnityEngine
 				{
 					PrefsFile f = JsonSerializer.Deserialize<PrefsFile>(File.ReadAllText(FilePath));
 					foreach (KeyValuePair<string, int> kv in f.Ints) s_Values[kv.Key] = kv.Value;
-					foreach (KeyValuePair<string, float> kv in f.Floats) s_Values[kv.Key] = kv.Value;
 					foreach (KeyValuePair<string, string> kv in f.Strings) s_Values[kv.Key] = kv.Value;
 				}
 				catch (JsonException e) { Debug.LogWarning("PlayerPrefs file unreadable: " + e.Message); }
@@ -31,17 +30,13 @@ namespace UnityEngine
 		}
 
 		public static void SetInt(string key, int value) { Values[key] = value; }
-		public static void SetFloat(string key, float value) { Values[key] = value; }
 		public static void SetString(string key, string value) { Values[key] = value; }
 		public static int GetInt(string key) { return GetInt(key, 0); }
 		public static int GetInt(string key, int defaultValue) { object v; return Values.TryGetValue(key, out v) && v is int ? (int)v : defaultValue; }
-		public static float GetFloat(string key) { return GetFloat(key, 0f); }
-		public static float GetFloat(string key, float defaultValue) { object v; return Values.TryGetValue(key, out v) && v is float ? (float)v : defaultValue; }
 		public static string GetString(string key) { return GetString(key, ""); }
 		public static string GetString(string key, string defaultValue) { object v; return Values.TryGetValue(key, out v) && v is string ? (string)v : defaultValue; }
 		public static bool HasKey(string key) { return Values.ContainsKey(key); }
 		public static void DeleteKey(string key) { Values.Remove(key); }
-		public static void DeleteAll() { Values.Clear(); }
 
 		public static void Save()
 		{
@@ -49,7 +44,6 @@ namespace UnityEngine
 			foreach (KeyValuePair<string, object> kv in Values)
 			{
 				if (kv.Value is int) f.Ints[kv.Key] = (int)kv.Value;
-				else if (kv.Value is float) f.Floats[kv.Key] = (float)kv.Value;
 				else f.Strings[kv.Key] = (string)kv.Value;
 			}
 			File.WriteAllText(FilePath, JsonSerializer.Serialize(f));
@@ -58,7 +52,6 @@ namespace UnityEngine
 		class PrefsFile
 		{
 			public Dictionary<string, int> Ints { get; set; } = new Dictionary<string, int>();
-			public Dictionary<string, float> Floats { get; set; } = new Dictionary<string, float>();
 			public Dictionary<string, string> Strings { get; set; } = new Dictionary<string, string>();
 		}
 

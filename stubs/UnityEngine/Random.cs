@@ -3,9 +3,8 @@ namespace UnityEngine
 {
 	public static class Random
 	{
-		static System.Random s_Random = new System.Random();
+		static readonly System.Random s_Random = new System.Random();
 
-		public static int seed { set { s_Random = new System.Random(value); } }
 		public static float value { get { return (float)s_Random.NextDouble(); } }
 		public static float Range(float min, float max) { return min + (float)s_Random.NextDouble() * (max - min); }
 		public static int Range(int min, int max) { return max <= min ? min : s_Random.Next(min, max); }
@@ -26,6 +25,5 @@ namespace UnityEngine
 				return v;
 			}
 		}
-		public static Quaternion rotation { get { return Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f)); } }
 	}
 }

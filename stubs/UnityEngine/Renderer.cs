@@ -6,9 +6,6 @@ namespace UnityEngine
 		public bool enabled { get; set; } = true;
 		public int sortingOrder { get; set; }
 		public string sortingLayerName { get; set; } = "Default";
-		public int sortingLayerID { get; set; }
-		public Material material { get; set; }
-		public Material sharedMaterial { get { return material; } set { material = value; } }
 		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
 		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 	}
@@ -17,8 +14,6 @@ namespace UnityEngine
 	{
 		public Sprite sprite { get; set; }
 		public Color color { get; set; } = Color.white;
-		public bool flipX { get; set; }
-		public bool flipY { get; set; }
 		public override Bounds bounds
 		{
 			get
@@ -36,11 +31,8 @@ namespace UnityEngine
 	{
 		bool m_Playing;
 		public bool enableEmission { get; set; } = true;
-		public bool playOnAwake { get; set; } = true;
-		public bool loop { get; set; } = true;
 		public float startLifetime { get; set; } = 5f;
 		public bool isPlaying { get { return m_Playing; } }
-		public bool isStopped { get { return !m_Playing; } }
 		public void Play() { Play(true); }
 		public void Play(bool withChildren)
 		{
@@ -53,7 +45,5 @@ namespace UnityEngine
 			m_Playing = false;
 			if (withChildren) foreach (ParticleSystem p in GetComponentsInChildren<ParticleSystem>(true)) p.m_Playing = false;
 		}
-		public void Pause() { m_Playing = false; }
-		public void Clear() { }
 	}
 }

@@ -118,7 +118,6 @@ namespace UnityEngine
 			if (type == typeof(Sprite)) o = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
 			else if (type == typeof(Texture2D) || type == typeof(Texture)) o = new Texture2D(1, 1);
 			else if (type == typeof(AudioClip)) o = new AudioClip();
-			else if (type == typeof(Material)) o = new Material((Shader)null);
 			else if (type == typeof(GameObject) || type == typeof(Object)) o = new GameObject(name, false);
 			else if (typeof(Component).IsAssignableFrom(type)) o = new GameObject(name, false).AddComponent(type, false);
 			else return null;

@@ -7,7 +7,6 @@ namespace UnityEngine
 	public static class SystemInfo
 	{
 		public static string deviceModel { get { return RuntimeInformation.OSArchitecture + " " + Environment.MachineName; } }
-		public static string deviceName { get { return Environment.MachineName; } }
 		public static string operatingSystem { get { return RuntimeInformation.OSDescription; } }
 	}
 }

@@ -6,19 +6,15 @@ namespace UnityEngine
 	public static class Time
 	{
 		static Stopwatch s_Clock = Stopwatch.StartNew();
-		static float s_DeltaTime, s_UnscaledDeltaTime, s_Time, s_UnscaledTime, s_FixedTime, s_LevelLoadTime;
+		static float s_DeltaTime, s_UnscaledDeltaTime, s_Time;
 		static int s_FrameCount;
 		internal static bool s_InFixed;
 		internal const float FrameStep = 0.02f;
 
 		public static float deltaTime { get { return s_InFixed ? fixedDeltaTime : s_DeltaTime; } }
 		public static float unscaledDeltaTime { get { return s_UnscaledDeltaTime; } }
-		public static float smoothDeltaTime { get { return s_DeltaTime; } }
 		public static float fixedDeltaTime { get; set; } = FrameStep;
 		public static float time { get { return s_Time; } }
-		public static float unscaledTime { get { return s_UnscaledTime; } }
-		public static float fixedTime { get { return s_FixedTime; } }
-		public static float timeSinceLevelLoad { get { return s_Time - s_LevelLoadTime; } }
 		public static float timeScale { get; set; } = 1f;
 		public static int frameCount { get { return s_FrameCount; } }
 		public static float realtimeSinceStartup { get { return (float)s_Clock.Elapsed.TotalSeconds; } }
@@ -29,15 +25,11 @@ namespace UnityEngine
 			s_UnscaledDeltaTime = FrameStep;
 			s_DeltaTime = FrameStep * timeScale;
 			s_Time += s_DeltaTime;
-			s_UnscaledTime += FrameStep;
-			s_FixedTime = s_Time;
 		}
-
-		internal static void LevelLoaded() { s_LevelLoadTime = s_Time; }
 
 		internal static void Reset()
 		{
-			s_DeltaTime = s_UnscaledDeltaTime = s_Time = s_UnscaledTime = s_FixedTime = s_LevelLoadTime = 0f;
+			s_DeltaTime = s_UnscaledDeltaTime = s_Time = 0f;
 			s_FrameCount = 0;
 			s_InFixed = false;
 			fixedDeltaTime = FrameStep;

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): WWW, a download over real HTTP (HttpClient) or from a file:// path.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Text;
@@ -17,15 +16,13 @@ namespace UnityEngine
 		Texture2D m_Texture;
 		AssetBundle m_Bundle;
 
-		public WWW(string url) : this(url, null, null) { }
-		public WWW(string url, byte[] postData) : this(url, postData, null) { }
-		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
+		public WWW(string url)
 		{
 			m_Url = url;
-			m_Task = Fetch(url, postData, headers);
+			m_Task = Fetch(url);
 		}
 
-		async Task<byte[]> Fetch(string url, byte[] postData, Dictionary<string, string> headers)
+		async Task<byte[]> Fetch(string url)
 		{
 			try
 			{
@@ -35,12 +32,7 @@ namespace UnityEngine
 					if (path.StartsWith("/") && path.Length > 2 && path[2] == ':') path = path.Substring(1);
 					return await File.ReadAllBytesAsync(path);
 				}
-				HttpRequestMessage req = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
-				if (postData != null) req.Content = new ByteArrayContent(postData);
-				if (headers != null)
-					foreach (KeyValuePair<string, string> h in headers)
-						if (!req.Headers.TryAddWithoutValidation(h.Key, h.Value) && req.Content != null) req.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
-				using (HttpResponseMessage resp = await s_Http.SendAsync(req))
+				using (HttpResponseMessage resp = await s_Http.GetAsync(url))
 				{
 					byte[] body = await resp.Content.ReadAsByteArrayAsync();
 					if (!resp.IsSuccessStatusCode) m_Error = (int)resp.StatusCode + " " + resp.ReasonPhrase;
@@ -57,7 +49,6 @@ namespace UnityEngine
 		public string url { get { return m_Url; } }
 		public bool isDone { get { return m_Task.IsCompleted; } }
 		public float progress { get { return isDone ? 1f : 0f; } }
-		public float uploadProgress { get { return isDone ? 1f : 0f; } }
 		public string error { get { return isDone ? m_Error : null; } }
 		public byte[] bytes { get { return isDone ? m_Task.Result : new byte[0]; } }
 		public string text { get { return isDone ? DecodeText(m_Task.Result) : ""; } }

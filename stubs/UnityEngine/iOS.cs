@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.iOS): the iOS device namespace; this host is not an iOS device.
+// Stand-in for the Unity engine (UnityEngine): the UnityEngine.iOS namespace; this host is not an iOS device.
 namespace UnityEngine.iOS
 {
 	public static class Device

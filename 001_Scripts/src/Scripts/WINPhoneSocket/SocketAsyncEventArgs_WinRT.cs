@@ -161,20 +161,16 @@ namespace WINPhoneSocket
         public static bool ConnectAsync(this SocketPackage socket, SocketAsyncEventArgs_WinRT e)
         {
             return e.ConnectAsync(socket);
-            
-            return true;
         }
 
         public static bool SendAsync(this SocketPackage socket, SocketAsyncEventArgs_WinRT e)
         {
             return e.SendAsync(socket);
-            return true;
         }
 
         public static bool ReceiveAsync(this SocketPackage socket, SocketAsyncEventArgs_WinRT e)
         {
             return e.ReceiveAsync(socket);
-            return true;
         }
 
         public static void Dispose(this SocketPackage socket)
@@ -184,7 +180,6 @@ namespace WINPhoneSocket
         public static bool Connect(this SocketAsyncEventArgs_WinRT args, SocketPackage socket)
         {
             return socket.ConnectAsync(args);
-            return true;
         }
     }
 }

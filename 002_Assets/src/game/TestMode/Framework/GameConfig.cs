@@ -5,9 +5,9 @@ namespace SpeedRunning.Config
     public static class GameConfig
     {
         // The one setting that points the game at its servers: SPEEDRUNNING_SERVER ("host:port" of the game server)
-        // and SPEEDRUNNING_FILES (base URL of the game-file server). Unset, the addresses in the code stay.
+        // and SPEEDRUNNING_FILES (base URL of the game-file server), both on this machine unless set otherwise.
         public static readonly string GameServer = Environment.GetEnvironmentVariable("SPEEDRUNNING_SERVER") ?? "127.0.0.1:7000";
-        public static readonly string FileServerUrl = Environment.GetEnvironmentVariable("SPEEDRUNNING_FILES");
+        public static readonly string FileServerUrl = Environment.GetEnvironmentVariable("SPEEDRUNNING_FILES") ?? "http://127.0.0.1:8000/";
 
         // Highest levels (constants 1-3; set again after each data-file update).
         public static int MaxCharacterLevel = DataTableManager.GetConstantValue(1);

@@ -14,8 +14,6 @@ namespace Cynelor.Treenet
         private volatile bool m_alive;
         private volatile bool m_closed;
 
-        public bool IsAlive { get { return m_alive; } }
-
         public TreenetConnection(TreenetService service)
         {
             m_service = service;

@@ -80,6 +80,8 @@ namespace Cynelor.Treenet
             if (connection == null || !connection.Write(cmd.GetBytes()))
             {
                 // the line dropped while idle: say so now, the caller keeps the command to send again
+                if (connection != null)
+                    connection.Close();
                 m_connection = null;
                 Notify(connection, false);
                 return;
