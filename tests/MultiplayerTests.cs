@@ -534,6 +534,8 @@ public class MultiplayerTests
 		EngineLoop.Run(5);
 		System.Console.WriteLine("DBG " + Time.deltaTime + " " + Time.timeScale + " " + h.boxIcon.spriteName + " " + typeof(MultiPlayerLevelUIControl).GetField("randomBoxDuration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(h.ui));
 
+		EngineLoop.RunUntil(() => h.boxBtn.isEnabled, 150);
+		System.Console.WriteLine("DBG2 " + h.boxBtn.enabled + " " + h.boxBtn.isEnabled + " " + h.boxIcon.spriteName + " " + typeof(MultiPlayerLevelUIControl).GetField("randomBoxDuration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(h.ui));
 		Assert.True(EngineLoop.RunUntil(() => h.boxBtn.isEnabled, 150));
 		Assert.Equal("drawn", h.boxIcon.spriteName);
 	}

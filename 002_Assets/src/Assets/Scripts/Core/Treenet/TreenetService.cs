@@ -10,7 +10,7 @@ namespace Cynelor.Treenet
     // changes queued by the socket thread and handed to the observers on the main thread (TreenetPump).
     public class TreenetService
     {
-        public enum EventKind { Connected, Failed, Lost, Message }
+        internal enum EventKind { Connected, Failed, Lost, Message }
 
         private struct NetEvent
         {
@@ -89,7 +89,7 @@ namespace Cynelor.Treenet
             m_awaitingReply = true;
         }
 
-        public void Post(TreenetConnection connection, EventKind kind, string text)
+        internal void Post(TreenetConnection connection, EventKind kind, string text)
         {
             m_events.Enqueue(new NetEvent { Connection = connection, Kind = kind, Text = text });
         }
