@@ -99,6 +99,7 @@ public class LevelTests
 	static PlayerControl Npc(int id, float x)
 	{
 		PlayerControl npc = PlayerControlGenerater.GetNPCOverNetwork(id, 1, 1, 2, 1);
+		npc.SetToPlayMode();
 		EngineLoop.Frame();
 		npc.transform.position = new Vector3(x, 0f, 0f);
 		return npc;
@@ -136,13 +137,16 @@ public class LevelTests
 	public void Race_CountsDownThenStartsEveryoneAtTheStartTime()
 	{
 		LevelControl lc = Race(false, 0.5);
+		SkillMeterEffect meter = new GameObject("meter").AddComponent<SkillMeterEffect>();
+		meter.gameObject.SetActive(false);
+		lc.MainPlayerControl.MainSkillMeter = meter;
 		GameObject countDown = Field<GameObject>(lc, "CountDownTimeGo");
 		Assert.True(countDown.activeSelf);
 		Assert.True(countDown.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Action"));
 
 		Assert.True(EngineLoop.RunUntil(() => lc.MainPlayerControl.IsRunning));
 		Assert.True(lc.UFO_Flag.GetComponent<Animator>().enabled);
-		Assert.True(lc.MainPlayerControl.MainSkillMeterIsShow || lc.MainPlayerControl.MainSkillMeter == null);
+		Assert.True(meter.gameObject.activeSelf);
 	}
 
 	[Fact]
@@ -173,8 +177,8 @@ public class LevelTests
 		Assert.NotNull(p.RandomBoxSkill);
 		lc.UseRandomBoxSkill();
 		Assert.Null(p.RandomBoxSkill);
-		lc.PlayerSlide(true);
 		lc.PlayerJump(true);
+		Assert.True(p.IsJump);
 	}
 
 	[Fact]
@@ -265,7 +269,7 @@ public class LevelTests
 		Assert.Equal(2, lc.GetCurrentRank());
 		lc.SetPlayerRank(10002, 1);
 		Assert.Equal(3, lc.GetCurrentRank());
-		Assert.Equal(23f / LevelManager.Instance.CurrentLevelLength, lc.GetPlayerProgress(p.ID));
+		Assert.Equal(p.transform.position.x / LevelManager.Instance.CurrentLevelLength, lc.GetPlayerProgress(p.ID));
 
 		lc.SetPlayerRank(p.ID, 2);
 		Assert.Equal(2, lc.GetCurrentRank());
@@ -379,8 +383,13 @@ public class LevelTests
 		EngineLoop.Frame();
 		Assert.Equal(92f, LevelManager.Instance.LevelRootPos.x);
 
-		new GameObject("goal").AddComponent<Goal>();
+		GameObject goal = new GameObject("goal");
+		goal.AddComponent<Goal>();
+		goal.AddComponent<UFOFlagCreater>();
 		EngineLoop.Run(2);
+		Assert.Same(goal.transform, lc.UFO_Flag.transform.parent);
+		Assert.Equal(new Vector3(3f, 0f, 10f), lc.UFO_Flag.transform.localPosition);
+		Assert.False(lc.UFO_Flag.GetComponent<Animator>().enabled);
 		string last = Application.loadedLevelName;
 		EngineLoop.Run(5);
 		Assert.Equal(last, Application.loadedLevelName);

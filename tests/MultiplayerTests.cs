@@ -531,11 +531,11 @@ public class MultiplayerTests
 		Assert.False(h.boxBtn.isEnabled);
 		EngineLoop.Frame();
 		Assert.Contains(h.boxIcon.spriteName, new[] { "a", "b" });
-		EngineLoop.Run(5);
-		System.Console.WriteLine("DBG " + Time.deltaTime + " " + Time.timeScale + " " + h.boxIcon.spriteName + " " + typeof(MultiPlayerLevelUIControl).GetField("randomBoxDuration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(h.ui));
+		for (int k = 0; k < 120; k++) { EngineLoop.Frame(); System.Console.WriteLine("DBGk " + (h.ui == null) + " " + (h.ui.gameObject == null) + " " + Time.deltaTime + " " + typeof(MultiPlayerLevelUIControl).GetField("randomBoxDuration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(h.ui)); }
+		System.Console.WriteLine("DBG " + Time.frameCount + " " + Time.time + " " + Time.deltaTime + " " + Time.timeScale + " " + h.boxIcon.spriteName + " " + typeof(MultiPlayerLevelUIControl).GetField("randomBoxDuration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(h.ui));
 
 		EngineLoop.RunUntil(() => h.boxBtn.isEnabled, 150);
-		System.Console.WriteLine("DBG2 " + h.boxBtn.enabled + " " + h.boxBtn.isEnabled + " " + h.boxIcon.spriteName + " " + typeof(MultiPlayerLevelUIControl).GetField("randomBoxDuration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(h.ui));
+		System.Console.WriteLine("DBG2 " + (h.ui == null) + " " + h.ui.gameObject.activeInHierarchy + " " + h.ui.enabled + " " + Time.frameCount + " " + Time.timeScale + " " + Time.time + " " + h.boxBtn.enabled + " " + h.boxBtn.isEnabled + " " + h.boxIcon.spriteName + " " + typeof(MultiPlayerLevelUIControl).GetField("randomBoxDuration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(h.ui));
 		Assert.True(EngineLoop.RunUntil(() => h.boxBtn.isEnabled, 150));
 		Assert.Equal("drawn", h.boxIcon.spriteName);
 	}

@@ -55,14 +55,13 @@ public class NetworkTests : IDisposable
         Until(() => !string.IsNullOrEmpty(GM.PlayerAccessToken));
     }
 
-    static FBManager FacebookLogin()
+    static void FacebookLogin()
     {
         Boot();
         FBManager fb = UnitySingleton<FBManager>.Instance;
         EngineLoop.Run(2);
         FB.Login(Scope, fb.LoginCallback);
         Until(() => !string.IsNullOrEmpty(GM.FBID));
-        return fb;
     }
 
     [Fact]
@@ -106,10 +105,12 @@ public class NetworkTests : IDisposable
         Assert.Equal(GM.PlayerAccessToken, PlayerPrefs.GetString("token-access"));
         Assert.Equal(1, GM.CharacterCount);
         Assert.Equal(1u, Convert.ToUInt32(GM.MyRankAndScore["rank"]));
+        Assert.True(TutorialManager.Instance.IsInTutorial);
 
         GM.UpdatePlayerData(new Dictionary<string, object> { { "Guid", "" }, { "AccessToken", "" } });
         SR.GuestLogin();
         Until(() => GM.PlayerGUID == guid);
+        Until(() => SceneManager.Instance.CurrentSceneName == "StartScreen");
     }
 
     [Fact]
@@ -222,6 +223,10 @@ public class NetworkTests : IDisposable
         Until(() => GM.HpBonusLevel == 1);
         Answered();
         Assert.Equal(1, GM.HpBonusLevel);
+        Assert.False(ServerRequest.StrengthenAttributeLock);
+
+        GM.UpdatePlayerData(new Dictionary<string, object> { { "HpBonusLevel", 30L } });
+        SR.StrengthenAttribute(0);
         Assert.False(ServerRequest.StrengthenAttributeLock);
 
         GM.UpdatePlayerData(new Dictionary<string, object> { { "GoldCoin", 0L } });

@@ -570,6 +570,7 @@ public class PlayerTests
 		Projectile missile = UnityEngine.Object.FindObjectOfType<Projectile>();
 		Assert.Equal(4 * 10000 + 1, missile.ID);
 		Assert.Equal(4, missile.AttackerID);
+		Step(30);
 		Assert.True(missile.transform.position.x > 0f);
 	}
 

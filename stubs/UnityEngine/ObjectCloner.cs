@@ -23,8 +23,8 @@ namespace UnityEngine
 			root.name = srcGo.name + "(Clone)";
 			foreach (KeyValuePair<object, object> kv in map)
 				if (kv.Key is Component && !(kv.Key is Transform)) CopyFields(kv.Key, kv.Value, map);
-			if (position.HasValue) root.transform.position = position.Value;
-			if (rotation.HasValue) root.transform.rotation = rotation.Value;
+			root.transform.position = position ?? srcGo.transform.position;
+			root.transform.rotation = rotation ?? srcGo.transform.rotation;
 			EngineLoop.RefreshTree(root);
 			return (Object)map[original];
 		}

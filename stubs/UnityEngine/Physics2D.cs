@@ -54,12 +54,6 @@ namespace UnityEngine
 		internal override Vector2 LocalSize { get { return size; } }
 	}
 
-	public class CircleCollider2D : Collider2D
-	{
-		public float radius { get; set; } = 0.5f;
-		internal override Vector2 LocalSize { get { return new Vector2(radius * 2f, radius * 2f); } }
-	}
-
 	public class Collision2D
 	{
 		public Collider2D collider { get; set; }
