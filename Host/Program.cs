@@ -22,7 +22,11 @@ static class Program
 		keys.Start();
 
 		Type gameManager = Type.GetType("GameManager, Assembly-CSharp", true);
-		new GameObject("GameManager").AddComponent(gameManager);
+		GameObject first = new GameObject("GameManager");
+		first.AddComponent(gameManager);
+		// The scene's persistent object also carries the room manager and its PhotonView.
+		first.AddComponent(typeof(PhotonView));
+		first.AddComponent(Type.GetType("MultiplayerManager, Assembly-CSharp", true));
 
 		int frame = 0;
 		while (frame < frames && !EngineLoop.QuitRequested)

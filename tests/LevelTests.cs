@@ -17,6 +17,12 @@ public class LevelTests
 		return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 	}
 
+	// A scene object by name; loaded art may come with a lower-cased name.
+	static GameObject Named(string name)
+	{
+		return Array.Find(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.name.ToLower() == name.ToLower()).gameObject;
+	}
+
 	static T Widget<T>(Component parent, string name) where T : Component
 	{
 		T w = new GameObject(name).AddComponent<T>();
@@ -40,7 +46,6 @@ public class LevelTests
 		UFOFlagControl ctrl = prefab.AddComponent<UFOFlagControl>();
 		typeof(UFOFlagControl).GetField("flagAnimator", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ctrl, prefab.AddComponent<Animator>());
 	}
-
 
 	// Boots the game, joins a room (offline: the race starts at once) and starts the race as the room master does;
 	// the scene's part (main camera) and the art's part (UFO flag, countdown) are added when the level scene is in.
@@ -280,7 +285,7 @@ public class LevelTests
 	[Fact]
 	public void Goal_ScoresTimeDamageOrbsAndRank_LeaveStageCachesTheRunAndGoesToTheStartScreen()
 	{
-		LevelControl lc = Race();
+		LevelControl lc = Race(false, 0);
 		PlayerControl p = lc.MainPlayerControl;
 		List<object> scores = new List<object>();
 		lc.OberverScore(v => scores.Add(v));
@@ -295,8 +300,7 @@ public class LevelTests
 		EngineLoop.Frame();
 
 		Assert.Equal(1, lc.PlayerRank);
-		uint expected = (uint)(30600 - 100 * (int)PhotonNetwork.time + 250 + 3 * 2 + 3000);
-		Assert.InRange(lc.CurrentScore, expected - 100, expected + 100);
+		Assert.InRange(lc.CurrentScore, 30600u + 250 + 3 * 2 + 3000 - 200, 30600u + 250 + 3 * 2 + 3000);
 		Assert.Equal(new object[] { lc.CurrentScore }, scores);
 		Assert.True(lc.IsFinished);
 		Assert.Equal(1, PlayerPrefs.GetInt("player-cachedresult"));
@@ -318,10 +322,10 @@ public class LevelTests
 		EngineLoop.Frame();
 		Assert.True(shot == null);
 		Assert.DoesNotContain(shot, LevelControl.AllSkillCarriers);
-		Assert.Equal(new Vector3(7f, 1f, 0f), GameObject.Find("MissileHit(Clone)").transform.position);
+		Assert.Equal(new Vector3(7f, 1f, 0f), Named("MissileHit(Clone)").transform.position);
 
 		lc.ShowSkillBackground(5);
-		GameObject bg = GameObject.Find("Dynamic_Skills_05(Clone)");
+		GameObject bg = Named("Dynamic_Skills_05(Clone)");
 		Assert.Same(Camera.main.transform, bg.transform.parent);
 		lc.HideSkillBackground();
 		Assert.False(bg.activeSelf);
@@ -532,7 +536,7 @@ public class LevelTests
 		SpriteRenderer fader = bm.BlackFader.GetComponent<SpriteRenderer>();
 
 		Assert.True(EngineLoop.RunUntil(() => fader.color.a > 0.9f, 100));
-		Assert.True(EngineLoop.RunUntil(() => bm.CurrentBackground == "Background_02" && bm.BackgroundPrefab.name.Contains("Background_02"), 100));
+		Assert.True(EngineLoop.RunUntil(() => bm.CurrentBackground == "Background_02" && bm.BackgroundPrefab.name.ToLower().Contains("background_02"), 100));
 		Assert.True(EngineLoop.RunUntil(() => fader.color.a < 0.05f, 100));
 	}
 
@@ -588,7 +592,7 @@ public class LevelTests
 
 	// --- the stage NPC ---
 
-	static NPCControl Npc(int hp = 100)
+	static NPCControl StageNpc(int hp = 100)
 	{
 		MainCamera();
 		LevelControl level = new GameObject("LevelControl").AddComponent<LevelControl>();
@@ -605,7 +609,7 @@ public class LevelTests
 	[Fact]
 	public void Npc_EntersFromTheRightThenIdlesAndTimeRaisesTheDifficulty()
 	{
-		NPCControl npcc = Npc();
+		NPCControl npcc = StageNpc();
 		LevelManager.Instance.SetSceneOrder(new[] { 4 });
 		EngineLoop.Frame();
 		Assert.Same(Camera.main.transform, npcc.transform.parent);
@@ -620,7 +624,7 @@ public class LevelTests
 	[Fact]
 	public void Npc_DamageLowersHpPlaysTheHitAndDiesAtZero()
 	{
-		NPCControl npcc = Npc(100);
+		NPCControl npcc = StageNpc(100);
 		EngineLoop.Frame();
 		LevelManager.Instance.SetSceneOrder(new[] { 1 });
 		npcc.Damaged(60);
@@ -633,9 +637,32 @@ public class LevelTests
 	}
 
 	[Fact]
+	public void Npc_SpawnsAnObstacleOnTheFloorBelowAndLeavesWhenTheRaceEnds()
+	{
+		NPCControl npcc = StageNpc();
+		GameObject chunk = LevelManager.Instance.CurrentLevelRoot;
+		BoxCollider2D floor = new GameObject("floor").AddComponent<BoxCollider2D>();
+		floor.size = new Vector2(100f, 1f);
+		floor.transform.position = new Vector3(0f, -3f, 0f);
+		floor.gameObject.layer = LayerMask.NameToLayer("Floor");
+		EngineLoop.Run(40);
+		npcc.SetTransition(FSMTransition.GotoSpawnObstacle);
+
+		Assert.True(EngineLoop.RunUntil(() => chunk.transform.childCount > 0, 200));
+		Transform obstacle = chunk.transform.GetChild(0);
+		Assert.Equal(-2.5f, obstacle.position.y, 3);
+		Assert.Equal(npcc.transform.position.x, obstacle.position.x, 1);
+		Assert.IsType<IdleState>(Field<FSMSystem>(npcc, "fsm").CurrentState);
+
+		GameManager.Instance.MainLevelControl.HasFinished();
+		EngineLoop.Run(40);
+		Assert.Equal(new Vector3(8.36f, 5f, 0f), npcc.transform.localPosition);
+	}
+
+	[Fact]
 	public void Npc_TriggerGoesToTheCallbackButNotFromTheObstacleCreater()
 	{
-		NPCControl npcc = Npc();
+		NPCControl npcc = StageNpc();
 		List<Collider2D> got = new List<Collider2D>();
 		npcc.TriggerEnterCallBack = (n, c) => got.Add(c);
 		Collider2D shot = new GameObject("shot").AddComponent<BoxCollider2D>();
@@ -650,7 +677,7 @@ public class LevelTests
 	[Fact]
 	public void Fsm_IgnoresATransitionTheCurrentStateDoesNotHave()
 	{
-		NPCControl npcc = Npc();
+		NPCControl npcc = StageNpc();
 		EngineLoop.Frame();
 		npcc.SetTransition(FSMTransition.GotoDie);
 		Assert.IsType<EnterSceneState>(Field<FSMSystem>(npcc, "fsm").CurrentState);

@@ -16,16 +16,16 @@ public class MultiplayerTests
 	{
 		EngineLoop.Reset();
 		gm = GameManager.Instance;
-		EngineLoop.Frame();
+		// The scene's part: the manager sits on the GameManager object with a PhotonView; the room UI's widgets are wired.
+		gm.gameObject.AddComponent<PhotonView>();
+		mm = gm.gameObject.AddComponent<MultiplayerManager>();
+		Assert.True(EngineLoop.RunUntil(() => Application.loadedLevelName == "LoginScreen"));
 		gm.UpdatePlayerData(new Dictionary<string, object>
 		{
 			{ "Guid", "guid-me" }, { "AccessToken", "token" }, { "QuickId", "Q1" }, { "Level", 1L },
 			{ "Characters", new List<object> { new Dictionary<string, object> { { "Id", 1L }, { "Level", 1L } } } },
 			{ "SkateBoards", new List<object> { new Dictionary<string, object> { { "Id", 1L }, { "Level", 1L } } } },
 		});
-		// The scene's part: the manager sits on the GameManager object with a PhotonView; the room UI's widgets are wired.
-		gm.gameObject.AddComponent<PhotonView>();
-		mm = gm.gameObject.AddComponent<MultiplayerManager>();
 		room = UIManager.Instance.MultiplayerRoomUI.GetComponent<MultiplayerRoomUI>();
 		for (int i = 0; i < 4; i++)
 		{
@@ -310,11 +310,7 @@ public class MultiplayerTests
 	public void ReachedGoal_RanksEachPlayerOnceAndScoresTheLocalOne()
 	{
 		Join("777777");
-		GameObject level = new GameObject("LevelControl");
-		level.SetActive(false);
-		LevelControl lc = level.AddComponent<LevelControl>();
-		lc.MainPlayerControl = mm.MyPlayer;
-		gm.MainLevelControl = lc;
+		LevelControl lc = Level();
 
 		mm.ReachedGoal(10001);
 		mm.ReachedGoal();
@@ -418,13 +414,21 @@ public class MultiplayerTests
 		}
 	}
 
-	Hud ShowHud(out LevelControl lc)
+	// The level's part: a background is loaded and the level control (not started) plays this client's avatar.
+	LevelControl Level()
 	{
+		UnitySingleton<BackgroundManager>.Instance.BackgroundPrefab = Widget<ParallaxScrollingControl>("Background");
 		GameObject level = new GameObject("LevelControl");
 		level.SetActive(false);
-		lc = level.AddComponent<LevelControl>();
+		LevelControl lc = level.AddComponent<LevelControl>();
 		lc.MainPlayerControl = mm.MyPlayer;
 		gm.MainLevelControl = lc;
+		return lc;
+	}
+
+	Hud ShowHud(out LevelControl lc)
+	{
+		lc = Level();
 		PlayerAttribute attribute = new PlayerAttribute(gm.CurrentCharacter, gm.CurrentSkateboard, new Treasure[0]);
 		mm.MyPlayer.Attribute = attribute;
 		Wire(lc, "mainAttribute", attribute);
@@ -531,11 +535,7 @@ public class MultiplayerTests
 		Assert.False(h.boxBtn.isEnabled);
 		EngineLoop.Frame();
 		Assert.Contains(h.boxIcon.spriteName, new[] { "a", "b" });
-		for (int k = 0; k < 120; k++) { EngineLoop.Frame(); System.Console.WriteLine("DBGk " + (h.ui == null) + " " + (h.ui.gameObject == null) + " " + Time.deltaTime + " " + typeof(MultiPlayerLevelUIControl).GetField("randomBoxDuration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(h.ui)); }
-		System.Console.WriteLine("DBG " + Time.frameCount + " " + Time.time + " " + Time.deltaTime + " " + Time.timeScale + " " + h.boxIcon.spriteName + " " + typeof(MultiPlayerLevelUIControl).GetField("randomBoxDuration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(h.ui));
 
-		EngineLoop.RunUntil(() => h.boxBtn.isEnabled, 150);
-		System.Console.WriteLine("DBG2 " + (h.ui == null) + " " + h.ui.gameObject.activeInHierarchy + " " + h.ui.enabled + " " + Time.frameCount + " " + Time.timeScale + " " + Time.time + " " + h.boxBtn.enabled + " " + h.boxBtn.isEnabled + " " + h.boxIcon.spriteName + " " + typeof(MultiPlayerLevelUIControl).GetField("randomBoxDuration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(h.ui));
 		Assert.True(EngineLoop.RunUntil(() => h.boxBtn.isEnabled, 150));
 		Assert.Equal("drawn", h.boxIcon.spriteName);
 	}

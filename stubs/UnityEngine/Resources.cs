@@ -24,7 +24,6 @@ namespace UnityEngine
 			return asset;
 		}
 
-		public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
 		public static T[] LoadAll<T>(string path) where T : Object { return Array.ConvertAll(LoadAll(path, typeof(T)), o => (T)o); }
 		public static Object[] LoadAll(string path, Type systemTypeInstance)
 		{
@@ -46,11 +45,10 @@ namespace UnityEngine
 			return result.ToArray();
 		}
 
-		public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
-		public static ResourceRequest LoadAsync(string path, Type type)
+		public static ResourceRequest LoadAsync(string path)
 		{
 			ResourceRequest r = new ResourceRequest();
-			r.m_Asset = Load(path, type);
+			r.m_Asset = Load(path);
 			r.m_Progress = 1f;
 			r.m_Done = true;
 			return r;
