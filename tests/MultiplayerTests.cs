@@ -377,7 +377,7 @@ public class MultiplayerTests
 		pet.InfoLabel = Widget<UILabel>("Info");
 		pet.SkillInfoLabels = new[] { Widget<UILabel>("S1"), Widget<UILabel>("S2"), Widget<UILabel>("S3") };
 		pet.SkillIcons = new[] { Widget<UISprite>("I1"), Widget<UISprite>("I2"), Widget<UISprite>("I3") };
-		pet.ToggleIcon = Widget<MultiStateSprite>("Border");
+		pet.ToggleIcon = Hud.States("Border", "border_common", "border_rare");
 
 		pet.SetSkateBoardData(new Skateboard(1, 1));
 
@@ -385,7 +385,7 @@ public class MultiplayerTests
 		Assert.Equal(string.Format(DataTableManager.GetString(5241), 20), pet.MaxLvItemInfoLabel.text);
 		Assert.Equal(DataTableManager.GetString(3002), pet.MaxLvItemNameLabel.text);
 		Assert.Equal("treasure_02", pet.MaxLvItemSprite.spriteName);
-		Assert.Equal(1, pet.ToggleIcon.State);
+		Assert.Equal("border_rare", pet.ToggleIcon.GetComponent<UISprite>().spriteName);
 		Assert.False(pet.GotMaxLvItemGameObject.activeSelf);
 		Assert.Equal(new[] { "skill_01", "skill_02", "skill_03" }, pet.SkillIcons.Select(i => i.spriteName));
 		Assert.EndsWith(DataTableManager.GetString(5059) + DataTableManager.GetString(1001), pet.InfoLabel.text);
@@ -401,9 +401,16 @@ public class MultiplayerTests
 		public GameObject pause = new GameObject("Pause"), controls = new GameObject("Controls");
 		public UIButton skillBtn = Widget<UIButton>("Skill"), boxBtn = Widget<UIButton>("Box");
 		public UISprite boxIcon = Widget<UISprite>("BoxIcon"), treasure = Widget<UISprite>("Treasure");
-		public MultiStateSprite rank = Widget<MultiStateSprite>("Rank");
+		public MultiStateSprite rank = States("Rank", "rank_1", "rank_2", "rank_3", "rank_4");
 		public MultiPlayerLevelUIControl.PetSkillIconButton[] pets = { new MultiPlayerLevelUIControl.PetSkillIconButton { Button = Widget<UIButton>("Pet"), FillIcon = Widget<UISprite>("PetIcon") } };
 		public GameObject[] right = { new GameObject("R0"), new GameObject("R1") }, left = { new GameObject("L0"), new GameObject("L1") };
+
+		public static MultiStateSprite States(string name, params string[] sprites)
+		{
+			MultiStateSprite states = Widget<UISprite>(name).gameObject.AddComponent<MultiStateSprite>();
+			Wire(states, "stateSprites", sprites);
+			return states;
+		}
 
 		static MultiPlayerLevelUIControl.RankDisplay Display(string name)
 		{
@@ -479,7 +486,7 @@ public class MultiplayerTests
 		EngineLoop.Frame();
 
 		Assert.Equal(new Vector3(50f, 0f, 0f), h.other1.RootGO.transform.localPosition);
-		Assert.Equal(1, h.rank.State);
+		Assert.Equal("rank_2", h.rank.GetComponent<UISprite>().spriteName);
 		Assert.Equal(lc.IsPlayerSkillReady(), h.skillBtn.isEnabled);
 	}
 

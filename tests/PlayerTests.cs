@@ -60,6 +60,7 @@ public class PlayerTests
 			player.StandCollider = prefab.GetComponent<BoxCollider2D>();
 			player.SlideCollider = prefab.AddComponent<BoxCollider2D>();
 			player.SlideCollider.enabled = false;
+			player.OtherPlayerTriggerReceiver = prefab.AddComponent<TriggerEnter2DReceiver>();
 		}
 		GameObject go = owner == null
 			? PhotonNetwork.Instantiate(PlayerControlGenerater.PlayerPrefabName, Vector3.zero, Quaternion.identity, 0, data)
@@ -149,6 +150,24 @@ public class PlayerTests
 		pc.Jump(true);
 		Assert.False(pc.IsJump);
 		Assert.False(pc.StandCollider != null && pc.StandCollider.enabled);
+	}
+
+	[Fact]
+	public void Slide_DropsThroughPlatform()
+	{
+		PlayerControl pc = Runner();
+		BoxCollider2D platform = new GameObject("Platform").AddComponent<BoxCollider2D>();
+		pc.transform.position = new Vector3(0, 0.5f, 0);
+		pc.SendMessage("OnCollisionEnter2D", new Collision2D { collider = platform });
+		pc.StartRunning();
+		Step(20);
+		Assert.True(pc.IsGround);
+		Assert.Equal(0.5f, pc.transform.position.y, 3);
+		pc.Slide(true);
+		Assert.False(pc.StandCollider.enabled);
+		Assert.True(pc.SlideCollider.enabled);
+		Step(100);
+		Assert.Equal(PlayerControl.GROUND_Y, pc.transform.position.y, 3);
 	}
 
 	[Fact]
@@ -358,6 +377,20 @@ public class PlayerTests
 	}
 
 	[Fact]
+	public void Relay_DestroyedBodyLetsGoOfTheSharedAttribute()
+	{
+		PlayerControl old = Runner();
+		PlayerControl relay = Runner();
+		relay.Attribute = old.Attribute;
+		old.HP = relay.HP = 50;
+		UnityEngine.Object.Destroy(old.gameObject);
+		Step(1);
+		relay.Attribute.AddBuff(new BuffEffect(null, BuffEffectTypes.RegenHP, false, 5, 0, LastingTypes.Time, 0));
+		Assert.Equal(55f, relay.HP);
+		Assert.Equal(50f, old.HP);
+	}
+
+	[Fact]
 	public void PetAttack_ProjectileFliesToEnemyAndIsRecycled()
 	{
 		PlayerControl pc = Runner();
@@ -464,9 +497,15 @@ public class PlayerTests
 		PlayerControl b = Npc(2, 0f);
 		a.Attribute.AddBuff(new BuffEffect(new Skill(4007), BuffEffectTypes.EncounterShiftBuff, false, 0, 0, LastingTypes.Time, 5));
 		Assert.Single(a.ShiftBuffList);
-		a.photonView.RPC("PlayerEncounter", PhotonTargets.All, b.ID);
+		a.SendMessage("OnTriggerEnter2D", b.GetComponent<Collider2D>());
 		Assert.Empty(a.ShiftBuffList);
 		Assert.True(b.Attribute.ControlConfusion);
+		b.Attribute.AddBuff(new BuffEffect(new Skill(4008), BuffEffectTypes.EncounterShiftBuff, false, 0, 0, LastingTypes.Time, 5));
+		a.SendMessage("OnTriggerEnter2D", b.GetComponent<Collider2D>());
+		Assert.False(a.Attribute.IsDisable);
+		Step(60);
+		a.SendMessage("OnTriggerEnter2D", b.GetComponent<Collider2D>());
+		Assert.True(a.Attribute.IsDisable);
 	}
 
 	[Fact]

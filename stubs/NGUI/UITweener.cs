@@ -4,7 +4,6 @@ using UnityEngine;
 
 namespace AnimationOrTween
 {
-	public enum Direction { Reverse = -1, Toggle = 0, Forward = 1 }
 	public enum DisableCondition { DisableAfterReverse = -1, DoNotDisable = 0, DisableAfterForward = 1 }
 }
 
@@ -22,16 +21,7 @@ public abstract class UITweener : MonoBehaviour
 	float mFactor;
 	float mAmountPerDelta = 1f;
 
-	public float tweenFactor { get { return mFactor; } }
-
-	public AnimationOrTween.Direction direction
-	{
-		get { return mAmountPerDelta < 0f ? AnimationOrTween.Direction.Reverse : AnimationOrTween.Direction.Forward; }
-	}
-
 	public void PlayForward() { Play(true); }
-
-	public void PlayReverse() { Play(false); }
 
 	public void Play(bool forward)
 	{

@@ -50,8 +50,6 @@ public static class PhotonNetwork
 		}
 	}
 
-	public static Dictionary<string, GameObject> PrefabCache = new Dictionary<string, GameObject>();
-
 	public static ConnectionState connectionState { get { return S.offlineMode ? ConnectionState.Connected : S.connectionState; } }
 	public static bool connected { get { return connectionState == ConnectionState.Connected; } }
 	public static PhotonPlayer player { get { return S.player; } }
@@ -192,27 +190,10 @@ public static class PhotonNetwork
 		S.player.SetCustomProperties(customProperties);
 	}
 
-	public static bool SetMasterClient(PhotonPlayer masterClientPlayer)
-	{
-		if (!isMasterClient || S.room == null || !S.room.players.Contains(masterClientPlayer)) return false;
-		SwitchMaster(S.room, masterClientPlayer.ID);
-		return true;
-	}
-
-	public static int AllocateViewID()
-	{
-		return AllocateViewID(S.player.ID);
-	}
-
 	public static void UnAllocateViewID(int viewID)
 	{
 		if (!S.allocatedViewIds.Remove(viewID))
 			Debug.LogWarning("UnAllocateViewID() called for a view id that was not allocated: " + viewID);
-	}
-
-	public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, int group)
-	{
-		return Instantiate(prefabName, position, rotation, group, null);
 	}
 
 	public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, int group, object[] data)
@@ -275,9 +256,7 @@ public static class PhotonNetwork
 	public static GameObject InstantiateFor(PhotonPlayer owner, string prefabName, Vector3 position, Quaternion rotation, object[] data)
 	{
 		if (owner.room == null || owner.room != S.room) return null;
-		GameObject prefab;
-		if (!PrefabCache.TryGetValue(prefabName, out prefab) || prefab == null)
-			prefab = Resources.Load(prefabName, typeof(GameObject)) as GameObject;
+		GameObject prefab = Resources.Load(prefabName, typeof(GameObject)) as GameObject;
 		if (prefab == null)
 		{
 			Debug.LogError("Failed to Instantiate prefab: " + prefabName + ". Verify the Prefab is in a Resources folder.");
@@ -391,11 +370,6 @@ public static class PhotonNetwork
 			if (kv.Value == null) target.Remove(kv.Key);
 			else target[kv.Key] = kv.Value;
 		}
-	}
-
-	internal static PhotonPlayer FindPlayer(int id)
-	{
-		return S.room == null ? null : S.room.players.FirstOrDefault(p => p.ID == id);
 	}
 
 	internal static void ForgetView(PhotonView view)

@@ -20,11 +20,6 @@ public class PhotonPlayer
 	public string name { get; set; }
 	public Hashtable customProperties { get; internal set; }
 
-	public bool isMasterClient
-	{
-		get { return room != null && room.masterClientId == actorID; }
-	}
-
 	public void SetCustomProperties(Hashtable propertiesToSet)
 	{
 		if (propertiesToSet == null) return;
@@ -58,7 +53,6 @@ public class Room
 	public bool open { get; set; }
 	public bool visible { get; set; }
 	public int maxPlayers { get; set; }
-	public int playerCount { get { return players.Count; } }
 	public Hashtable customProperties { get; private set; }
 
 	internal bool IsFull { get { return maxPlayers > 0 && players.Count >= maxPlayers; } }
@@ -69,10 +63,5 @@ public class Room
 		PhotonNetwork.MergeInto(customProperties, propertiesToSet);
 		if (this == PhotonNetwork.room)
 			PhotonNetwork.Post(() => PhotonNetwork.SendMonoMessage("OnPhotonCustomRoomPropertiesChanged", propertiesToSet));
-	}
-
-	public override string ToString()
-	{
-		return string.Format("Room: '{0}' {1},{2} {3}/{4} players.", name, visible ? "visible" : "hidden", open ? "open" : "closed", players.Count, maxPlayers);
 	}
 }

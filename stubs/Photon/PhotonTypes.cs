@@ -17,7 +17,6 @@ public class RoomOptions
 
 public class TypedLobby
 {
-	public string Name = string.Empty;
 }
 
 [AttributeUsage(AttributeTargets.Method)]
@@ -52,7 +51,6 @@ public class PhotonStream
 	}
 
 	public bool isWriting { get { return write; } }
-	public bool isReading { get { return !write; } }
 	public int Count { get { return data.Count; } }
 
 	public void SendNext(object obj)
@@ -66,8 +64,6 @@ public class PhotonStream
 		if (write) throw new InvalidOperationException("Writing stream: ReceiveNext is only allowed when reading.");
 		return data[readIndex++];
 	}
-
-	public object[] ToArray() { return data.ToArray(); }
 }
 
 namespace Photon

@@ -16,8 +16,6 @@ public class PhotonView : MonoBehaviour
 
 	public bool isSceneView { get { return ownerId == 0; } }
 
-	public PhotonPlayer owner { get { return PhotonNetwork.FindPlayer(ownerId); } }
-
 	public bool isMine
 	{
 		get { return ownerId == PhotonNetwork.player.ID || (isSceneView && PhotonNetwork.isMasterClient); }

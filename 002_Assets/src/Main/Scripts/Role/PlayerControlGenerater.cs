@@ -14,7 +14,7 @@ public static class PlayerControlGenerater
     public static PlayerControl GetCurrentPlayerOverNetwork()
     {
         PreparePrefab();
-        GameObject go = PhotonNetwork.Instantiate(PlayerPrefabName, Vector3.zero, Quaternion.identity, 0);
+        GameObject go = PhotonNetwork.Instantiate(PlayerPrefabName, Vector3.zero, Quaternion.identity, 0, null);
         return go ? go.GetComponent<PlayerControl>() : null;
     }
 
@@ -52,6 +52,7 @@ public static class PlayerControlGenerater
             player.StandCollider = prefab.GetComponent<BoxCollider2D>();
             player.SlideCollider = prefab.AddComponent<BoxCollider2D>();
             player.SlideCollider.enabled = false;
+            player.OtherPlayerTriggerReceiver = prefab.AddComponent<TriggerEnter2DReceiver>();
         }
         return prefab;
     }

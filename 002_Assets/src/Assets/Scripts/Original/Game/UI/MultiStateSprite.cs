@@ -10,23 +10,19 @@ public class MultiStateSprite : MonoBehaviour
     [SerializeField]
     private string[] stateSprites = new string[] { };
 
-    public int State { get; private set; }
-
     public void SetState(int state)
     {
-        if (stateSprites.Length > 0)
+        if (stateSprites.Length == 0)
         {
-            state = Mathf.Clamp(state, 0, stateSprites.Length - 1);
+            return;
         }
-        State = state;
-
         if (targetSprite == null)
         {
             targetSprite = GetComponent<UISprite>();
         }
-        if (targetSprite != null && state < stateSprites.Length)
+        if (targetSprite != null)
         {
-            targetSprite.spriteName = stateSprites[state];
+            targetSprite.spriteName = stateSprites[Mathf.Clamp(state, 0, stateSprites.Length - 1)];
         }
     }
 }

@@ -14,9 +14,9 @@ public class UIManager : UnitySingleton<UIManager>
 		{
 			go = new GameObject(name);
 			go.transform.parent = transform;
+			go.SetActive(active);
 			if (component != null)
 				go.AddComponent(component);
-			go.SetActive(active);
 			m_panels[name] = go;
 		}
 		return go;
