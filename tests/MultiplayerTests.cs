@@ -344,6 +344,12 @@ public class MultiplayerTests
 		Assert.Equal("250", label.text);
 		Assert.Equal(new Vector3(3f, 4f, 0f), popup.transform.position);
 		Assert.Equal(new[] { effect }, returned);
+
+		effect.Show(7);
+		EngineLoop.Frame();
+		Assert.True(popup.activeSelf);
+		Assert.True(EngineLoop.RunUntil(() => !popup.activeSelf, 100));
+		Assert.Equal("7", label.text);
 	}
 
 	[Fact]

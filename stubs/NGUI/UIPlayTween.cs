@@ -35,7 +35,11 @@ public class UIPlayTween : MonoBehaviour
 			EventDelegate.Add(tw.onFinished, OnFinished, true);
 		}
 		foreach (UITweener tw in mTweens)
-			if (tw.tweenGroup == tweenGroup) tw.Play(forward);
+		{
+			if (tw.tweenGroup != tweenGroup) continue;
+			if (!tw.enabled) tw.Rewind(forward);
+			tw.Play(forward);
+		}
 	}
 
 	void OnFinished()

@@ -11,13 +11,10 @@ public abstract class UITweener : MonoBehaviour
 {
 	public static UITweener current;
 
-	public float delay = 0f;
 	public float duration = 1f;
 	public int tweenGroup = 0;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
 
-	bool mStarted;
-	float mStartTime;
 	float mFactor;
 	float mAmountPerDelta = 1f;
 
@@ -31,22 +28,22 @@ public abstract class UITweener : MonoBehaviour
 		Update();
 	}
 
+	// Back to the start of the given direction (an idle tween played again by UIPlayTween starts over).
+	internal void Rewind(bool forward)
+	{
+		float amount = Mathf.Abs(mAmountPerDelta);
+		mAmountPerDelta = forward ? amount : -amount;
+		ResetToBeginning();
+	}
+
 	public void ResetToBeginning()
 	{
-		mStarted = false;
 		mFactor = mAmountPerDelta < 0f ? 1f : 0f;
 		Sample(mFactor, false);
 	}
 
 	void Update()
 	{
-		if (!mStarted)
-		{
-			mStarted = true;
-			mStartTime = Time.time + delay;
-		}
-		if (Time.time < mStartTime) return;
-
 		mAmountPerDelta = (duration > 0f ? 1f / duration : 1000f) * Mathf.Sign(mAmountPerDelta);
 		mFactor += mAmountPerDelta * Time.deltaTime;
 

@@ -38,7 +38,7 @@ public static class PhotonNetwork
 	{
 		get
 		{
-			if (s.handler == null || (s.checkedFrame != Time.frameCount && !ReferenceEquals(GameObject.Find(HandlerName), s.handler)))
+			if (s.handler == null || ((s.checkedFrame != Time.frameCount || Time.frameCount == 0) && !ReferenceEquals(GameObject.Find(HandlerName), s.handler)))
 			{
 				if (!ReferenceEquals(s.handler, null)) s = new State();
 				s.handler = new GameObject(HandlerName);
