@@ -24,6 +24,7 @@ public class NetworkTests : IDisposable
     {
         EngineLoop.Reset();
         m_server.Stop();
+        FreshInstall.Restore();
     }
 
     static GameManager GM { get { return GameManager.Instance; } }

@@ -10,43 +10,31 @@ using Xunit;
 using Object = UnityEngine.Object;
 using FileInfoData = FileListInfoGenerator.FileInfoData;
 
-// Resources, downloads and scenes (issue 6). The update through ResourceCenter uses the file server the setting
-// SPEEDRUNNING_FILES names (CI: python's http.server over stubs/FileServer/www on 127.0.0.1:8000), else this file's own
-// server over that folder; the download rules always use this file's own server, which counts requests and can refuse a file.
+// Resources, downloads and scenes (issue 6). The update through ResourceCenter uses the file server that the
+// setting names (CI: python's http.server over stubs/FileServer/www on 127.0.0.1:8000; unset, this file's own server
+// over that folder at the default address); the download rules always use this file's own server, which counts requests and can refuse a file.
 public class ResourcesTests : IDisposable
 {
     private FileServer m_server;
-    private readonly int[] m_maxLevels = { GameConfig.MaxCharacterLevel, GameConfig.MaxSkateBoardLevel, GameConfig.MaxTreasureLevel };
 
     public ResourcesTests()
     {
         EngineLoop.Reset();
-        ClearDownloads();
+        FreshInstall.Restore();
     }
 
     public void Dispose()
     {
         if (m_server != null) m_server.Dispose();
-        ClearDownloads();
-        DataTableManager.Instance.ReloadAllData();
-        GameConfig.MaxCharacterLevel = m_maxLevels[0];
-        GameConfig.MaxSkateBoardLevel = m_maxLevels[1];
-        GameConfig.MaxTreasureLevel = m_maxLevels[2];
-    }
-
-    private static void ClearDownloads()
-    {
-        File.Delete(ResourceCenter.LocalUpdateInfoPath);
-        if (Directory.Exists(ResourceCenter.LocalGameFilePath)) Directory.Delete(ResourceCenter.LocalGameFilePath, true);
-        ResourceCenter.LoadFileList();
-        ResourceCenter.ClearAll();
+        FreshInstall.Restore();
     }
 
     private FileServer Server { get { return m_server ?? (m_server = new FileServer()); } }
 
     private void UpdateFromFileServer()
     {
-        ResourceCenter.InitialInstance(GameConfig.FileServerUrl ?? Server.Url);
+        if (Environment.GetEnvironmentVariable("SPEEDRUNNING_FILES") == null && m_server == null) m_server = new FileServer(GameConfig.FileServerUrl);
+        ResourceCenter.InitialInstance(GameConfig.FileServerUrl);
         ResourceCenter.StartUpdate();
         Assert.True(ResourceCenter.IsUpdating);
         Assert.True(EngineLoop.RunUntil(() => !ResourceCenter.IsUpdating, 2000));
@@ -251,16 +239,19 @@ public class ResourcesTests : IDisposable
         public readonly HashSet<string> Refused = new HashSet<string>();
         public readonly string Url;
 
-        public FileServer()
+        public FileServer(string url = null)
         {
             string dir = AppContext.BaseDirectory;
             while (!Directory.Exists(Path.Combine(dir, "stubs", "FileServer", "www"))) dir = Path.GetDirectoryName(dir);
             m_root = Path.Combine(dir, "stubs", "FileServer", "www");
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            Url = "http://127.0.0.1:" + port + "/";
+            if (url == null)
+            {
+                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+                probe.Stop();
+            }
+            Url = url;
             m_listener.Prefixes.Add(Url);
             m_listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
