@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -174,6 +175,23 @@ public class ResourcesTests : IDisposable
         go.SetActive(true);
         Assert.True(EngineLoop.RunUntil(() => downloader.objects != null, 500));
         Assert.Equal("speedline", downloader.objects[0].name);
+    }
+
+    [Fact]
+    public void ShowSpriteTexture_AClickedRendererButtonShowsItsTexture()
+    {
+        ShowSpriteTexture viewer = new GameObject("Viewer").AddComponent<ShowSpriteTexture>();
+        viewer.renderers = new[] { "Coin", "Orb" }.Select(name =>
+        {
+            SpriteRenderer r = new GameObject(name).AddComponent<SpriteRenderer>();
+            r.sprite = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
+            return r;
+        }).ToArray();
+        EngineLoop.Run(1);
+        Assert.Null(viewer.spriteTexture);
+        EngineLoop.ClickGUIButton("Orb");
+        EngineLoop.Run(1);
+        Assert.Same(viewer.renderers[1].sprite.texture, viewer.spriteTexture);
     }
 
     [Fact]

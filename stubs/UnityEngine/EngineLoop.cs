@@ -39,6 +39,7 @@ namespace UnityEngine
 			QuitRequested = false;
 			Time.Reset();
 			Input.Reset();
+			GUILayout.s_Pending = null;
 			Resources.ResetCache();
 			Screen.SetResolution(1280, 720, true);
 			PlayerPrefs.ResetMemory();
@@ -66,6 +67,9 @@ namespace UnityEngine
 
 		// Presses a key (or KeyCode.Mouse0.. for a mouse button) during the next frame; it is released the frame after.
 		public static void PressKey(KeyCode key) { Input.Press(key); }
+
+		// Clicks the OnGUI button with this text during the next frame.
+		public static void ClickGUIButton(string text) { GUILayout.s_Pending = text; }
 
 		public static void Frame()
 		{
@@ -98,6 +102,10 @@ namespace UnityEngine
 				CallMethod(e.Owner, e.Name, null, false, true);
 			}
 			foreach (MonoBehaviour b in Behaviours()) if (Live(b) && b.m_Started) Call(b, "LateUpdate");
+			GUILayout.s_Clicked = GUILayout.s_Pending;
+			GUILayout.s_Pending = null;
+			foreach (MonoBehaviour b in Behaviours()) if (Live(b) && b.m_Started) Call(b, "OnGUI");
+			GUILayout.s_Clicked = null;
 			s_InEndOfFrame = true;
 			RunCoroutines(c => c.m_Wait is WaitForEndOfFrame && (c.m_WaitFrame < Time.frameCount || !c.m_WaitInEnd));
 			s_InEndOfFrame = false;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): immediate-mode GUI and Gizmos; nothing is drawn and no button is ever clicked.
+// Stand-in for the Unity engine (UnityEngine): immediate-mode GUI and Gizmos; nothing is drawn; a button is clicked only by EngineLoop.ClickGUIButton.
 namespace UnityEngine
 {
 	public sealed class GUILayoutOption
@@ -11,7 +11,9 @@ namespace UnityEngine
 	{
 		public static void Label(string text, params GUILayoutOption[] options) { }
 		public static void Box(string text, params GUILayoutOption[] options) { }
-		public static bool Button(string text, params GUILayoutOption[] options) { return false; }
+		internal static string s_Pending, s_Clicked;
+		// True in the OnGUI pass of the frame in which the host or a test clicked it (EngineLoop.ClickGUIButton).
+		public static bool Button(string text, params GUILayoutOption[] options) { return text == s_Clicked; }
 		public static GUILayoutOption Width(float width) { return new GUILayoutOption(width); }
 		public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) { return scrollPosition; }
 		public static void EndScrollView() { }
