@@ -124,7 +124,7 @@ public class FacebookTests
         row.Data = fb.GetFriendData()[0];
         row.OnInviteClicked();
         Assert.True(EngineLoop.RunUntil(() => !row.InviteButton.isEnabled));
-        Assert.True(SharedMsgUI.Instance.IsShowing);
+        Assert.Equal("This friend has been invited before!!", SharedMsgUI.Instance.Message);
         Assert.Empty(Queued("invitefriend"));
     }
 

@@ -273,7 +273,7 @@ public class FBManager : UnitySingleton<FBManager>
                     {
                         //And show the fb friend who has been invited before.
                         string msg = "This friend has been invited before!!";
-                        SharedMsgUI.Instance.ShowMsg(string.Empty, msg, "OK", null);
+                        SharedMsgUI.Instance.ShowMsg(msg, "OK", null);
                         if (FriendInviteDisplayer.CurrentClickedButton != null)
                         {
                             FriendInviteDisplayer.CurrentClickedButton.isEnabled = false;
