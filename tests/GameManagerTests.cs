@@ -213,6 +213,11 @@ public class GameManagerTests
 		Assert.Equal(2, gm.GetCurrentEquipedTreasure(0).ID);
 		Assert.Null(gm.GetCurrentEquipedTreasures()[1]);
 		Assert.Equal(new ushort[] { 2, 0, 0 }, gm.GetCurrentEquipedTreasureIDs());
+
+		// The server lists no treasures (the last one sold): none is owned or equipped any more.
+		gm.UpdatePlayerData(new Dictionary<string, object> { { "Treasures", new List<object>() } });
+		Assert.False(gm.HasTreasure(2));
+		Assert.Null(gm.GetCurrentEquipedTreasure(0));
 	}
 
 	[Fact]

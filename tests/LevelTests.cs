@@ -427,6 +427,21 @@ public class LevelTests
 	}
 
 	[Fact]
+	public void Enemy_BigAttackOfTheWinningElementHitsHarderThanTheSameElement()
+	{
+		LevelControl lc = Race();
+		EngineLoop.Frame();
+		NPC npc = lc.npc;
+		npc.MobElement = 1; // the table's elements count from 1: element 0 of the ring, which element 2 beats
+		int hp = npc.CurrentHP;
+		lc.Enemy.SendMessage("OnTriggerEnter2D", Shot(4, lc.Enemy.transform.position));
+		int same = hp - npc.CurrentHP;
+		hp = npc.CurrentHP;
+		lc.Enemy.SendMessage("OnTriggerEnter2D", Shot(6, lc.Enemy.transform.position));
+		Assert.True(hp - npc.CurrentHP > same);
+	}
+
+	[Fact]
 	public void SpecialOrb_BigCharacterComesHitsWithAnEffectAndLeaves()
 	{
 		LevelControl lc = Race();

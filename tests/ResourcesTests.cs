@@ -97,6 +97,18 @@ public class ResourcesTests : IDisposable
     }
 
     [Fact]
+    public void LoadAsync_PreloadsTheDownloadedBundleRatherThanTheBuiltInAsset()
+    {
+        UpdateFromFileServer();
+        ResourceCenter.ClearAll();
+        Object loaded = null;
+        ResourceCenter.LoadAsync("Prefabs/Effect/speedline", (name, tag, asset) => loaded = asset);
+        Assert.True(EngineLoop.RunUntil(() => loaded != null, 200));
+        Assert.NotSame(Resources.Load("prefabs/effect/speedline"), loaded);
+        Assert.Same(loaded, ResourceCenter.Load("Prefabs/Effect/speedline"));
+    }
+
+    [Fact]
     public void LoadFileList_IndexesTheDownloadedFilesButNotLostOnes()
     {
         File.WriteAllText(ResourceCenter.LocalUpdateInfoPath, "<ArrayOfFileInfoData>" +

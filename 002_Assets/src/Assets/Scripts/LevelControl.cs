@@ -1280,7 +1280,7 @@ public class LevelControl : MonoBehaviour
             {
                 ele = intTag - 4;
                 damage = mainAttribute.CharaAtk;
-                damage += Mathf.CeilToInt(mainAttribute.CharaAtk * GameFormula.GetElementAttackBonus(ele, npc.MobElement));
+                damage += Mathf.CeilToInt(mainAttribute.CharaAtk * GameFormula.GetElementAttackBonus(ele, npc.MobElement - 1));
                 damage += Mathf.CeilToInt(mainAttribute.CharaAtk * mainAttribute.CharaEleBonus[ele]);
                 damage += Mathf.CeilToInt(mainAttribute.CharaAtk * comboBonus);
                 damage = GameFormula.DamagValue(mainAttribute.CharaLV, damage, npc.MobLV, npc.Def);

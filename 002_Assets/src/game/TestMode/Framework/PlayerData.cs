@@ -331,7 +331,7 @@ public class PlayerData
         List<IdLevelData> datas = null;
 
         var idLevelDatas = idLevelDataObjects as List<object>;
-        if (idLevelDatas != null && idLevelDatas.Count > 0)
+        if (idLevelDatas != null)
         {
             datas = new List<IdLevelData>(idLevelDatas.Count);
             for (int i = 0; i < idLevelDatas.Count; i++)

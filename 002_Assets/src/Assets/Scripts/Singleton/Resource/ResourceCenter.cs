@@ -446,7 +446,7 @@ public class ResourceCenter : MonoBehaviour
 				continue;
 			}
 
-			string filePath = GetFilePath(rName);
+			string filePath = GetFilePath(Path.GetFileNameWithoutExtension(rName));
 			if (File.Exists(filePath) == true)
 			{
 				filePath = PROTOCOL_FILE + filePath;
