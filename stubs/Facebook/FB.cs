@@ -14,7 +14,7 @@ namespace Facebook
     public delegate void HideUnityDelegate(bool isUnityShown);
     public delegate void FacebookDelegate(FBResult result);
 
-    public enum HttpMethod { GET, POST, DELETE }
+    public enum HttpMethod { GET }
 
     // The SDK's scene object: hands answers to the game on the next frame.
     public class FBPlugin : MonoBehaviour

@@ -11,7 +11,7 @@ namespace GameServerStandIn
 {
     public partial class GameServer
     {
-        const int OsSignError = 0, AppVerTooOld = 1, FileVerTooOld = 2, TokenExpired = 3; // SysType
+        const int AppVerTooOld = 1, TokenExpired = 3;                                       // SysType
         const int GuidInvalid = 5, FbTokenInvalid = 6;                                      // LoginError
         static readonly string[] Eggs = { "skateboard", "treasure", "char", "jewel", "goldcoin", "ap" };
         // store id -> (jewels, gold coins) for "coin"; (jewels, ap) for "ap"; UPoint jewel packs store id -> price
@@ -20,7 +20,6 @@ namespace GameServerStandIn
         static readonly Dictionary<string, int> UPointPacks = new Dictionary<string, int> { { "101", 30 }, { "102", 150 }, { "103", 300 } };
 
         public string MinAppVersion = "1.0.0";
-        public int FileVersion = 0;
         public readonly HashSet<string> TestAccounts = new HashSet<string>();
         private readonly List<Player> m_players = new List<Player>();
         private int m_nextQuickId = 100001, m_orders;
@@ -96,13 +95,6 @@ namespace GameServerStandIn
             if (!Version.TryParse(S(pl, "aver"), out aver) || aver < Version.Parse(MinAppVersion))
             {
                 frames.Add(Notice(AppVerTooOld, "app version too old"));
-                return null;
-            }
-            if (I(pl, "fver") < FileVersion)
-            {
-                Dict notice = Notice(FileVerTooOld, "game data too old");
-                notice["fv"] = FileVersion;
-                frames.Add(notice);
                 return null;
             }
             string guid = S(pl, "guid"), token = S(pl, "token"), ljuid = S(pl, "ljuid");

@@ -4,7 +4,6 @@ using UnityEngine;
 
 public class UIInput : MonoBehaviour
 {
-	public static UIInput current;
 	public static UIInput selection;
 
 	public UILabel label;
@@ -34,9 +33,6 @@ public class UIInput : MonoBehaviour
 
 	public void Submit()
 	{
-		if (current != null) return;
-		current = this;
-		try { EventDelegate.Execute(onSubmit); }
-		finally { current = null; }
+		EventDelegate.Execute(onSubmit);
 	}
 }

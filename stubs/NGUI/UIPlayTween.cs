@@ -5,8 +5,6 @@ using UnityEngine;
 
 public class UIPlayTween : MonoBehaviour
 {
-	public GameObject tweenTarget;
-	public int tweenGroup = 0;
 	public bool includeChildren = false;
 	public DisableCondition disableWhenFinished = DisableCondition.DoNotDisable;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
@@ -17,7 +15,7 @@ public class UIPlayTween : MonoBehaviour
 
 	public void Play(bool forward)
 	{
-		GameObject go = tweenTarget == null ? gameObject : tweenTarget;
+		GameObject go = gameObject;
 		if (!go.activeSelf) go.SetActive(true);
 		mForward = forward;
 		mTweens = includeChildren ? go.GetComponentsInChildren<UITweener>(true) : go.GetComponents<UITweener>();
@@ -30,13 +28,11 @@ public class UIPlayTween : MonoBehaviour
 		}
 		foreach (UITweener tw in mTweens)
 		{
-			if (tw.tweenGroup != tweenGroup) continue;
 			++mActive;
 			EventDelegate.Add(tw.onFinished, OnFinished, true);
 		}
 		foreach (UITweener tw in mTweens)
 		{
-			if (tw.tweenGroup != tweenGroup) continue;
 			if (!tw.enabled) tw.Rewind(forward);
 			tw.Play(forward);
 		}
@@ -44,7 +40,7 @@ public class UIPlayTween : MonoBehaviour
 
 	void OnFinished()
 	{
-		if (--mActive == 0) Finish(tweenTarget == null ? gameObject : tweenTarget);
+		if (--mActive == 0) Finish(gameObject);
 	}
 
 	void Finish(GameObject go)

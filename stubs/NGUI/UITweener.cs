@@ -9,10 +9,7 @@ namespace AnimationOrTween
 
 public abstract class UITweener : MonoBehaviour
 {
-	public static UITweener current;
-
 	public float duration = 1f;
-	public int tweenGroup = 0;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
 
 	float mFactor;
@@ -52,13 +49,7 @@ public abstract class UITweener : MonoBehaviour
 			mFactor = Mathf.Clamp01(mFactor);
 			Sample(mFactor, true);
 			enabled = false;
-			if (current != this)
-			{
-				UITweener before = current;
-				current = this;
-				EventDelegate.Execute(onFinished);
-				current = before;
-			}
+			EventDelegate.Execute(onFinished);
 		}
 		else Sample(mFactor, false);
 	}

@@ -288,11 +288,7 @@ public static class PhotonNetwork
 			case PhotonTargets.AllBuffered:
 				ExecuteRpc(view, methodName, parameters, info);
 				break;
-			case PhotonTargets.MasterClient:
-				if (isMasterClient) ExecuteRpc(view, methodName, parameters, info);
-				break;
 			case PhotonTargets.AllViaServer:
-			case PhotonTargets.AllBufferedViaServer:
 				Post(() => ExecuteRpc(view, methodName, parameters, new PhotonMessageInfo(info.sender, time, view)));
 				break;
 		}

@@ -44,7 +44,7 @@ public class Room
 	{
 		this.name = name;
 		maxPlayers = options.maxPlayers;
-		open = options.isOpen;
+		open = true;
 		visible = options.isVisible;
 		customProperties = new Hashtable();
 	}

@@ -2,9 +2,9 @@
 using System;
 using System.Collections.Generic;
 
-public enum ConnectionState { Disconnected, Connecting, Connected, Disconnecting, InitializingApplication }
+public enum ConnectionState { Disconnected, Connecting, Connected, Disconnecting }
 
-public enum PhotonTargets { All, Others, MasterClient, AllBuffered, OthersBuffered, AllViaServer, AllBufferedViaServer }
+public enum PhotonTargets { All, Others, AllBuffered, AllViaServer }
 
 public enum OwnershipOption { Fixed, Takeover, Request }
 
@@ -12,7 +12,6 @@ public class RoomOptions
 {
 	public byte maxPlayers;
 	public bool isVisible = true;
-	public bool isOpen = true;
 }
 
 public class TypedLobby
@@ -72,7 +71,7 @@ namespace Photon
 	{
 		public PhotonView photonView
 		{
-			get { return PhotonView.Get(this); }
+			get { return GetComponent<PhotonView>(); }
 		}
 	}
 }

@@ -14,16 +14,9 @@ public class PhotonView : MonoBehaviour
 		set { viewIdField = value; }
 	}
 
-	public bool isSceneView { get { return ownerId == 0; } }
-
 	public bool isMine
 	{
-		get { return ownerId == PhotonNetwork.player.ID || (isSceneView && PhotonNetwork.isMasterClient); }
-	}
-
-	public static PhotonView Get(Component component)
-	{
-		return component.GetComponent<PhotonView>();
+		get { return ownerId == PhotonNetwork.player.ID || (ownerId == 0 && PhotonNetwork.isMasterClient); }
 	}
 
 	public void RPC(string methodName, PhotonTargets target, params object[] parameters)

@@ -4,7 +4,7 @@ using System;
 
 namespace UnityEngine.Advertisements
 {
-    public enum ShowResult { Failed, Skipped, Finished }
+    public enum ShowResult { Failed, Finished }
 
     public class ShowOptions
     {

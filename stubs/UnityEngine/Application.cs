@@ -9,10 +9,8 @@ namespace UnityEngine
 	{
 		static List<string> s_Levels = new List<string> { "" };
 		static string s_LoadedLevelName = "";
-		static int s_LoadedLevel;
 
 		public static string loadedLevelName { get { return s_LoadedLevelName; } }
-		public static int loadedLevel { get { return s_LoadedLevel; } }
 
 		public static string persistentDataPath
 		{
@@ -43,14 +41,12 @@ namespace UnityEngine
 			int index = s_Levels.IndexOf(name);
 			if (index < 0) { s_Levels.Add(name); index = s_Levels.Count - 1; }
 			s_LoadedLevelName = name;
-			s_LoadedLevel = index;
 			return index;
 		}
 
 		internal static void ResetLevel()
 		{
 			s_LoadedLevelName = "";
-			s_LoadedLevel = 0;
 		}
 
 		public static void Quit()

@@ -1,15 +1,10 @@
 // Stand-in for the Unity engine (UnityEngine): asset types (TextAsset, Texture, Texture2D, Sprite, AudioClip, Material, Shader); no pixels are drawn.
-using System.Text;
-
 namespace UnityEngine
 {
 	public class TextAsset : Object
 	{
 		readonly byte[] m_Bytes;
-		public TextAsset() : this(new byte[0]) { }
-		public TextAsset(string text) : this(Encoding.UTF8.GetBytes(text)) { }
 		internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
-		public byte[] bytes { get { return m_Bytes; } }
 		public string text { get { return WWW.DecodeText(m_Bytes); } }
 		public override string ToString() { return text; }
 	}
@@ -22,7 +17,6 @@ namespace UnityEngine
 
 	public class Texture2D : Texture
 	{
-		internal byte[] m_Png;
 		public Texture2D(int width, int height) { this.width = width; this.height = height; }
 
 		// Reads the size from a PNG header; null when the bytes are not a PNG image.
@@ -31,7 +25,7 @@ namespace UnityEngine
 			if (d == null || d.Length < 24 || d[0] != 0x89 || d[1] != (byte)'P' || d[2] != (byte)'N' || d[3] != (byte)'G') return null;
 			int w = (d[16] << 24) | (d[17] << 16) | (d[18] << 8) | d[19];
 			int h = (d[20] << 24) | (d[21] << 16) | (d[22] << 8) | d[23];
-			return new Texture2D(w, h) { m_Png = d };
+			return new Texture2D(w, h);
 		}
 	}
 
@@ -45,10 +39,9 @@ namespace UnityEngine
 		{
 			get { return new Bounds(new Vector3((rect.width * 0.5f - pivot.x) / pixelsPerUnit, (rect.height * 0.5f - pivot.y) / pixelsPerUnit, 0f), new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f)); }
 		}
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return Create(texture, rect, pivot, 100f); }
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
 		{
-			return new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, name = texture == null ? "" : texture.name };
+			return new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = 100f, name = texture == null ? "" : texture.name };
 		}
 	}
 

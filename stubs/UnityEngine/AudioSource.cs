@@ -14,9 +14,7 @@ namespace UnityEngine
 		}
 
 		public void Play() { m_Playing = true; m_StartTime = Time.time; }
-		public void Stop() { m_Playing = false; }
 		public void Pause() { m_Playing = false; }
-		public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
-		public void PlayOneShot(AudioClip clip, float volumeScale) { if (clip != null && !isPlaying) { this.clip = clip; Play(); } }
+		public void PlayOneShot(AudioClip clip) { if (clip != null && !isPlaying) { this.clip = clip; Play(); } }
 	}
 }

@@ -4,38 +4,30 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public class YieldInstruction { }
-
-	public sealed class Coroutine : YieldInstruction
+	public sealed class Coroutine
 	{
 		internal MonoBehaviour m_Owner;
-		internal IEnumerator m_Routine;
-		internal string m_MethodName;
 		internal Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
 		internal object m_Wait;
-		internal int m_WaitFrame, m_WaitFixed;
+		internal int m_WaitFrame;
 		internal bool m_WaitInEnd;
 		internal float m_WaitUntil;
 		internal bool m_Done;
 		internal Coroutine() { }
 	}
 
-	public sealed class WaitForSeconds : YieldInstruction
+	public sealed class WaitForSeconds
 	{
 		internal float m_Seconds;
 		public WaitForSeconds(float seconds) { m_Seconds = seconds; }
 	}
 
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
+	public sealed class WaitForEndOfFrame { }
 
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
-
-	public class AsyncOperation : YieldInstruction
+	public class AsyncOperation
 	{
-		internal float m_Progress;
 		internal bool m_Done;
 		public bool isDone { get { return m_Done; } }
-		public float progress { get { return m_Progress; } }
 	}
 
 	public class ResourceRequest : AsyncOperation

@@ -7,7 +7,7 @@ namespace UnityEngine
 	{
 		static readonly object s_Lock = new object();
 
-		static void Write(string level, object message, Object context)
+		static void Write(string level, object message)
 		{
 			lock (s_Lock)
 			{
@@ -17,13 +17,9 @@ namespace UnityEngine
 			}
 		}
 
-		public static void Log(object message) { Write(null, message, null); }
-		public static void Log(object message, Object context) { Write(null, message, context); }
-		public static void LogWarning(object message) { Write("Warning", message, null); }
-		public static void LogWarning(object message, Object context) { Write("Warning", message, context); }
-		public static void LogError(object message) { Write("Error", message, null); }
-		public static void LogError(object message, Object context) { Write("Error", message, context); }
-		public static void LogException(Exception exception) { Write("Exception", exception, null); }
-		public static void LogException(Exception exception, Object context) { Write("Exception", exception, context); }
+		public static void Log(object message) { Write(null, message); }
+		public static void LogWarning(object message) { Write("Warning", message); }
+		public static void LogError(object message) { Write("Error", message); }
+		public static void LogException(Exception exception) { Write("Exception", exception); }
 	}
 }

@@ -15,11 +15,10 @@ namespace UnityEngine
 		static List<KeyValuePair<Object, float>> s_DestroyQueue = new List<KeyValuePair<Object, float>>();
 		static List<LevelRequest> s_LevelRequests = new List<LevelRequest>();
 		static Dictionary<string, MethodInfo[]> s_Methods = new Dictionary<string, MethodInfo[]>();
-		static int s_FixedSteps;
 		static float s_FixedAccum;
 		static bool s_InEndOfFrame;
 
-		class InvokeEntry { public MonoBehaviour Owner; public string Name; public float Time; public float Repeat; }
+		class InvokeEntry { public MonoBehaviour Owner; public string Name; public float Time; }
 		class LevelRequest { public string Name; public bool Additive; public AsyncOperation Op; }
 
 		public static bool QuitRequested { get; set; }
@@ -45,9 +44,6 @@ namespace UnityEngine
 			PlayerPrefs.ResetMemory();
 			Application.ResetLevel();
 		}
-
-		// Sends OnApplicationPause(paused) to every active script, as the player does when the app goes to or comes back from the background.
-		public static void SendApplicationPause(bool paused) { SendToAll("OnApplicationPause", paused); }
 
 		public static void Run(int frames)
 		{
@@ -84,8 +80,6 @@ namespace UnityEngine
 				foreach (MonoBehaviour b in Behaviours()) if (Live(b) && b.m_Started) Call(b, "FixedUpdate");
 				foreach (Rigidbody2D rb in FindObjects(typeof(Rigidbody2D), false)) rb.Step(Time.fixedDeltaTime);
 				Time.s_InFixed = false;
-				s_FixedSteps++;
-				RunCoroutines(c => c.m_Wait is WaitForFixedUpdate && s_FixedSteps > c.m_WaitFixed);
 			}
 			foreach (MonoBehaviour b in Behaviours())
 			{
@@ -98,8 +92,8 @@ namespace UnityEngine
 			{
 				if (!s_Invokes.Contains(e) || Time.time < e.Time) continue;
 				if (e.Owner == null) { s_Invokes.Remove(e); continue; }
-				if (e.Repeat > 0f) e.Time += e.Repeat; else s_Invokes.Remove(e);
-				CallMethod(e.Owner, e.Name, null, false, true);
+				s_Invokes.Remove(e);
+				CallMethod(e.Owner, e.Name, null, false);
 			}
 			foreach (MonoBehaviour b in Behaviours()) if (Live(b) && b.m_Started) Call(b, "LateUpdate");
 			GUILayout.s_Clicked = GUILayout.s_Pending;
@@ -135,7 +129,7 @@ namespace UnityEngine
 			object w = c.m_Wait;
 			if (c.m_WaitFrame >= Time.frameCount && !(w is Coroutine)) return false;
 			if (w is WaitForSeconds) return Time.time + 1e-5f >= c.m_WaitUntil;
-			if (w is WaitForEndOfFrame || w is WaitForFixedUpdate) return false;
+			if (w is WaitForEndOfFrame) return false;
 			if (w is Coroutine) return ((Coroutine)w).m_Done;
 			if (w is AsyncOperation) return ((AsyncOperation)w).isDone;
 			if (w is WWW) return ((WWW)w).isDone;
@@ -230,7 +224,7 @@ namespace UnityEngine
 				if (b.m_EnableSent) { b.m_EnableSent = false; Call(b, "OnDisable"); }
 				if (b.m_Awoken) Call(b, "OnDestroy");
 				StopCoroutines(b, c => true);
-				CancelInvokes(b, null);
+				CancelInvokes(b);
 			}
 			obj.m_Destroyed = true;
 			if (comp != null && comp.m_GameObject != null) comp.m_GameObject.m_Components.Remove(comp);
@@ -252,14 +246,14 @@ namespace UnityEngine
 					if (d.Key.m_Destroyed) s_DestroyQueue.Remove(d);
 			}
 			int index = Application.SetLoadedLevel(r.Name);
-			if (r.Op != null) { r.Op.m_Progress = 1f; r.Op.m_Done = true; }
+			if (r.Op != null) r.Op.m_Done = true;
 			SendToAll("OnLevelWasLoaded", index);
 		}
 
 		internal static void SendToAll(string methodName, object arg)
 		{
 			foreach (MonoBehaviour b in Behaviours())
-				if (!b.m_Destroyed && b.gameObject.activeInHierarchy) CallMethod(b, methodName, arg, arg != null, true);
+				if (!b.m_Destroyed && b.gameObject.activeInHierarchy) CallMethod(b, methodName, arg, arg != null);
 		}
 
 		// ---- messages ----
@@ -280,7 +274,7 @@ namespace UnityEngine
 			return found;
 		}
 
-		static void Call(MonoBehaviour b, string name) { CallMethod(b, name, null, false, true); }
+		static void Call(MonoBehaviour b, string name) { CallMethod(b, name, null, false); }
 
 		internal static bool SendToObject(GameObject go, string methodName, object value)
 		{
@@ -290,13 +284,13 @@ namespace UnityEngine
 				MonoBehaviour b = c as MonoBehaviour;
 				if (b == null || b.m_Destroyed || Methods(b.GetType(), methodName).Length == 0) continue;
 				found = true;
-				CallMethod(b, methodName, value, true, true);
+				CallMethod(b, methodName, value, true);
 			}
 			return found;
 		}
 
-		// Calls a method by name on any access level; returns its result. A returned IEnumerator runs as a coroutine when startCoroutine is set.
-		internal static object CallMethod(MonoBehaviour b, string name, object arg, bool hasArg, bool startCoroutine)
+		// Calls a method by name on any access level; returns its result. A returned IEnumerator runs as a coroutine.
+		internal static object CallMethod(MonoBehaviour b, string name, object arg, bool hasArg)
 		{
 			MethodInfo[] ms = Methods(b.GetType(), name);
 			MethodInfo chosen = null;
@@ -320,12 +314,12 @@ namespace UnityEngine
 			object result;
 			try { result = chosen.Invoke(b, args); }
 			catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); return null; }
-			if (startCoroutine && result is IEnumerator) return StartCoroutine(b, (IEnumerator)result, name);
+			if (result is IEnumerator) return StartCoroutine(b, (IEnumerator)result);
 			return result;
 		}
 
 		// ---- coroutines ----
-		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			if (routine == null) return null;
 			if (!owner.gameObject.activeInHierarchy)
@@ -333,7 +327,7 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
 				return null;
 			}
-			Coroutine c = new Coroutine { m_Owner = owner, m_Routine = routine, m_MethodName = methodName };
+			Coroutine c = new Coroutine { m_Owner = owner };
 			c.m_Stack.Push(routine);
 			s_Coroutines.Add(c);
 			Step(c);
@@ -360,7 +354,6 @@ namespace UnityEngine
 				if (y is Coroutine && ((Coroutine)y).m_Done) continue;
 				c.m_Wait = y;
 				c.m_WaitFrame = Time.frameCount;
-				c.m_WaitFixed = s_FixedSteps;
 				c.m_WaitInEnd = s_InEndOfFrame;
 				if (y is WaitForSeconds) c.m_WaitUntil = Time.time + ((WaitForSeconds)y).m_Seconds;
 				return;
@@ -390,17 +383,13 @@ namespace UnityEngine
 		}
 
 		// ---- Invoke ----
-		internal static void AddInvoke(MonoBehaviour owner, string name, float time, float repeat)
+		internal static void AddInvoke(MonoBehaviour owner, string name, float time)
 		{
-			s_Invokes.Add(new InvokeEntry { Owner = owner, Name = name, Time = Time.time + time, Repeat = repeat });
+			s_Invokes.Add(new InvokeEntry { Owner = owner, Name = name, Time = Time.time + time });
 		}
-		internal static void CancelInvokes(MonoBehaviour owner, string name)
+		internal static void CancelInvokes(MonoBehaviour owner)
 		{
-			s_Invokes.RemoveAll(e => ReferenceEquals(e.Owner, owner) && (name == null || e.Name == name));
-		}
-		internal static bool IsInvoking(MonoBehaviour owner, string name)
-		{
-			return s_Invokes.Exists(e => ReferenceEquals(e.Owner, owner) && (name == null || e.Name == name));
+			s_Invokes.RemoveAll(e => ReferenceEquals(e.Owner, owner));
 		}
 	}
 }

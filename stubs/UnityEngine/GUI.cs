@@ -3,8 +3,7 @@ namespace UnityEngine
 {
 	public sealed class GUILayoutOption
 	{
-		internal readonly float m_Value;
-		internal GUILayoutOption(float value) { m_Value = value; }
+		internal GUILayoutOption() { }
 	}
 
 	public static class GUILayout
@@ -14,7 +13,7 @@ namespace UnityEngine
 		internal static string s_Pending, s_Clicked;
 		// True in the OnGUI pass of the frame in which the host or a test clicked it (EngineLoop.ClickGUIButton).
 		public static bool Button(string text, params GUILayoutOption[] options) { return text == s_Clicked; }
-		public static GUILayoutOption Width(float width) { return new GUILayoutOption(width); }
+		public static GUILayoutOption Width(float width) { return new GUILayoutOption(); }
 		public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) { return scrollPosition; }
 		public static void EndScrollView() { }
 	}

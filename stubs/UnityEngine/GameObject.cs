@@ -15,12 +15,7 @@ namespace UnityEngine
 		public string tag { get; set; }
 		public int layer { get; set; }
 
-		public GameObject() : this("New Game Object", true) { }
 		public GameObject(string name) : this(name, true) { }
-		public GameObject(string name, params Type[] components) : this(name, true)
-		{
-			foreach (Type t in components) AddComponent(t);
-		}
 		internal GameObject(string name, bool inScene)
 		{
 			this.name = name;
@@ -45,7 +40,6 @@ namespace UnityEngine
 			m_ActiveSelf = value;
 			EngineLoop.RefreshTree(this);
 		}
-		public bool CompareTag(string tag) { return this.tag == tag; }
 
 		public Component AddComponent(Type componentType) { return AddComponent(componentType, true); }
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
@@ -54,8 +48,7 @@ namespace UnityEngine
 			if (componentType == typeof(Transform)) return m_Transform;
 			foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
 			{
-				foreach (Type req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-					if (req != null && GetComponent(req) == null) AddComponent(req, sendMessages);
+				if (GetComponent(rc.m_Type0) == null) AddComponent(rc.m_Type0, sendMessages);
 			}
 			Component c = AddComponentRaw(componentType);
 			if (sendMessages && m_InScene) EngineLoop.RefreshBehaviour(c as Behaviour);
@@ -76,7 +69,6 @@ namespace UnityEngine
 			return null;
 		}
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-		public Component[] GetComponents(Type type) { return m_Components.FindAll(c => type.IsInstanceOfType(c)).ToArray(); }
 		public T[] GetComponents<T>() { return m_Components.FindAll(c => c is T).ConvertAll(c => (T)(object)c).ToArray(); }
 
 		internal void CollectInChildren(Type type, bool includeInactive, List<Component> result, bool firstOnly)
@@ -92,7 +84,6 @@ namespace UnityEngine
 				if (firstOnly && result.Count > 0) return;
 			}
 		}
-		public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
 		public Component GetComponentInChildren(Type type, bool includeInactive)
 		{
 			List<Component> r = new List<Component>();
@@ -132,61 +123,14 @@ namespace UnityEngine
 			bool found = EngineLoop.SendToObject(this, methodName, value);
 			if (!found && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
-		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-		{
-			bool found = Broadcast(this, methodName, parameter);
-			if (!found && options == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-		}
-		static bool Broadcast(GameObject go, string methodName, object parameter)
-		{
-			if (!go.activeInHierarchy) return false;
-			bool found = EngineLoop.SendToObject(go, methodName, parameter);
-			foreach (Transform child in go.m_Transform.m_Children.ToArray())
-				found |= Broadcast(child.gameObject, methodName, parameter);
-			return found;
-		}
-		public void SendMessageUpwards(string methodName) { SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessageUpwards(string methodName, object value) { SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, null, options); }
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-		{
-			bool found = false;
-			for (Transform t = m_Transform; t != null; t = t.m_Parent)
-				found |= EngineLoop.SendToObject(t.gameObject, methodName, value);
-			if (!found && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessageUpwards " + methodName + " has no receiver!");
-		}
 
 		public static GameObject Find(string name)
 		{
 			foreach (GameObject go in EngineLoop.Objects())
 			{
-				if (!go.activeInHierarchy) continue;
-				if (name.Contains("/"))
-				{
-					string path = name.TrimStart('/');
-					int slash = path.IndexOf('/');
-					if (go.transform.m_Parent == null && go.name == path.Substring(0, slash))
-					{
-						Transform t = go.transform.Find(path.Substring(slash + 1));
-						if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-					}
-				}
-				else if (go.name == name) return go;
+				if (go.activeInHierarchy && go.name == name) return go;
 			}
 			return null;
-		}
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-		public static GameObject FindGameObjectWithTag(string tag)
-		{
-			GameObject[] all = FindGameObjectsWithTag(tag);
-			return all.Length > 0 ? all[0] : null;
-		}
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			return EngineLoop.Objects().FindAll(go => go.activeInHierarchy && go.tag == tag).ToArray();
 		}
 	}
 

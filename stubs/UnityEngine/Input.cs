@@ -5,9 +5,8 @@ namespace UnityEngine
 {
 	public enum KeyCode
 	{
-		None = 0, Return = 13, Escape = 27, Space = 32,
-		UpArrow = 273, DownArrow, RightArrow, LeftArrow,
-		Menu = 319, Mouse0 = 323, Mouse1, Mouse2
+		Escape = 27, Space = 32,
+		Mouse0 = 323
 	}
 
 	public static class Input

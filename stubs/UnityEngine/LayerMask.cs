@@ -8,7 +8,6 @@ namespace UnityEngine
 		static readonly List<string> s_Names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null };
 		int m_Mask;
 
-		public int value { get { return m_Mask; } set { m_Mask = value; } }
 		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
 		public static implicit operator LayerMask(int intVal) { return new LayerMask { m_Mask = intVal }; }
 

@@ -7,7 +7,6 @@ namespace UnityEngine
 	{
 		public const float PI = 3.14159274f;
 		public const float Deg2Rad = PI / 180f;
-		public const float Rad2Deg = 57.29578f;
 		public static readonly float Epsilon = float.Epsilon;
 
 		public static float Sin(float f) { return (float)Math.Sin(f); }

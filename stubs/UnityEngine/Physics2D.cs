@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
 	public enum ForceMode2D { Force = 0, Impulse = 1 }
-	public enum RigidbodyConstraints2D { None = 0, FreezePositionX = 1, FreezePositionY = 2, FreezePosition = 3, FreezeRotation = 4, FreezeAll = 7 }
+	public enum RigidbodyConstraints2D { FreezeRotation = 4 }
 
 	public class Rigidbody2D : Component
 	{
@@ -25,8 +25,6 @@ namespace UnityEngine
 		{
 			if (isKinematic) return;
 			Vector2 v = velocity;
-			if ((constraints & RigidbodyConstraints2D.FreezePositionX) != 0) v.x = 0f;
-			if ((constraints & RigidbodyConstraints2D.FreezePositionY) != 0) v.y = 0f;
 			if (v != Vector2.zero) transform.position += (Vector3)(v * dt);
 		}
 	}
@@ -66,7 +64,6 @@ namespace UnityEngine
 		public Vector2 point { get; set; }
 		public float distance { get; set; }
 		public Transform transform { get { return collider == null ? null : collider.transform; } }
-		public Rigidbody2D rigidbody { get { return collider == null ? null : collider.attachedRigidbody; } }
 		public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
 	}
 

@@ -6,7 +6,6 @@ namespace UnityEngine
 		public bool enabled { get; set; } = true;
 		public int sortingOrder { get; set; }
 		public string sortingLayerName { get; set; } = "Default";
-		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
 		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 	}
 
@@ -29,21 +28,9 @@ namespace UnityEngine
 
 	public class ParticleSystem : Component
 	{
-		bool m_Playing;
 		public bool enableEmission { get; set; } = true;
 		public float startLifetime { get; set; } = 5f;
-		public bool isPlaying { get { return m_Playing; } }
-		public void Play() { Play(true); }
-		public void Play(bool withChildren)
-		{
-			m_Playing = true;
-			if (withChildren) foreach (ParticleSystem p in GetComponentsInChildren<ParticleSystem>()) p.m_Playing = true;
-		}
-		public void Stop() { Stop(true); }
-		public void Stop(bool withChildren)
-		{
-			m_Playing = false;
-			if (withChildren) foreach (ParticleSystem p in GetComponentsInChildren<ParticleSystem>(true)) p.m_Playing = false;
-		}
+		public void Play() { }
+		public void Stop() { }
 	}
 }

@@ -49,7 +49,6 @@ namespace UnityEngine
 		{
 			ResourceRequest r = new ResourceRequest();
 			r.m_Asset = Load(path);
-			r.m_Progress = 1f;
 			r.m_Done = true;
 			return r;
 		}
@@ -58,7 +57,7 @@ namespace UnityEngine
 		{
 			foreach (string key in new List<string>(s_Cache.Keys))
 				if (s_Cache[key] == null) s_Cache.Remove(key);
-			return new AsyncOperation { m_Done = true, m_Progress = 1f };
+			return new AsyncOperation { m_Done = true };
 		}
 
 		internal static void ResetCache() { s_Cache.Clear(); }

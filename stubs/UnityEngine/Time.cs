@@ -6,13 +6,12 @@ namespace UnityEngine
 	public static class Time
 	{
 		static Stopwatch s_Clock = Stopwatch.StartNew();
-		static float s_DeltaTime, s_UnscaledDeltaTime, s_Time;
+		static float s_DeltaTime, s_Time;
 		static int s_FrameCount;
 		internal static bool s_InFixed;
 		internal const float FrameStep = 0.02f;
 
 		public static float deltaTime { get { return s_InFixed ? fixedDeltaTime : s_DeltaTime; } }
-		public static float unscaledDeltaTime { get { return s_UnscaledDeltaTime; } }
 		public static float fixedDeltaTime { get; set; } = FrameStep;
 		public static float time { get { return s_Time; } }
 		public static float timeScale { get; set; } = 1f;
@@ -22,14 +21,13 @@ namespace UnityEngine
 		internal static void BeginFrame()
 		{
 			s_FrameCount++;
-			s_UnscaledDeltaTime = FrameStep;
 			s_DeltaTime = FrameStep * timeScale;
 			s_Time += s_DeltaTime;
 		}
 
 		internal static void Reset()
 		{
-			s_DeltaTime = s_UnscaledDeltaTime = s_Time = 0f;
+			s_DeltaTime = s_Time = 0f;
 			s_FrameCount = 0;
 			s_InFixed = false;
 			fixedDeltaTime = FrameStep;

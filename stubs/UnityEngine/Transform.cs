@@ -1,13 +1,11 @@
 // Stand-in for the Unity engine (UnityEngine): Transform, the parent/child hierarchy with local and world position, rotation and scale.
-using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
 	public enum Space { World = 0, Self = 1 }
 
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		internal Transform m_Parent;
 		internal List<Transform> m_Children = new List<Transform>();
@@ -31,22 +29,19 @@ namespace UnityEngine
 			get { return m_Parent == null ? m_LocalRotation : m_Parent.rotation * m_LocalRotation; }
 			set { m_LocalRotation = m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value; }
 		}
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 		public Vector3 lossyScale
 		{
 			get { return m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale); }
 		}
 		public Vector3 right { get { return rotation * Vector3.right; } set { rotation = Quaternion.FromToRotation(Vector3.right, value); } }
-		public Vector3 up { get { return rotation * Vector3.up; } set { rotation = Quaternion.FromToRotation(Vector3.up, value); } }
+		public Vector3 up { get { return rotation * Vector3.up; } }
 
-		public Transform parent { get { return m_Parent; } set { SetParent(value, true); } }
+		public Transform parent { get { return m_Parent; } set { SetParent(value); } }
 		public Transform root { get { Transform t = this; while (t.m_Parent != null) t = t.m_Parent; return t; } }
 		public int childCount { get { return m_Children.Count; } }
 		public Transform GetChild(int index) { return m_Children[index]; }
-		public IEnumerator GetEnumerator() { return m_Children.ToArray().GetEnumerator(); }
 
-		public void SetParent(Transform parent) { SetParent(parent, true); }
-		public void SetParent(Transform parent, bool worldPositionStays)
+		void SetParent(Transform parent)
 		{
 			if (parent == m_Parent) return;
 			Vector3 pos = position, scale = lossyScale;
@@ -54,28 +49,18 @@ namespace UnityEngine
 			if (m_Parent != null) m_Parent.m_Children.Remove(this);
 			m_Parent = parent;
 			if (parent != null) parent.m_Children.Add(this);
-			if (worldPositionStays)
-			{
-				position = pos;
-				rotation = rot;
-				Vector3 ps = parent == null ? Vector3.one : parent.lossyScale;
-				m_LocalScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
-			}
+			position = pos;
+			rotation = rot;
+			Vector3 ps = parent == null ? Vector3.one : parent.lossyScale;
+			m_LocalScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
 			if (gameObject != null && gameObject.m_InScene) EngineLoop.RefreshTree(gameObject);
 		}
 		static float Div(float a, float b) { return b == 0f ? a : a / b; }
 
 		public Transform Find(string name)
 		{
-			Transform t = this;
-			foreach (string part in name.Split('/'))
-			{
-				Transform next = null;
-				foreach (Transform c in t.m_Children) if (c.name == part) { next = c; break; }
-				if (next == null) return null;
-				t = next;
-			}
-			return t;
+			foreach (Transform c in m_Children) if (c.name == name) return c;
+			return null;
 		}
 		public Transform FindChild(string name) { return Find(name); }
 
@@ -86,13 +71,8 @@ namespace UnityEngine
 			Vector3 local = Quaternion.Inverse(rotation) * (p - position);
 			return new Vector3(Div(local.x, s.x), Div(local.y, s.y), Div(local.z, s.z));
 		}
-		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
 
-		public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
-		public void Translate(Vector3 translation, Space relativeTo)
-		{
-			position += relativeTo == Space.World ? translation : TransformDirection(translation);
-		}
-		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
+		public void Translate(Vector3 translation) { position += rotation * translation; }
+		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
 	}
 }

@@ -3,6 +3,5 @@ namespace UnityEngine.iOS
 {
 	public static class Device
 	{
-		public static string systemVersion { get { return SystemInfo.operatingSystem; } }
 	}
 }

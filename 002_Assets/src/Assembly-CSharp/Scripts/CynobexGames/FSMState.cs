@@ -14,7 +14,6 @@ public enum StateID
 
 public enum FSMTransition
 {
-	NullTransition,
 	GotoIdle,
 	GotoSpawnObstacle,
 	GotoLeaveScene,

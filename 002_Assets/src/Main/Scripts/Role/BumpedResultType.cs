@@ -3,7 +3,6 @@
 /// </summary>
 public enum BumpedResultType
 {
-    None,
     Damage,
     Destroy,
     BumpAway,

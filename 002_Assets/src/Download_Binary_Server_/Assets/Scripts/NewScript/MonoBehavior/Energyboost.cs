@@ -1,5 +1,3 @@
-using UnityEngine;
-
 /// <summary>
 /// A battery: gives back HP, a fixed value or a share of MaxHP.
 /// </summary>

@@ -1,5 +1,3 @@
-using UnityEngine;
-
 /// <summary>
 /// An element orb: charges a pet skill, or (special) calls the big character's attack.
 /// </summary>
