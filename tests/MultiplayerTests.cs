@@ -16,7 +16,7 @@ public class MultiplayerTests
 	{
 		EngineLoop.Reset();
 		gm = GameManager.Instance;
-		// The scene's part: the manager sits on the GameManager object with a PhotonView; the room UI's widgets are wired.
+		// The scene's part: the manager sits on the GameManager object with a PhotonView; the room UI's widgets are wired, its platforms under it.
 		gm.gameObject.AddComponent<PhotonView>();
 		mm = gm.gameObject.AddComponent<MultiplayerManager>();
 		Assert.True(EngineLoop.RunUntil(() => Application.loadedLevelName == "LoginScreen"));
@@ -30,6 +30,7 @@ public class MultiplayerTests
 		for (int i = 0; i < 4; i++)
 		{
 			GameObject platform = new GameObject("Platform" + i);
+			platform.transform.parent = room.transform;
 			room.PlayerRoots[i] = new GameObject("Root" + i);
 			room.PlayerRoots[i].transform.parent = platform.transform;
 			platform.SetActive(i == 0);
@@ -154,6 +155,8 @@ public class MultiplayerTests
 		Assert.Equal("Ann", room.PlayerNames[1].text);
 		Assert.Equal("guid-Ann", room.PlayerGUID[1]);
 		Assert.Equal(1, ann.ColorIdx);
+		Assert.Equal(new[] { "small_base_Y", "lamp_Y", "small_base_R", "lamp_R" },
+			new[] { room.ColorPlatformBases[0].sprite2D.name, room.ColorLamps[0].sprite2D.name, room.ColorPlatformBases[1].sprite2D.name, room.ColorLamps[1].sprite2D.name });
 	}
 
 	[Fact]
@@ -204,6 +207,7 @@ public class MultiplayerTests
 		EngineLoop.Frame();
 		Assert.False(UIManager.Instance.IsShowing(UIType.MultiplayerRoom));
 		Assert.True(PhotonNetwork.isMessageQueueRunning);
+		Assert.Equal("arrowhead4", mm.MyPlayer.transform.FindChild("role_remind(Clone)").GetComponentInChildren<SpriteRenderer>().sprite.name);
 	}
 
 	[Fact]

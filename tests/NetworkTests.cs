@@ -16,6 +16,7 @@ public class NetworkTests : IDisposable
     public NetworkTests()
     {
         EngineLoop.Reset();
+        PlayerPrefs.SetInt("fver", m_server.FileVersion); // the game files are up to date
         m_server.Start(0);
         TreenetService.Instance.Setup(new ClientConfig { Address = "127.0.0.1", Port = m_server.Port, BufferSize = 8192 });
     }
@@ -78,6 +79,18 @@ public class NetworkTests : IDisposable
         Until(() => !SR.IsConnected);
         SR.ADFinishedReward();
         Until(() => GM.ADRewardCount == 3);
+    }
+
+    [Fact]
+    public void Queue_ALineDroppedWhileIdleIsReopenedByTheNextCommandWithoutAnError()
+    {
+        GuestLogin();
+        m_server.Stop();
+        m_server.Start(m_server.Port);
+        Until(() => !SR.IsConnected);
+        SR.ADFinishedReward();
+        Until(() => GM.ADRewardCount == 1);
+        Assert.NotEqual(CannotConnect, SharedMsgUI.Instance.Message);
     }
 
     [Fact]

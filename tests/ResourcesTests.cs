@@ -5,6 +5,8 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using Cynelor.Treenet;
+using GameServerStandIn;
 using SpeedRunning.Config;
 using UnityEngine;
 using Xunit;
@@ -54,6 +56,7 @@ public class ResourcesTests : IDisposable
     {
         ResourceCenter.InitialInstance("http://127.0.0.1:1/GameFiles");
         ResourceCenter.InitialInstance();
+        new GameObject("a scene's ResourceCenter").AddComponent<ResourceCenter>();
         Application.LoadLevel("StartScreen");
         EngineLoop.Run(2);
         Assert.Single(Object.FindObjectsOfType(typeof(ResourceCenter)));
@@ -70,6 +73,26 @@ public class ResourcesTests : IDisposable
         Assert.Equal(221, ResourceCenter.GetFileSize("speedline"));
         Assert.Contains("\"Numerical\":30", ResourceCenter.LoadText("Data/constant.json"));
         Assert.Contains("speedline", File.ReadAllText(ResourceCenter.LocalUpdateInfoPath));
+    }
+
+    [Fact]
+    public void LoginWithAnOldFileVersion_TheNoticeUpdatesTheFiles_ThenTheNextLoginPasses()
+    {
+        GameServer game = new GameServer();
+        game.Start(0);
+        TreenetService.Instance.Setup(new ClientConfig { Address = "127.0.0.1", Port = game.Port, BufferSize = 8192 });
+        if (Environment.GetEnvironmentVariable("SPEEDRUNNING_FILES") == null) m_server = new FileServer(GameConfig.FileServerUrl);
+        GameManager gm = UnitySingleton<GameManager>.Instance;
+        ServerRequest.Instance.GuestLogin();
+        Assert.True(EngineLoop.RunUntil(() => SharedMsgUI.Instance.IsShowing, 3000));
+        SharedMsgUI.Instance.Confirm();
+        Assert.True(EngineLoop.RunUntil(() => gm.IsFileVersionChecked, 3000));
+        Assert.Equal(game.FileVersion, PlayerPrefs.GetInt("fver"));
+        Assert.Equal("http://127.0.0.1:8000/global/notice.html", gm.GameNoticeUrl);
+
+        ServerRequest.Instance.GuestLogin();
+        Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty(gm.PlayerAccessToken), 3000));
+        game.Stop();
     }
 
     [Fact]

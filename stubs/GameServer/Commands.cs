@@ -5,13 +5,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using Dict = System.Collections.Generic.Dictionary<string, object>;
 
 namespace GameServerStandIn
 {
     public partial class GameServer
     {
-        const int AppVerTooOld = 1, TokenExpired = 3;                                       // SysType
+        const int AppVerTooOld = 1, FileVerTooOld = 2, TokenExpired = 3;                                     // SysType
         const int GuidInvalid = 5, FbTokenInvalid = 6;                                      // LoginError
         static readonly string[] Eggs = { "skateboard", "treasure", "char", "jewel", "goldcoin", "ap" };
         // store id -> (jewels, gold coins) for "coin"; (jewels, ap) for "ap"; UPoint jewel packs store id -> price
@@ -20,6 +21,8 @@ namespace GameServerStandIn
         static readonly Dictionary<string, int> UPointPacks = new Dictionary<string, int> { { "101", 30 }, { "102", 150 }, { "103", 300 } };
 
         public string MinAppVersion = "1.0.0";
+        // The game-file version of the file server that goes with this stand-in (stubs/FileServer/www): its highest file version.
+        public int FileVersion = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "update_info.xml")).Descendants("Version").Max(v => (int)v);
         public readonly HashSet<string> TestAccounts = new HashSet<string>();
         private readonly List<Player> m_players = new List<Player>();
         private int m_nextQuickId = 100001, m_orders;
@@ -95,6 +98,13 @@ namespace GameServerStandIn
             if (!Version.TryParse(S(pl, "aver"), out aver) || aver < Version.Parse(MinAppVersion))
             {
                 frames.Add(Notice(AppVerTooOld, "app version too old"));
+                return null;
+            }
+            if (I(pl, "fver") < FileVersion)
+            {
+                Dict notice = Notice(FileVerTooOld, "file version too old");
+                notice["fv"] = FileVersion;
+                frames.Add(notice);
                 return null;
             }
             string guid = S(pl, "guid"), token = S(pl, "token"), ljuid = S(pl, "ljuid");

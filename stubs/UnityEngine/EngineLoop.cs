@@ -227,7 +227,7 @@ namespace UnityEngine
 				CancelInvokes(b);
 			}
 			obj.m_Destroyed = true;
-			if (comp != null && comp.m_GameObject != null) comp.m_GameObject.m_Components.Remove(comp);
+			if ((object)comp != null && (object)comp.m_GameObject != null) comp.m_GameObject.m_Components.Remove(comp);
 		}
 
 		// ---- levels ----

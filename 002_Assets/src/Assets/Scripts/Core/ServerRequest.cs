@@ -508,6 +508,7 @@ public class ServerRequest : UnitySingleton<ServerRequest>, IConnectionObserver 
 			NeedRetry = false;
 			CanSendNext = true;
 		} else {
+			NeedRetry = true; // a line lost while idle is opened again by the next command
 			if (RemainMsg) {
 				NeedRetry = true;
 				SharedMsgUI.Instance.AddMsgToMainThread("目前無法連線，請稍候再試", "確定", delegate() {

@@ -29,7 +29,6 @@ namespace Cynelor.Treenet
         private List<IConnectionObserver> m_observers = new List<IConnectionObserver>();
         private ConcurrentQueue<NetEvent> m_events = new ConcurrentQueue<NetEvent>();
         private TreenetConnection m_connection;
-        private bool m_awaitingReply;
         private TreenetPump m_pump;
 
         private TreenetService()
@@ -59,7 +58,6 @@ namespace Cynelor.Treenet
             EnsurePump();
             if (m_connection != null)
                 m_connection.Close();
-            m_awaitingReply = false;
             m_connection = new TreenetConnection(this);
             m_connection.Open(m_config.Address, m_config.Port, m_config.BufferSize);
         }
@@ -86,7 +84,6 @@ namespace Cynelor.Treenet
                 Notify(connection, false);
                 return;
             }
-            m_awaitingReply = true;
         }
 
         internal void Post(TreenetConnection connection, EventKind kind, string text)
@@ -112,8 +109,7 @@ namespace Cynelor.Treenet
                         break;
                     case EventKind.Lost:
                         m_connection = null;
-                        if (m_awaitingReply)
-                            Notify(e.Connection, false);
+                        Notify(e.Connection, false);
                         break;
                     case EventKind.Message:
                         Receive(e.Text);
@@ -136,14 +132,12 @@ namespace Cynelor.Treenet
             }
             if (!isAnswer)
                 return;
-            m_awaitingReply = false;
             foreach (IConnectionObserver observer in m_observers.ToArray())
                 observer.GetResponse();
         }
 
         private void Notify(IConnection connection, bool isConnected)
         {
-            m_awaitingReply = false;
             foreach (IConnectionObserver observer in m_observers.ToArray())
                 observer.GetConnectionEvent(connection, isConnected);
         }
@@ -154,7 +148,6 @@ namespace Cynelor.Treenet
             if (m_connection != null)
                 m_connection.Close();
             m_connection = null;
-            m_awaitingReply = false;
             m_observers.Clear();
             NetEvent e;
             while (m_events.TryDequeue(out e)) { }

@@ -565,7 +565,7 @@ public class ResourceCenter : MonoBehaviour
 			WWW www = new WWW(filePath);
 			DateTime dt = DateTime.Now;
 			yield return www;
-			Debug.Log((dt-DateTime.Now).TotalSeconds);
+			Debug.Log((DateTime.Now-dt).TotalSeconds);
 			if (_sharedAsset.ContainsKey(resourceName) == false)
 			{
 				if (string.IsNullOrEmpty(www.error))
