@@ -1,4 +1,4 @@
-// The start: does what the Unity player does: creates the first scene's object (GameManager), runs the engine stand-in's
+// The start: does what the Unity player does: creates the first scene's objects (GameManager and its managers), runs the engine stand-in's
 // frame loop until Application.Quit() or the frame count given as the first argument (default 600), and turns key names
 // read from standard input (for example "Escape") into key presses.
 using System;
@@ -6,7 +6,7 @@ using System.Text;
 using System.Threading;
 using UnityEngine;
 
-static class Program
+public static class Program
 {
 	static int Main(string[] args)
 	{
@@ -21,12 +21,7 @@ static class Program
 		Thread keys = new Thread(ReadKeys) { IsBackground = true };
 		keys.Start();
 
-		Type gameManager = Type.GetType("GameManager, Assembly-CSharp", true);
-		GameObject first = new GameObject("GameManager");
-		first.AddComponent(gameManager);
-		// The scene's persistent object also carries the room manager and its PhotonView.
-		first.AddComponent(typeof(PhotonView));
-		first.AddComponent(Type.GetType("MultiplayerManager, Assembly-CSharp", true));
+		FirstScene();
 
 		int frame = 0;
 		while (frame < frames && !EngineLoop.QuitRequested)
@@ -39,6 +34,21 @@ static class Program
 		if (!EngineLoop.QuitRequested) Application.Quit();
 		Debug.Log("Host: stopped after " + frame + " frames");
 		return 0;
+	}
+
+	// The first scene's objects: GameManager, whose persistent object also carries the room manager and its PhotonView,
+	// Facebook (FB.Init at its Start) and the race background.
+	public static GameObject FirstScene()
+	{
+		GameObject first = new GameObject("GameManager");
+		first.AddComponent(Type.GetType("GameManager, Assembly-CSharp", true));
+		first.AddComponent(typeof(PhotonView));
+		first.AddComponent(Type.GetType("MultiplayerManager, Assembly-CSharp", true));
+		first.AddComponent(Type.GetType("FBManager, Assembly-CSharp", true));
+		GameObject background = new GameObject("BackgroundManager");
+		background.transform.parent = first.transform;
+		background.AddComponent(Type.GetType("BackgroundManager, Assembly-CSharp", true));
+		return first;
 	}
 
 	static void ReadKeys()

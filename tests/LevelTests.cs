@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
+using System.Text.RegularExpressions;
+using Cynelor.Treenet;
+using GameServerStandIn;
 using UnityEngine;
 using Xunit;
 
@@ -47,22 +51,9 @@ public class LevelTests
 		typeof(UFOFlagControl).GetField("flagAnimator", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ctrl, prefab.AddComponent<Animator>());
 	}
 
-	// Boots the game, joins a room (offline: the race starts at once) and starts the race as the room master does;
-	// the scene's part (main camera) and the art's part (UFO flag, countdown) are added when the level scene is in.
-	static LevelControl Race(bool offline = true, double startIn = 0)
+	// The room UI prefab's platforms, which carry the avatars into the race.
+	static void RoomPrefab()
 	{
-		MultiplayerManager.NetworkPlayers.Clear();
-		GameManager gm = GameManager.Instance;
-		EngineLoop.Frame();
-		gm.UpdatePlayerData(new Dictionary<string, object>
-		{
-			{ "Guid", "guid-me" }, { "AccessToken", "token" }, { "QuickId", "Q1" }, { "Level", 1L },
-			{ "Characters", new List<object> { new Dictionary<string, object> { { "Id", 1L }, { "Level", 1L } }, new Dictionary<string, object> { { "Id", 2L }, { "Level", 1L } } } },
-			{ "SkateBoards", new List<object> { new Dictionary<string, object> { { "Id", 1L }, { "Level", 1L } } } },
-		});
-		// The scenes' part: the manager on the GameManager object; the room UI's platforms carry the avatars into the race.
-		gm.gameObject.AddComponent<PhotonView>();
-		MultiplayerManager mm = gm.gameObject.AddComponent<MultiplayerManager>();
 		MultiplayerRoomUI room = UIManager.Instance.MultiplayerRoomUI.GetComponent<MultiplayerRoomUI>();
 		for (int i = 0; i < 4; i++)
 		{
@@ -77,7 +68,40 @@ public class LevelTests
 			room.ColorLamps[i] = Widget<UI2DSprite>(room, "Lamp");
 		}
 		room.StartButton = Widget<UIButton>(room, "Start").gameObject;
+		ArrowArt();
+	}
+
+	// The colour arrow's art: its prefab holds a sprite.
+	static void ArrowArt()
+	{
 		new GameObject("arrow").AddComponent<SpriteRenderer>().transform.parent = ((GameObject)ResourceCenter.Load("Prefabs/SpeedRunning2_new/role_remind")).transform;
+	}
+
+	// The level scene's part (main camera, destroyer) and the art's part (UFO flag, countdown).
+	static void LevelScene()
+	{
+		MainCamera();
+		new GameObject("Destroyer").AddComponent<Destroyer>();
+		UFOPrefab();
+		(ResourceCenter.Load("Prefabs/SpeedRunning2_new/321GO") as GameObject).AddComponent<Animator>();
+	}
+
+	// Boots the game as the start does, joins a room (offline: the race starts at once) and starts the race as the room master does;
+	// the scene's part (main camera) and the art's part (UFO flag, countdown) are added when the level scene is in.
+	static LevelControl Race(bool offline = true, double startIn = 0)
+	{
+		MultiplayerManager.NetworkPlayers.Clear();
+		Program.FirstScene();
+		GameManager gm = GameManager.Instance;
+		EngineLoop.Frame();
+		gm.UpdatePlayerData(new Dictionary<string, object>
+		{
+			{ "Guid", "guid-me" }, { "AccessToken", "token" }, { "QuickId", "Q1" }, { "Level", 1L },
+			{ "Characters", new List<object> { new Dictionary<string, object> { { "Id", 1L }, { "Level", 1L } }, new Dictionary<string, object> { { "Id", 2L }, { "Level", 1L } } } },
+			{ "SkateBoards", new List<object> { new Dictionary<string, object> { { "Id", 1L }, { "Level", 1L } } } },
+		});
+		MultiplayerManager mm = MultiplayerManager.Instance;
+		RoomPrefab();
 		EngineLoop.Frame();
 		if (offline)
 		{
@@ -91,10 +115,7 @@ public class LevelTests
 		Assert.True(EngineLoop.RunUntil(() => mm.MyPlayer != null));
 		mm.StartGame();
 		Assert.True(EngineLoop.RunUntil(() => gm.MainLevelControl != null));
-		MainCamera();
-		new GameObject("Destroyer").AddComponent<Destroyer>();
-		UFOPrefab();
-		(ResourceCenter.Load("Prefabs/SpeedRunning2_new/321GO") as GameObject).AddComponent<Animator>();
+		LevelScene();
 		if (!offline)
 			PhotonNetwork.room.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "ST", PhotonNetwork.time + startIn } });
 		EngineLoop.Frame();
@@ -120,6 +141,50 @@ public class LevelTests
 	}
 
 	// --- LevelControl ---
+
+	[Fact]
+	public void NewGuest_LoginRunsTheTutorialRaceToItsEnd_ThenTheStartScreen_AReturningPlayerSkipsIt()
+	{
+		GameServer server = new GameServer();
+		server.Start(0);
+		TreenetService.Instance.Setup(new ClientConfig { Address = "127.0.0.1", Port = server.Port, BufferSize = 8192 });
+		PlayerPrefs.SetInt("fver", server.FileVersion);
+		TextWriter console = Console.Out;
+		StringWriter log = new StringWriter();
+		Console.SetOut(log);
+		try
+		{
+			MultiplayerManager.NetworkPlayers.Clear();
+			Program.FirstScene();
+			RoomPrefab();
+			GameManager gm = GameManager.Instance;
+			EngineLoop.Frame();
+			ServerRequest.Instance.GuestLogin();
+			Assert.True(EngineLoop.RunUntil(() => gm.MainLevelControl != null, 3000));
+			Assert.Equal(gm.TutorialLevelName, Application.loadedLevelName);
+			LevelScene();
+			ArrowArt(); // the login's file update let the loaded art go
+			EngineLoop.Frame();
+			PlayerControl p = gm.MainLevelControl.MainPlayerControl;
+			Assert.True(p.IsRunning);
+
+			new GameObject("goal").AddComponent<Goal>().SendMessage("OnTriggerEnter2D", p.GetComponent<Collider2D>());
+			Assert.True(EngineLoop.RunUntil(() => Application.loadedLevelName == "StartScreen", 400));
+			Assert.Equal(1, PlayerPrefs.GetInt("tutorial_done"));
+
+			ServerRequest.Instance.GuestLogin();
+			EngineLoop.Run(200);
+			Assert.Equal("StartScreen", Application.loadedLevelName);
+			Assert.False(TutorialManager.Instance.IsInTutorial);
+		}
+		finally
+		{
+			Console.SetOut(console);
+			server.Stop();
+		}
+		// No exception but the race HUD's, whose widgets its prefab would wire.
+		Assert.Empty(Regex.Matches(log.ToString(), @"Exception: [^\n]*\n\s+at (?!MultiPlayerLevelUIControl\.)"));
+	}
 
 	[Fact]
 	public void Race_SetsUpTheLevelBeforeTheStartTime()
@@ -427,6 +492,22 @@ public class LevelTests
 	}
 
 	[Fact]
+	public void Enemy_TheThirdKillChangesTheBackgroundToTheNext()
+	{
+		LevelControl lc = Race();
+		BackgroundManager bm = BackgroundManager.Instance;
+		Assert.Equal("Background_01", bm.CurrentBackground);
+		for (int kill = 0; kill < 3; kill++)
+		{
+			Assert.True(EngineLoop.RunUntil(() => lc.Enemy != null, 200));
+			EngineLoop.Frame();
+			lc.npc.CurrentHP = 1;
+			lc.Enemy.SendMessage("OnTriggerEnter2D", Shot(4, lc.Enemy.transform.position));
+		}
+		Assert.True(EngineLoop.RunUntil(() => bm.CurrentBackground == "Background_02", 100));
+	}
+
+	[Fact]
 	public void Enemy_BigAttackOfTheWinningElementHitsHarderThanTheSameElement()
 	{
 		LevelControl lc = Race();
@@ -541,7 +622,7 @@ public class LevelTests
 	}
 
 	[Fact]
-	public void NextBackground_FadesToBlackLoadsTheNextThenFadesBack()
+	public void NextBackground_FadesToBlackLoadsTheNextThenFadesBack_TheTwelfthWrapsToTheFirst()
 	{
 		BackgroundManager bm = BackgroundManager.Instance;
 		EngineLoop.Frame();
@@ -553,6 +634,10 @@ public class LevelTests
 		Assert.True(EngineLoop.RunUntil(() => fader.color.a > 0.9f, 100));
 		Assert.True(EngineLoop.RunUntil(() => bm.CurrentBackground == "Background_02" && bm.BackgroundPrefab.name.ToLower().Contains("background_02"), 100));
 		Assert.True(EngineLoop.RunUntil(() => fader.color.a < 0.05f, 100));
+
+		bm.LoadPicImmediately(12);
+		bm.NextBackground();
+		Assert.True(EngineLoop.RunUntil(() => bm.CurrentBackground == "Background_01", 100));
 	}
 
 	// --- pools ---

@@ -17,6 +17,7 @@ public class NetworkTests : IDisposable
     {
         EngineLoop.Reset();
         PlayerPrefs.SetInt("fver", m_server.FileVersion); // the game files are up to date
+        Program.FirstScene();
         m_server.Start(0);
         TreenetService.Instance.Setup(new ClientConfig { Address = "127.0.0.1", Port = m_server.Port, BufferSize = 8192 });
     }
@@ -42,7 +43,7 @@ public class NetworkTests : IDisposable
         Until(() => SR.CanSendNext && !(bool)typeof(ServerRequest).GetProperty("RemainMsg", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(SR));
     }
 
-    // GameManager and ServerRequest started, as the first scene does.
+    // The first scene's objects and ServerRequest started, as the start boots them.
     static void Boot()
     {
         Assert.NotNull(GM);
@@ -60,9 +61,7 @@ public class NetworkTests : IDisposable
     static void FacebookLogin()
     {
         Boot();
-        FBManager fb = UnitySingleton<FBManager>.Instance;
-        EngineLoop.Run(2);
-        FB.Login(Scope, fb.LoginCallback);
+        FB.Login(Scope, UnitySingleton<FBManager>.Instance.LoginCallback); // UpdatePlayerDataResult.LoginFB's call
         Until(() => !string.IsNullOrEmpty(GM.FBID));
     }
 
