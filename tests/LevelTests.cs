@@ -14,6 +14,7 @@ public class LevelTests
 	public LevelTests()
 	{
 		EngineLoop.Reset();
+		ResourceCenter.ClearAll(); // no art of an earlier test, weakly cached, comes back
 	}
 
 	static T Field<T>(object o, string name)
@@ -51,7 +52,7 @@ public class LevelTests
 		typeof(UFOFlagControl).GetField("flagAnimator", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ctrl, prefab.AddComponent<Animator>());
 	}
 
-	// The room UI prefab's platforms, which carry the avatars into the race.
+	// The room UI prefab's platforms, which carry the avatars into the race, and the colour arrow's art.
 	static void RoomPrefab()
 	{
 		MultiplayerRoomUI room = UIManager.Instance.MultiplayerRoomUI.GetComponent<MultiplayerRoomUI>();
@@ -68,12 +69,6 @@ public class LevelTests
 			room.ColorLamps[i] = Widget<UI2DSprite>(room, "Lamp");
 		}
 		room.StartButton = Widget<UIButton>(room, "Start").gameObject;
-		ArrowArt();
-	}
-
-	// The colour arrow's art: its prefab holds a sprite.
-	static void ArrowArt()
-	{
 		new GameObject("arrow").AddComponent<SpriteRenderer>().transform.parent = ((GameObject)ResourceCenter.Load("Prefabs/SpeedRunning2_new/role_remind")).transform;
 	}
 
@@ -163,7 +158,6 @@ public class LevelTests
 			Assert.True(EngineLoop.RunUntil(() => gm.MainLevelControl != null, 3000));
 			Assert.Equal(gm.TutorialLevelName, Application.loadedLevelName);
 			LevelScene();
-			ArrowArt(); // the login's file update let the loaded art go
 			EngineLoop.Frame();
 			PlayerControl p = gm.MainLevelControl.MainPlayerControl;
 			Assert.True(p.IsRunning);

@@ -15,6 +15,7 @@ public class MultiplayerTests
 	public MultiplayerTests()
 	{
 		EngineLoop.Reset();
+		ResourceCenter.ClearAll(); // no art of an earlier test, weakly cached, comes back
 		gm = GameManager.Instance;
 		// The scene's part: the manager sits on the GameManager object with a PhotonView; the room UI's widgets are wired, its platforms under it.
 		gm.gameObject.AddComponent<PhotonView>();

@@ -13,6 +13,7 @@ public class PlayerTests
 	public PlayerTests()
 	{
 		EngineLoop.Reset();
+		ResourceCenter.ClearAll(); // no art of an earlier test, weakly cached, comes back
 		GameManager gm = GameManager.Instance;
 		gm.enabled = false;
 		GameObject lgo = new GameObject("Level");
