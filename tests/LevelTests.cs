@@ -479,6 +479,33 @@ public class LevelTests
 	}
 
 	[Fact]
+	public void Relay_TakesTheDeadRunnersPlace_RankProgressDestroyerAndGoalGoOnWithIt()
+	{
+		PlayerPrefs.SetInt("itemusing", 1 << 4);
+		LevelControl lc = Race();
+		EngineLoop.Frame();
+		PlayerControl first = lc.MainPlayerControl;
+		PlayerControl npc = Npc(10001, 0f);
+		first.Dead(false);
+		PlayerControl relay = lc.MainPlayerControl;
+		EngineLoop.Run(200);
+		Assert.True(first == null);
+
+		relay.transform.position = new Vector3(30f, 0f, 0f);
+		npc.transform.position = new Vector3(60f, 0f, 0f);
+		EngineLoop.Frame();
+		Assert.Equal(2, lc.GetCurrentRank());
+		Assert.Equal(relay.transform.position.x / LevelManager.Instance.CurrentLevelLength, lc.GetPlayerProgress(PhotonNetwork.player.ID));
+		Assert.Equal(relay.transform.position.x - 10f, UnityEngine.Object.FindObjectOfType<Destroyer>().transform.position.x, 1);
+
+		new GameObject("goal").AddComponent<Goal>().SendMessage("OnTriggerEnter2D", relay.GetComponent<Collider2D>());
+		EngineLoop.Frame();
+		Assert.True(relay.HasReachedGoal);
+		Assert.Equal(1, lc.PlayerRank);
+		Assert.Equal(1, lc.GetCurrentRank());
+	}
+
+	[Fact]
 	public void Observers_EnergyAndProgressEachFrame_FloatingOriginShiftsTheLevel()
 	{
 		LevelControl lc = Race();

@@ -876,6 +876,8 @@ public class LevelControl : MonoBehaviour
 
         relayControl.transform.position = Player.transform.position + new Vector3(-3, 3);
         relayControl.Attribute = mainAttribute;
+        relayControl.ID = MainPlayerControl.ID;
+        MultiplayerManager.NetworkPlayers[MultiplayerManager.NetworkPlayers.IndexOf(MainPlayerControl)] = relayControl;
 
         Collider2D playerCollider = Player.GetComponent<Collider2D>();
         playerCollider.enabled = false;

@@ -150,6 +150,7 @@ public class PlayerControl : Photon.MonoBehaviour
         {
             return m_id;
         }
+        set { m_id = value; }
     }
     /// <summary>
     /// 玩家颜色索引
