@@ -313,6 +313,16 @@ public class PlayerTests
 	}
 
 	[Fact]
+	public void ShieldTreasure_ChargesEveryTenSecondsAndItsShieldEndsAfterFive()
+	{
+		PlayerControl pc = Runner(new Treasure(2, 1));
+		Step(505);
+		Assert.Equal(10f, pc.Attribute.CurrentShield);
+		Step(250);
+		Assert.Equal(0f, pc.Attribute.CurrentShield);
+	}
+
+	[Fact]
 	public void Items_EnergyBoostAndInvincibility()
 	{
 		PlayerControl pc = Runner();

@@ -347,6 +347,10 @@ public class PlayerAttribute
     {
         if (buffs.Remove(buff))
         {
+            if (buff.EffectType == BuffEffectTypes.Shield && buff.IsActive)
+            {
+                CurrentShield = Mathf.Max(0f, CurrentShield - buff.EffectValue1);
+            }
             SendEffectChange(buff, false);
         }
     }
