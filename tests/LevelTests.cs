@@ -505,6 +505,49 @@ public class LevelTests
 		Assert.Equal(1, lc.GetCurrentRank());
 	}
 
+	// Treasures 5-13 carry one skill of each buff type the runner branches on.
+	[Fact]
+	public void TreasureSkills_EachTypeTakesEffectWhenUsed_MarksAndBombsPassOnByContact()
+	{
+		LevelControl lc = Race();
+		EngineLoop.Run(5);
+		PlayerControl p = lc.MainPlayerControl, a = Npc(10001, 0f), b = Npc(10002, 0f);
+		Action<ushort> use = t => p.UseSkill(new Treasure(t, 1).SkillID);
+		float speed = p.Speed, hp = a.HP;
+		use(5);
+		Assert.True(Named("Dynamic_Skills_05(Clone)").activeSelf);
+		use(6);
+		Assert.Equal(speed + 2f, p.Speed);
+		use(10);
+		Assert.Same(p.transform, Named("TransformEffect(Clone)").transform.parent);
+		use(13);
+		GameObject rock = new GameObject("rock");
+		rock.transform.position = p.transform.position;
+		rock.AddComponent<ObstacleRoot>();
+		p.SendMessage("OnTriggerEnter2D", rock.AddComponent<BoxCollider2D>());
+		Assert.Equal(p.MaxHP, p.HP);
+		p.HP = 10f;
+		use(11);
+		Assert.Equal(10f + 0.2f * p.MaxHP, p.HP, 3);
+		use(12);
+		Assert.Equal(hp - 10f, a.HP);
+
+		use(7);
+		p.SendMessage("OnTriggerEnter2D", a.GetComponent<Collider2D>());
+		Assert.Single(p.CloneBuffList);
+		Assert.Single(a.CloneBuffList);
+		use(8);
+		p.SendMessage("OnTriggerEnter2D", b.GetComponent<Collider2D>());
+		Assert.Single(p.ShiftBuffList);
+		Assert.Empty(b.ShiftBuffList);
+		use(9);
+		EngineLoop.Run(55);
+		p.SendMessage("OnTriggerEnter2D", a.GetComponent<Collider2D>());
+		hp = p.HP;
+		EngineLoop.Run(260);
+		Assert.Equal(hp - 20f, p.HP);
+	}
+
 	[Fact]
 	public void Observers_EnergyAndProgressEachFrame_FloatingOriginShiftsTheLevel()
 	{
