@@ -142,9 +142,8 @@ public class LevelTests
 	public void Race_CountsDownThenStartsEveryoneAtTheStartTime()
 	{
 		LevelControl lc = Race(false, 0.5);
-		SkillMeterEffect meter = new GameObject("meter").AddComponent<SkillMeterEffect>();
-		meter.gameObject.SetActive(false);
-		lc.MainPlayerControl.MainSkillMeter = meter;
+		SkillMeterEffect meter = lc.MainPlayerControl.MainSkillMeter;
+		Assert.False(meter.gameObject.activeSelf);
 		GameObject countDown = Field<GameObject>(lc, "CountDownTimeGo");
 		Assert.True(countDown.activeSelf);
 		Assert.True(countDown.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Action"));
@@ -152,6 +151,9 @@ public class LevelTests
 		Assert.True(EngineLoop.RunUntil(() => lc.MainPlayerControl.IsRunning));
 		Assert.True(lc.UFO_Flag.GetComponent<Animator>().enabled);
 		Assert.True(meter.gameObject.activeSelf);
+		lc.GainObject(lc.MainPlayerControl, LevelControl.CollectionTypes.Coin);
+		EngineLoop.Frame();
+		Assert.Equal(1f / lc.MainPlayerControl.Attribute.CurrentCharacter.CoinChargeRequirement, meter.Fill.localScale.x);
 	}
 
 	[Fact]

@@ -320,6 +320,22 @@ public class MultiplayerTests
 		Assert.Equal(2, PlayerPrefs.GetInt("player-rank"));
 		Assert.True(mm.MyPlayer.HasReachedGoal);
 	}
+
+	[Fact]
+	public void RemoteRunner_CopyFollowsThePositionItsOwnerSent()
+	{
+		Join("161616");
+		PhotonPlayer ann = Remote(PhotonNetwork.room.name, 2, "Ann");
+		PlayerControl copy = MultiplayerManager.NetworkPlayers.Single(p => p.ID == ann.ID);
+		copy.StartRunning();
+
+		PhotonNetwork.SerializeFor(ann, copy.photonView, new object[] { new Vector2(10f, PlayerControl.GROUND_Y), 5f });
+		EngineLoop.Run(60);
+
+		Assert.InRange(copy.transform.position.x, 9.9f, 11f);
+		Assert.Equal(PlayerControl.GROUND_Y, copy.transform.position.y, 1);
+	}
+
 	[Fact]
 	public void NumberPopup_TweensToTheValueThenHidesAndReturnsToItsPool()
 	{

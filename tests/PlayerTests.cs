@@ -206,23 +206,6 @@ public class PlayerTests
 	}
 
 	[Fact]
-	public void SerializeView_SendsPositionAndRemoteCopyFollows()
-	{
-		Room();
-		PlayerControl mine = Npc(3, 4f);
-		PhotonStream write = new PhotonStream(true, null);
-		mine.SendMessage("OnPhotonSerializeView", new object[] { write, null }, SendMessageOptions.DontRequireReceiver);
-		PlayerControl remote = Npc(4, 0f, PhotonNetwork.AddRemotePlayer("test", null));
-		MethodInfo m = typeof(PlayerControl).GetMethod("OnPhotonSerializeView", BindingFlags.Instance | BindingFlags.NonPublic);
-		m.Invoke(mine, new object[] { write, new PhotonMessageInfo(PhotonNetwork.player, PhotonNetwork.time, mine.photonView) });
-		m.Invoke(remote, new object[] { new PhotonStream(false, new object[] { new Vector2(10f, PlayerControl.GROUND_Y), 5f }), new PhotonMessageInfo(PhotonNetwork.player, PhotonNetwork.time, remote.photonView) });
-		remote.StartRunning();
-		Step(100);
-		Assert.True(remote.transform.position.x > 10f);
-		Assert.Equal(2, write.Count);
-	}
-
-	[Fact]
 	public void DisplayModes_UiThenPlayWithColourArrow()
 	{
 		Room();
@@ -531,16 +514,6 @@ public class PlayerTests
 		done.ReachedGoal();
 		caster.UseSkill(4003);
 		Assert.Equal(next.gameObject, UnityEngine.Object.FindObjectOfType<Projectile>().Target);
-	}
-
-	[Fact]
-	public void SkillMeter_ShowsCoinChargeProgress()
-	{
-		PlayerControl pc = Runner();
-		pc.MainSkillMeter = new GameObject("Meter").AddComponent<SkillMeterEffect>();
-		pc.GainCoinCount = 5;
-		Step(1);
-		Assert.Equal(0.5f, pc.MainSkillMeterValue);
 	}
 
 	[Fact]

@@ -1,5 +1,6 @@
 // Stand-in for Photon PUN's PhotonNetwork: one room server inside this process; callbacks are queued and delivered in
-// PhotonHandler.Update (paused while isMessageQueueRunning is false) by a message to every active MonoBehaviour, as PUN does.
+// PhotonHandler.Update (paused while isMessageQueueRunning is false) by a message to every active MonoBehaviour, as PUN does;
+// there too, at the send rate, own views' observed components write their updates (OnPhotonSerializeView).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,6 +12,7 @@ public static class PhotonNetwork
 {
 	public const int MAX_VIEW_IDS = 1000;
 	const string HandlerName = "PhotonMono";
+	const float SerializeInterval = 0.1f; // PUN's default sendRateOnSerialize: 10 a second
 
 	class State
 	{
@@ -27,6 +29,7 @@ public static class PhotonNetwork
 		public readonly HashSet<int> allocatedViewIds = new HashSet<int>();
 		public readonly Dictionary<int, PhotonView> views = new Dictionary<int, PhotonView>();
 		public int lastRoundTripMs;
+		public float nextSerializeTime;
 		public int checkedFrame = -1;
 	}
 
@@ -272,6 +275,30 @@ public static class PhotonNetwork
 		return go;
 	}
 
+	// A view update sent by a remote player: at the next dispatch its view here reads what the owner wrote.
+	public static void SerializeFor(PhotonPlayer owner, PhotonView view, object[] data)
+	{
+		Post(() => SerializeView(view, new PhotonStream(false, data), owner));
+	}
+
+	// ---- view updates ----
+
+	// At the send rate own views write; the update goes to the other players' clients, none of which runs in this process.
+	internal static void RunViewUpdate()
+	{
+		if (s.room == null || s.offlineMode || !s.isMessageQueueRunning || Time.realtimeSinceStartup < s.nextSerializeTime) return;
+		s.nextSerializeTime = Time.realtimeSinceStartup + SerializeInterval;
+		foreach (PhotonView v in s.views.Values.ToList())
+			if (v != null && v.isMine) SerializeView(v, new PhotonStream(true, null), s.player);
+	}
+
+	static void SerializeView(PhotonView view, PhotonStream stream, PhotonPlayer sender)
+	{
+		if (view == null || view.observed == null) return;
+		MethodInfo m = view.observed.GetType().GetMethod("OnPhotonSerializeView", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+		if (m != null) m.Invoke(view.observed, new object[] { stream, new PhotonMessageInfo(sender, time, view) });
+	}
+
 	// ---- RPCs ----
 
 	internal static void RPC(PhotonView view, string methodName, PhotonTargets target, object[] parameters)
@@ -446,11 +473,12 @@ public static class PhotonNetwork
 	}
 }
 
-// Stand-in for PUN's PhotonHandler: the hidden object whose Update delivers what the room server sent.
+// Stand-in for PUN's PhotonHandler: the hidden object whose Update delivers what the room server sent and sends own views' updates.
 public class PhotonHandler : UnityEngine.MonoBehaviour
 {
 	void Update()
 	{
 		PhotonNetwork.DispatchIncoming();
+		PhotonNetwork.RunViewUpdate();
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for Photon PUN's PhotonView: a networked object's id and owner; RPCs go through PhotonNetwork.
+// Stand-in for Photon PUN's PhotonView: a networked object's id and owner; RPCs and the observed component's updates go through PhotonNetwork.
 using UnityEngine;
 
 public class PhotonView : MonoBehaviour
@@ -7,6 +7,7 @@ public class PhotonView : MonoBehaviour
 	public int ownerId;
 	public object[] instantiationData;
 	public OwnershipOption ownershipTransfer = OwnershipOption.Fixed;
+	public Component observed;
 
 	public int viewID
 	{

@@ -53,6 +53,12 @@ public static class PlayerControlGenerater
             player.SlideCollider = prefab.AddComponent<BoxCollider2D>();
             player.SlideCollider.enabled = false;
             player.OtherPlayerTriggerReceiver = prefab.AddComponent<TriggerEnter2DReceiver>();
+            prefab.GetComponent<PhotonView>().observed = player;
+            // The character-skill gauge: a child (Awake hides it, the race shows it) whose Fill child shows the charge.
+            player.MainSkillMeter = new GameObject("SkillMeter").AddComponent<SkillMeterEffect>();
+            player.MainSkillMeter.transform.parent = prefab.transform;
+            player.MainSkillMeter.Fill = new GameObject("Fill").transform;
+            player.MainSkillMeter.Fill.parent = player.MainSkillMeter.transform;
         }
         return prefab;
     }
