@@ -38,7 +38,7 @@ public static class Program
 
 	// The first scene's objects: GameManager, whose persistent object also carries the room manager and its PhotonView,
 	// Facebook (FB.Init at its Start) and the race background.
-	public static GameObject FirstScene()
+	public static void FirstScene()
 	{
 		GameObject first = new GameObject("GameManager");
 		first.AddComponent(Type.GetType("GameManager, Assembly-CSharp", true));
@@ -48,7 +48,6 @@ public static class Program
 		GameObject background = new GameObject("BackgroundManager");
 		background.transform.parent = first.transform;
 		background.AddComponent(Type.GetType("BackgroundManager, Assembly-CSharp", true));
-		return first;
 	}
 
 	static void ReadKeys()

@@ -12,7 +12,7 @@ namespace GameServerStandIn
 {
     public partial class GameServer
     {
-        const int AppVerTooOld = 1, FileVerTooOld = 2, TokenExpired = 3;                                     // SysType
+        const int AppVerTooOld = 1, FileVerTooOld = 2, TokenExpired = 3;                    // SysType
         const int GuidInvalid = 5, FbTokenInvalid = 6;                                      // LoginError
         static readonly string[] Eggs = { "skateboard", "treasure", "char", "jewel", "goldcoin", "ap" };
         // store id -> (jewels, gold coins) for "coin"; (jewels, ap) for "ap"; UPoint jewel packs store id -> price
