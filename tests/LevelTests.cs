@@ -174,7 +174,9 @@ public class LevelTests
 		finally
 		{
 			Console.SetOut(console);
+			EngineLoop.Reset();
 			server.Stop();
+			FreshInstall.Restore(); // the logins' game-file update does not outlive this test
 		}
 		// No exception but the race HUD's, whose widgets its prefab would wire.
 		Assert.Empty(Regex.Matches(log.ToString(), @"Exception: [^\n]*\n\s+at (?!MultiPlayerLevelUIControl\.)"));
