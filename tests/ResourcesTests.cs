@@ -82,17 +82,23 @@ public class ResourcesTests : IDisposable
         game.Start(0);
         TreenetService.Instance.Setup(new ClientConfig { Address = "127.0.0.1", Port = game.Port, BufferSize = 8192 });
         if (Environment.GetEnvironmentVariable("SPEEDRUNNING_FILES") == null) m_server = new FileServer(GameConfig.FileServerUrl);
-        GameManager gm = UnitySingleton<GameManager>.Instance;
-        ServerRequest.Instance.GuestLogin();
-        Assert.True(EngineLoop.RunUntil(() => SharedMsgUI.Instance.IsShowing, 3000));
-        SharedMsgUI.Instance.Confirm();
-        Assert.True(EngineLoop.RunUntil(() => gm.IsFileVersionChecked, 3000));
-        Assert.Equal(game.FileVersion, PlayerPrefs.GetInt("fver"));
-        Assert.Equal("http://127.0.0.1:8000/global/notice.html", gm.GameNoticeUrl);
+        try
+        {
+            GameManager gm = UnitySingleton<GameManager>.Instance;
+            ServerRequest.Instance.GuestLogin();
+            Assert.True(EngineLoop.RunUntil(() => SharedMsgUI.Instance.IsShowing, 3000));
+            SharedMsgUI.Instance.Confirm();
+            Assert.True(EngineLoop.RunUntil(() => gm.IsFileVersionChecked, 3000));
+            Assert.Equal(game.FileVersion, PlayerPrefs.GetInt("fver"));
+            Assert.Equal("http://127.0.0.1:8000/global/notice.html", gm.GameNoticeUrl);
 
-        ServerRequest.Instance.GuestLogin();
-        Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty(gm.PlayerAccessToken), 3000));
-        game.Stop();
+            ServerRequest.Instance.GuestLogin();
+            Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty(gm.PlayerAccessToken), 3000));
+        }
+        finally
+        {
+            game.Stop();
+        }
     }
 
     [Fact]
