@@ -20,6 +20,10 @@ namespace WINPhoneSocket
 
         public void Dispose()
         {
+            if (Socket != null)
+            {
+                Socket.Close();
+            }
         }
     }
 }

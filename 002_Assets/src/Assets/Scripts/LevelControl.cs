@@ -572,7 +572,7 @@ public class LevelControl : MonoBehaviour
             {
                 CountDownTimeGo.SetActive(true);
                 Animator anim = CountDownTimeGo.GetComponent<Animator>();
-                float toPlayerNormalizedTime = 3f - (float)(StartRunningTime - PhotonNetwork.time);
+                float toPlayerNormalizedTime = (3f - (float)(StartRunningTime - PhotonNetwork.time)) / 3f;
                 anim.Play("Action", -1, toPlayerNormalizedTime);
             }
         }
@@ -1755,6 +1755,8 @@ public class LevelControl : MonoBehaviour
             camerasDictionary = miniCamerasRight;
             pos = miniCameraPositionRight;
         }
+        List<GameObject> liveCameras = new List<GameObject>(camerasDictionary.Values);
+        int slot = Array.FindIndex(pos, p => !liveCameras.Exists(c => c.GetComponent<Camera>().rect.x == p.x && c.GetComponent<Camera>().rect.y == p.y));
         GameObject miniCamera = new GameObject("miniCamera");
         if (camerasDictionary.ContainsKey(target.ID))
         {
@@ -1769,8 +1771,8 @@ public class LevelControl : MonoBehaviour
         Camera mainCamera = Camera.main.GetComponent<Camera>();
         cameraComponent.CopyFrom(mainCamera);
         cameraComponent.depth = 1f;
-        cameraComponent.rect = new Rect(pos[camerasDictionary.Count - 1].x,
-                                        pos[camerasDictionary.Count - 1].y,
+        cameraComponent.rect = new Rect(pos[slot].x,
+                                        pos[slot].y,
                                         0.1f, 0.14f);
         cameraComponent.clearFlags = CameraClearFlags.Depth;
         cameraComponent.orthographicSize = 1.0f;
@@ -1782,7 +1784,7 @@ public class LevelControl : MonoBehaviour
 
         UnityEngine.Object.Destroy(miniCamera, 3f);
 
-        MultiPlayerLevelUIControl.ShowNotifyWindow(isRight, camerasDictionary.Count - 1, 3f);
+        MultiPlayerLevelUIControl.ShowNotifyWindow(isRight, slot, 3f);
     }
 
     public void OnProjectileFinished(Projectile projectile)

@@ -525,7 +525,10 @@ public class MultiplayerManager : Photon.MonoBehaviour
         List<PlayerControl> playerToBeRemove = new List<PlayerControl>(networkPlayers.FindAll(disconnected => disconnected.ID == player.ID));
         networkPlayers.RemoveAll(disconnected => disconnected.ID == player.ID);
         playerToBeRemove.ForEach(p => PhotonNetwork.UnAllocateViewID(p.photonView.viewID));
-        multiplayerRoomUI.ClearSpot(PlayerSpot[player.ID]);
+        if (PlayerSpot.ContainsKey(player.ID))
+        {
+            multiplayerRoomUI.ClearSpot(PlayerSpot[player.ID]);
+        }
         PlayerSpot.Remove(player.ID);
         chatWindowUI.RefreshPlayerList();
 

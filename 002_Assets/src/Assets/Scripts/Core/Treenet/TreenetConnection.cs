@@ -40,6 +40,8 @@ namespace Cynelor.Treenet
                 }
                 catch (Exception)
                 {
+                    if (m_client != null)
+                        m_client.Close();
                     m_service.Post(this, TreenetService.EventKind.Failed, null);
                     return;
                 }

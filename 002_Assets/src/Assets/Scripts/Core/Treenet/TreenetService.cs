@@ -108,6 +108,7 @@ namespace Cynelor.Treenet
                         Notify(e.Connection, false);
                         break;
                     case EventKind.Lost:
+                        e.Connection.Close();
                         m_connection = null;
                         Notify(e.Connection, false);
                         break;
