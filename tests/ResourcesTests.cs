@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using Cynelor.Treenet;
 using GameServerStandIn;
@@ -278,6 +279,31 @@ public class ResourcesTests : IDisposable
         Assert.Equal(2, Server.Hits("/data/constant.json"));
         Assert.Equal(1, Server.Hits("/data/linkurl.json"));
         Assert.Equal(2, files["constant"].Version);
+    }
+
+    [Fact]
+    public void Update_AFileThatCannotBeWrittenIsSkipped_AndTheUpdateFinishes()
+    {
+        Directory.CreateDirectory(ResourceCenter.LocalGameFilePath + "/data/constant.json");
+        Dictionary<string, FileInfoData> files = UpdateFromOwnServer(new Dictionary<string, FileInfoData>());
+        Assert.False(files.ContainsKey("constant"));
+        Assert.True(files.ContainsKey("linkurl"));
+    }
+
+    [Fact]
+    public void Dispatcher_PicksTheNewConfigsServer_AndIsNotReadyWithoutAGameFileServer()
+    {
+        Type type = typeof(FileServerGroup).Assembly.GetType("ResourceProviderDispatcher");
+        object dispatcher = Activator.CreateInstance(type);
+        Action<FileHostInfo> setConfig = host => type.GetMethod("SetConfig", BindingFlags.NonPublic | BindingFlags.Instance)
+            .Invoke(dispatcher, new object[] { new FileServerGroup { ServerList = host == null ? new List<FileHostInfo>() : new List<FileHostInfo> { host } } });
+        FileHostInfo second = new FileHostInfo { Name = "b", Order = 2 };
+        setConfig(new FileHostInfo { Name = "a", Order = 1 });
+        setConfig(second);
+        Assert.Same(second, type.GetMethod("Find").Invoke(dispatcher, new object[] { "constant", 2 }));
+        setConfig(null);
+        Assert.Null(type.GetMethod("Find").Invoke(dispatcher, new object[] { "constant", 2 }));
+        Assert.False((bool)type.GetProperty("IsConfigReady").GetValue(dispatcher));
     }
 
     [Fact]

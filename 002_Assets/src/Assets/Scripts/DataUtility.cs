@@ -33,6 +33,8 @@ public class DataUtility
 				refObj = objList;
 			} else if(wrapObj is Dictionary<string, object>) {
 				refObj = Util.toObject(new T(), wrapObj as Dictionary<string,object>);
+			} else {
+				return false;
 			}
 			return true;
 		} catch (Exception e) {
@@ -62,6 +64,8 @@ public class DataUtility
 			} else if(wrapObj is Dictionary<string, object>) {
 				object obj = Activator.CreateInstance(targetType);
 				refObj = Util.toObject(obj, wrapObj as Dictionary<string,object>);
+			} else {
+				return false;
 			}
 			return true;
 		} catch (Exception e) {
@@ -160,18 +164,19 @@ public class DataUtility
 			obj = new T();
 		}
 		Type t = typeof(T);
+		object boxed = obj;
 		foreach (KeyValuePair<string, object> item in data) {
 			System.Reflection.FieldInfo field = t.GetField(item.Key, System.Reflection.BindingFlags.Public
 					| System.Reflection.BindingFlags.Static
 					| System.Reflection.BindingFlags.Instance);
 			try {
 				if(field != null) {
-					field.SetValue(obj, Convert.ChangeType(item.Value ,field.FieldType));
+					field.SetValue(boxed, Convert.ChangeType(item.Value ,field.FieldType));
 				}
 			} catch {
 				continue;
 			}
 		}
-		return obj;
+		return (T)boxed;
 	}
 }

@@ -28,7 +28,7 @@ public class Util {
 			}
 			
 			List<object> vlist = value as List<object>;
-			if (vlist == null || vlist.Count == 0) {
+			if (vlist == null) {
 				value = null;
 			} else {
 				value = Activator.CreateInstance(t, new object[] {vlist.Count});

@@ -39,6 +39,8 @@ public class SimpleDownloader : MonoBehaviour
 
     IEnumerator Download(string url)
     {
+        if (www != null)
+            www.Dispose();
         www = new WWW(url);
         yield return www;
         Debug.Log(www.error);
@@ -62,6 +64,13 @@ public class SimpleDownloader : MonoBehaviour
                         atlas.Add((o as Sprite).texture);
                 }
             }
+            www.assetBundle.Unload(false);
         }
+    }
+
+    void OnDestroy()
+    {
+        if (www != null)
+            www.Dispose();
     }
 }

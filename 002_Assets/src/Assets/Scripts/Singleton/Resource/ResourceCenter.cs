@@ -439,7 +439,7 @@ public class ResourceCenter : MonoBehaviour
 			{
 				foreach (var cb in tempList)
 				{
-					if (cb.CallBack != null && cb.CallBack.Target != null && !cb.CallBack.Target.Equals(null))
+					if (cb.CallBack != null && (cb.CallBack.Target == null || !cb.CallBack.Target.Equals(null)))
 						cb.CallBack(rName, cb.Tag, resource);
 				}
 				asyncLoadRequire.Remove(rName);
@@ -455,6 +455,7 @@ public class ResourceCenter : MonoBehaviour
 				resource = GetResource(rName);
 				if (resource != null)
 				{
+					www.Dispose();
 					SendAsyncLoadCallBack(rName, resource);
 					continue;
 				}
@@ -484,6 +485,7 @@ public class ResourceCenter : MonoBehaviour
 				{
 					Debug.LogWarning(www.error);
 				}
+				www.Dispose();
 			}
 			else
 			{
@@ -530,7 +532,7 @@ public class ResourceCenter : MonoBehaviour
 		{
 			foreach (var cb in tempList)
 			{
-				if (cb.CallBack != null && cb.CallBack.Target != null && !cb.CallBack.Target.Equals(null))
+				if (cb.CallBack != null && (cb.CallBack.Target == null || !cb.CallBack.Target.Equals(null)))
 					cb.CallBack(resourceName, cb.Tag, resource);
 			}
 
@@ -552,7 +554,7 @@ public class ResourceCenter : MonoBehaviour
 	private IEnumerator AsyncLoadShearedAssetBundle_Corutine(string resourceName, Action<string, int> callBack, int tag)
 	{
 		yield return StartCoroutine(AsyncLoadShearedAssetBundle_Corutine(resourceName));
-		if (callBack != null && callBack.Target != null && !callBack.Target.Equals(null))
+		if (callBack != null && (callBack.Target == null || !callBack.Target.Equals(null)))
 			callBack(resourceName, tag);
 	}
 	public static IEnumerator AsyncLoadShearedAssetBundle_Corutine(string resourceName)
@@ -582,6 +584,7 @@ public class ResourceCenter : MonoBehaviour
 					Debug.LogWarning(www.error);
 				}
 			}
+			www.Dispose();
 		}
 	}
 	#endregion
@@ -724,6 +727,7 @@ public class ResourceCenter : MonoBehaviour
 			{
 				Debug.LogError(www.error);
 			}
+			www.Dispose();
 		}
 	}
 	public static void ClearSceneAssetBundle()

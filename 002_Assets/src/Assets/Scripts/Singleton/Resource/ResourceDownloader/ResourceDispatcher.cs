@@ -24,6 +24,7 @@ class ResourceProviderDispatcher
             return;
         }
         _fileServerGroup = config;
+        _defaultGameFile = null;
 
         List<FileHostInfo> defaultGameFileList = new List<FileHostInfo>();
         for (int i = 0; i < _fileServerGroup.ServerList.Count; i++)
@@ -48,12 +49,16 @@ class ResourceProviderDispatcher
                 }
             }
         }
+        if (defaultGameFileList.Count == 0)
+        {
+            return;
+        }
         _defaultGameFile = defaultGameFileList[UnityEngine.Random.Range(0, defaultGameFileList.Count)];
         CommonFunction.DebugMsg("_defaultGameFile : "+ _defaultGameFile.Name);
     }
 
     public bool IsConfigReady
     {
-        get { return (_fileServerGroup != null); }
+        get { return (_fileServerGroup != null && _defaultGameFile != null); }
     }
 }

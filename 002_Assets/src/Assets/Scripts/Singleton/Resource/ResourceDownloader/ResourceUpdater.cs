@@ -207,11 +207,18 @@ public static class ResourceUpdater
         if (error == WWWErrorType.None)
         {
             string path = ResourceCenter.LocalGameFilePath + data.RelatedPath;
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            byte[] bytes = www.bytes;
-            File.WriteAllBytes(path, bytes);
-            data.Size = bytes.Length;
-            _localFiles[data.Name.ToLower()] = data;
+            try
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                byte[] bytes = www.bytes;
+                File.WriteAllBytes(path, bytes);
+                data.Size = bytes.Length;
+                _localFiles[data.Name.ToLower()] = data;
+            }
+            catch (Exception e)
+            {
+                CommonFunction.DebugError("ResourceUpdater: can't write " + path + ", " + e.Message);
+            }
             return;
         }
 
