@@ -567,6 +567,25 @@ public class PlayerTests
 	}
 
 	[Fact]
+	public void Projectile_LocalSpaceFliesToTargetInParentFrame()
+	{
+		Transform cam = new GameObject("Cam").transform;
+		cam.position = new Vector3(10, 0, 0);
+		GameObject target = new GameObject("T");
+		target.transform.position = new Vector3(14, 0, 0);
+		foreach (bool trace in new[] { false, true })
+		{
+			Projectile p = new GameObject("P").AddComponent<Projectile>();
+			p.MoveSpace = Space.Self;
+			p.transform.parent = cam;
+			p.moveSpeed = 10f;
+			p.StartMove(Vector3.zero, target, trace);
+			Step(60);
+			Assert.Equal(14f, p.transform.position.x, 2);
+		}
+	}
+
+	[Fact]
 	public void Explosion_SplashHitsOwnPlayerWhenRemoteIsHitDirectly()
 	{
 		Room();
@@ -580,6 +599,21 @@ public class PlayerTests
 		missile.transform.position = remote.transform.position;
 		missile.SendMessage("OnTriggerEnter2D", remote.GetComponent<Collider2D>());
 		Assert.Equal(mine.MaxHP - 30f, mine.HP);
+		Assert.Equal(caster.MaxHP, caster.HP);
+	}
+
+	[Fact]
+	public void Explosion_SparesCasterInsideRadius()
+	{
+		Room();
+		MissilePrefab(DurationTypes.Speed);
+		PlayerControl caster = Npc(1, 0f);
+		PlayerControl remote = Npc(2, 1f, PhotonNetwork.AddRemotePlayer("test", null));
+		caster.UseSkill(4003);
+		Projectile missile = UnityEngine.Object.FindObjectOfType<Projectile>();
+		Step(1);
+		missile.transform.position = remote.transform.position;
+		missile.SendMessage("OnTriggerEnter2D", remote.GetComponent<Collider2D>());
 		Assert.Equal(caster.MaxHP, caster.HP);
 	}
 

@@ -132,7 +132,7 @@ public class Projectile : SkillCarrier
                 if (MoveSpace == Space.World)
                     return Target.transform.position;
                 else
-                    return this.transform.InverseTransformPoint(Target.transform.position);
+                    return this.transform.parent ? this.transform.parent.InverseTransformPoint(Target.transform.position) : Target.transform.position;
             }
             else
             {
@@ -196,11 +196,11 @@ public class Projectile : SkillCarrier
                 updateAction();
             }
         }
-        if (Time.time > deadTime)
+        if (!isFinish && Time.time > deadTime)
         {
             Finished();
         }
-        if (Trace)
+        if (Trace && !isFinish)
         {
             if (!Target)
             {
@@ -233,7 +233,7 @@ public class Projectile : SkillCarrier
             }
             else
             {
-                _targetPos = this.transform.InverseTransformPoint(Target.transform.position);
+                _targetPos = this.transform.parent ? this.transform.parent.InverseTransformPoint(Target.transform.position) : Target.transform.position;
             }
             
         }
@@ -470,7 +470,7 @@ public class Projectile : SkillCarrier
                         }
 
                         player = hit[i].transform.GetComponent<PlayerControl>();
-                        if(player) {
+                        if(player && player != CarrySkill.Caster) {
                             player.HitBySkillCarrier(this);
                         }
                     }

@@ -18,6 +18,7 @@ public class SpriteCollection {
 
     public Sprite GetSprite(string name)
     {
-        return sprites[Array.IndexOf(names, name)];
+        int index = Array.IndexOf(names, name);
+        return index < 0 ? null : sprites[index];
     }
 }

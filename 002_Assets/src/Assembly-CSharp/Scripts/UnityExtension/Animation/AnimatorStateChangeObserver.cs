@@ -33,8 +33,7 @@ public class AnimatorStateChangeObserver : MonoBehaviour
 
     void OnEnable()
     {
-        if (!this.enabled)
-            CheckState();
+        CheckState();
     }
 
     void CheckState()
