@@ -80,6 +80,17 @@ public class FacebookTests
         }
     }
 
+    // The profile request fails each time (the session's token no longer valid): FBManager gives up, loading hidden.
+    [Fact]
+    public void FailingProfileRequest_GivesUpAndHidesLoading()
+    {
+        FBManager fb = UnitySingleton<FBManager>.Instance;
+        EngineLoop.Run(2);
+        typeof(FBManager).GetMethod("OnLoggedIn", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(fb, null);
+        EngineLoop.Run(20);
+        Assert.False(SharedMsgUI.Instance.IsLoading);
+    }
+
     [Fact]
     public void OwnPicture_IsDownloadedAfterLogin()
     {

@@ -39,5 +39,6 @@ public class FBIconDisplayer : MonoBehaviour
         yield return www;
         if (fbid == m_fbid && string.IsNullOrEmpty(www.error))
             m_icon.mainTexture = www.texture;
+        www.Dispose();
     }
 }

@@ -30,6 +30,7 @@ public class FBManager : UnitySingleton<FBManager>
     private List<object> friendsNotInApp;
 	private List<object> friendsInApp;
 	private Dictionary<string, string> profile;
+	private int profileTries, pictureTries;
     private string FriendID;
 
 	
@@ -84,6 +85,7 @@ public class FBManager : UnitySingleton<FBManager>
 	void OnLoggedIn () {
 		Debug.Log("Logged in. ID: " + FB.UserId);
         SharedMsgUI.Instance.ShowLoading(true);
+		profileTries = pictureTries = 0;
 		FB.API(this.meQueryString, HttpMethod.GET, this.APICallback);
 		LoadPictureAPI(Util.GetPictureURL("me", 128, 128), MyPictureCallback);
 	}
@@ -94,8 +96,11 @@ public class FBManager : UnitySingleton<FBManager>
 		if (result.Error != null)
 		{
 			Debug.LogError(result.Error);
-            SharedMsgUI.Instance.ShowLoading(true);
-			FB.API(this.meQueryString, HttpMethod.GET, this.APICallback);
+			if (++profileTries < 3)
+			{
+				SharedMsgUI.Instance.ShowLoading(true);
+				FB.API(this.meQueryString, HttpMethod.GET, this.APICallback);
+			}
 			return;
 		}
 		
@@ -184,7 +189,8 @@ public class FBManager : UnitySingleton<FBManager>
 		Debug.Log("MyPictureCallback");
 		if (texture == null)
 		{
-			LoadPictureAPI(Util.GetPictureURL("me", 128, 128), MyPictureCallback);
+			if (++pictureTries < 3)
+				LoadPictureAPI(Util.GetPictureURL("me", 128, 128), MyPictureCallback);
 			return;
 		}
 		
@@ -208,6 +214,7 @@ public class FBManager : UnitySingleton<FBManager>
 		WWW www = new WWW(url);
 		yield return www;
 		callback(www.texture);
+		www.Dispose();
 	}
 	
 	void LoadPictureAPI (string url, LoadPictureCallback callback)
@@ -216,6 +223,7 @@ public class FBManager : UnitySingleton<FBManager>
 			if (result.Error != null)
 			{
 				Debug.LogError(result.Error);
+				callback(null);
 				return;
 			}
 			
@@ -254,7 +262,11 @@ public class FBManager : UnitySingleton<FBManager>
         if (result != null)
         {
             var responseObject = Json.Deserialize(result.Text) as Dictionary<string, object>;
-
+            if (result.Error != null || responseObject == null)
+            {
+                Debug.LogError(result.Error);
+                return;
+            }
 
             object obj = 0;
             if (responseObject.TryGetValue("cancelled", out obj))
