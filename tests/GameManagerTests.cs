@@ -178,6 +178,14 @@ public class GameManagerTests
 	}
 
 	[Fact]
+	public void UpdatePlayerData_KeepsTheUseCounts()
+	{
+		GameManager gm = Boot();
+		gm.UpdatePlayerData(new Dictionary<string, object> { { "Characters", new List<object> { new Dictionary<string, object> { { "Id", 1L }, { "Level", 1L }, { "UseCount", 6L } } } } });
+		Assert.Equal(6, gm.GetCharacter(1).UsedCount);
+	}
+
+	[Fact]
 	public void Select_MainRelayAndSkateboard_OwnedOnlyAndRelayNeverMain()
 	{
 		GameManager gm = Login();
@@ -303,6 +311,19 @@ public class GameManagerTests
 	}
 
 	[Fact]
+	public void RewardNotify_ACloseCallbacksNoticeWaitsForTheQueuedOne()
+	{
+		Boot();
+		RewardNotifyManager m = RewardNotifyManager.Instance;
+		m.Show("A", RewardNotifyUI.IconType.Gift, 0, "i", "a", () => m.Show("C", RewardNotifyUI.IconType.Gift, 0, "i", "c", null));
+		m.Show("B", RewardNotifyUI.IconType.Gift, 0, "i", "b", null);
+		m.UI.Close();
+		Assert.Equal("B", m.UI.Title);
+		m.UI.Close();
+		Assert.Equal("C", m.UI.Title);
+	}
+
+	[Fact]
 	public void CheckAndShowAD_OffersAtStepThenEveryInterval()
 	{
 		GameManager gm = Boot();
@@ -374,14 +395,13 @@ public class GameManagerTests
 		GameManager gm = Boot();
 		gm.IniActivityMail();
 
-		// Activity 1 runs now, 3 has ended, 5 is announced for later.
-		Assert.Equal(new ushort[] { 1, 5 }, gm.NewsMail.Select(m => m.dataID).ToArray());
+		// Activity 1 runs now, 3 has ended, 5 has not started yet.
+		Assert.Equal(new ushort[] { 1 }, gm.NewsMail.Select(m => m.dataID).ToArray());
 		Assert.True(gm.HasNewMail);
 
-		gm.NewsMail.ForEach(m => m.NewMail = m.dataID == 5);
 		gm.SendMessage("OnApplicationQuit");
-		Assert.Equal("{\"1\":false,\"5\":true}", PlayerPrefs.GetString("activitymail"));
-		gm.NewsMail[1].NewMail = false;
+		Assert.Equal("{\"1\":true}", PlayerPrefs.GetString("activitymail"));
+		gm.NewsMail[0].NewMail = false;
 		Assert.False(gm.HasNewMail);
 
 		gm.UpdatePlayerData(new Dictionary<string, object> { { "MailBox", new List<object> { new Dictionary<string, object> { { "mailguid", "m1" }, { "sender_fbid", "fb-a" }, { "delete", false } } } } });

@@ -172,10 +172,12 @@ public class BuyResult : IProcessJsonResult
 
                                 if (moneyBeforeGoldCoin < UnitySingleton<GameManager>.Instance.Money)
                                 {
+                                    DCCoin.gain("BuySkateboardResultGoldCoin", "GoldCoinToken", UnitySingleton<GameManager>.Instance.Money - moneyBeforeGoldCoin, UnitySingleton<GameManager>.Instance.Money);
                                     Debug.Log("GaintMoney_BuySkateboardResultGoldCoin");                                    
                                 }
                                 if (diamondBeforeGoldCoin > UnitySingleton<GameManager>.Instance.Diamond)
                                 {
+                                    DCCoin.lost("BuySkateboardResultGoldCoin", "JewelToken", diamondBeforeGoldCoin - UnitySingleton<GameManager>.Instance.Diamond, UnitySingleton<GameManager>.Instance.Diamond);
                                     Debug.Log("LostDiamond_BuySkateboardResultGoldCoin");
                                 }
 

@@ -928,7 +928,7 @@ public class GameManager : UnitySingleton<GameManager>
 
             ad = new ActivityData(newActivityid);
 
-            if (ad.StartTimeUTC >= FormerLoginTime && DateTime.UtcNow <= ad.EndTimeUTC)
+            if (ad.StartTimeUTC >= FormerLoginTime && DateTime.UtcNow >= ad.StartTimeUTC && DateTime.UtcNow <= ad.EndTimeUTC)
             {
                 md = new MailData();
                 md.MailType = MailData.MailTypes.News;
@@ -1039,7 +1039,7 @@ public class GameManager : UnitySingleton<GameManager>
                 Mathf.Max(1, DataTableManager.GetConstantValue(introduce_id))
             };
 
-            if ((GameCompleteCount - cycleSettings[0]) % cycleSettings[1] == 0)
+            if (GameCompleteCount >= cycleSettings[0] && (GameCompleteCount - cycleSettings[0]) % cycleSettings[1] == 0)
             {
                 UIManager.Instance.ShowUI(UIType.AdvertiseUI);
             }

@@ -176,7 +176,6 @@ public class PlayerData
         }
 
         CurrentSelectCharacter = character;
-        SetDataValue(KEY_CURRENTCHARACTER, characterId);
     }
 
     public Skateboard CurrentSelectSkateboard
@@ -185,7 +184,7 @@ public class PlayerData
         {
             if (_currentSelectSkateboard == null || _currentSelectSkateboard.ID == 0)
             {
-                string storeSkateboard = PlayerPrefs.GetString(KEY_SKATEBOARD, "1");
+                string storeSkateboard = PlayerPrefs.GetString(KEY_CURRENTSKATEBOARD, "1");
                 ushort id;
                 ushort.TryParse(storeSkateboard, out id);
                 _currentSelectSkateboard = GetSkateboard(id) ?? GetSkateboard(1);
@@ -202,9 +201,9 @@ public class PlayerData
             _currentSelectSkateboard = value;
             if (_currentSelectSkateboard != null)
             {
-                PlayerPrefs.SetString(KEY_SKATEBOARD, _currentSelectSkateboard.ID.ToString());
+                PlayerPrefs.SetString(KEY_CURRENTSKATEBOARD, _currentSelectSkateboard.ID.ToString());
             }
-            SendValueChange(KEY_SKATEBOARD, CurrentSelectSkateboard);
+            SendValueChange(KEY_CURRENTSKATEBOARD, CurrentSelectSkateboard);
         }
     }
 
@@ -217,7 +216,6 @@ public class PlayerData
         }
 
         CurrentSelectSkateboard = skateboard;
-        SetDataValue(KEY_CURRENTSKATEBOARD, skateboardId);
     }
 
     public Character CurrentRelayCharacter
@@ -342,7 +340,8 @@ public class PlayerData
                     datas.Add(new IdLevelData()
                     {
                         Id = Convert.ToByte(data["Id"]), 
-                        Level = Convert.ToByte(data[KEY_LV])
+                        Level = Convert.ToByte(data[KEY_LV]),
+                        UseCount = data.ContainsKey("UseCount") ? Convert.ToInt32(data["UseCount"]) : 0
                     });
                 }
             }

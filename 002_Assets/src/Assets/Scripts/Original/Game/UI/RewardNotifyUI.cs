@@ -24,6 +24,7 @@ public class RewardNotifyUI : MonoBehaviour
 		gameObject.SetActive(false);
 		if (onClose != null)
 			onClose();
-		RewardNotifyManager.Instance.ShowNext();
+		if (!gameObject.activeSelf)
+			RewardNotifyManager.Instance.ShowNext();
 	}
 }
