@@ -133,6 +133,20 @@ public class PlayerTests
 	}
 
 	[Fact]
+	public void Jump_KinematicBodyFallsBackToo()
+	{
+		PlayerControl pc = Runner();
+		pc.GetComponent<Rigidbody2D>().isKinematic = true;
+		pc.StartRunning();
+		Step(2);
+		pc.Jump(true);
+		Step(2);
+		Assert.False(pc.IsGround);
+		Step(200);
+		Assert.True(pc.IsGround);
+	}
+
+	[Fact]
 	public void Input_StunBlocksAndConfusionSwapsButtons()
 	{
 		PlayerControl pc = Runner();
@@ -294,6 +308,19 @@ public class PlayerTests
 		pc.Attribute.AddBuff(new BuffEffect(null, BuffEffectTypes.Shield, false, 15f, 0, LastingTypes.Time, 5));
 		pc.Attribute.AddBuff(new BuffEffect(null, BuffEffectTypes.Explosion, false, 20f, 0, LastingTypes.Time, 0));
 		Assert.Equal(65f, pc.HP);
+	}
+
+	[Fact]
+	public void StateShield_GoesWhenItsStateEnds()
+	{
+		PlayerAttribute a = Runner().Attribute;
+		a.AddBuff(new BuffEffect(null, BuffEffectTypes.Shield, false, 30, 0, LastingTypes.Forever, 0) { TriggerType = BuffTriggerTypes.OnSlide });
+		a.UpdateBuffTrigger(BuffTriggerTypes.OnSlide, true);
+		a.UpdateBuffTrigger(BuffTriggerTypes.OnSlide, false);
+		a.UpdateBuffTrigger(BuffTriggerTypes.OnSlide, true);
+		Assert.Equal(30f, a.CurrentShield);
+		a.UpdateBuffTrigger(BuffTriggerTypes.OnSlide, false);
+		Assert.Equal(0f, a.CurrentShield);
 	}
 
 	[Fact]

@@ -111,7 +111,7 @@ public class PlatformerCharacter2D : GroupAnimatorControl
         {
             result = MoveTypes.Slide;
         }
-        if (!grounded && !Body.isKinematic)
+        if (!grounded)
         {
             velocity.y += Physics2D.gravity.y * Body.gravityScale * Time.fixedDeltaTime;
         }

@@ -429,6 +429,10 @@ public class PlayerAttribute
                 {
                     CurrentShield = Mathf.Max(0f, CurrentShield) + buff.EffectValue1;
                 }
+                else if (buff.EffectType == BuffEffectTypes.Shield)
+                {
+                    CurrentShield = Mathf.Max(0f, CurrentShield - buff.EffectValue1);
+                }
                 SendEffectChange(buff, isOn);
             }
         }

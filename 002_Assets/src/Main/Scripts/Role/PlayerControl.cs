@@ -523,7 +523,7 @@ public class PlayerControl : Photon.MonoBehaviour
         {
             NGUITools.SetLayer(charGO, LayerMask.NameToLayer("UI"));
         }
-        SpriteRenderer charRenderer = charGO.GetComponent<SpriteRenderer>();
+        SpriteRenderer charRenderer = charGO ? charGO.GetComponent<SpriteRenderer>() : null;
         if (charRenderer)
         {
             charRenderer.sortingLayerName = "Default";
@@ -544,7 +544,7 @@ public class PlayerControl : Photon.MonoBehaviour
                 renderer.sortingOrder = sortingOrder;
             }
         }
-        var scaleSettings = charGO.GetComponentsInChildren<RendererSortOrderSetting>(true);
+        var scaleSettings = charGO ? charGO.GetComponentsInChildren<RendererSortOrderSetting>(true) : new RendererSortOrderSetting[0];
         var len = scaleSettings.Length;
         for (int j = 0; j < len; j++)
         {
@@ -556,8 +556,11 @@ public class PlayerControl : Photon.MonoBehaviour
 
     public void SetToPlayMode()
     {
-        NGUITools.SetLayer(charGO, LayerMask.NameToLayer("Characters"));
-        SpriteRenderer charRenderer = charGO.GetComponent<SpriteRenderer>();
+        if (charGO)
+        {
+            NGUITools.SetLayer(charGO, LayerMask.NameToLayer("Characters"));
+        }
+        SpriteRenderer charRenderer = charGO ? charGO.GetComponent<SpriteRenderer>() : null;
         if (charRenderer)
         {
             charRenderer.sortingLayerName = "Characters";
@@ -578,7 +581,7 @@ public class PlayerControl : Photon.MonoBehaviour
                 renderer.sortingOrder = IsSelf ? 1 : 0;
             }
         }
-        var scaleSettings = charGO.GetComponentsInChildren<RendererSortOrderSetting>(true);
+        var scaleSettings = charGO ? charGO.GetComponentsInChildren<RendererSortOrderSetting>(true) : new RendererSortOrderSetting[0];
         var len = scaleSettings.Length;
         for (int j = 0; j < len; j++)
         {
@@ -815,7 +818,7 @@ public class PlayerControl : Photon.MonoBehaviour
         Attribute.UpdateBuff(LastingTypes.Time, Time.deltaTime);
         Attribute.UpdateSkillCharge(SkillChargeTypes.Time, Time.deltaTime);
 
-        MainSkillMeterValue = (float)GainCoinCount / Attribute.CurrentCharacter.CoinChargeRequirement;
+        MainSkillMeterValue = Attribute.CurrentCharacter.CoinChargeRequirement > 0 ? (float)GainCoinCount / Attribute.CurrentCharacter.CoinChargeRequirement : 0f;
         if (Attribute.CurrentCharacter.CoinChargeRequirement > 0 &&
             GainCoinCount >= Attribute.CurrentCharacter.CoinChargeRequirement && !IsDead && !Attribute.IsDisable)
         {
@@ -855,19 +858,16 @@ public class PlayerControl : Photon.MonoBehaviour
                 if (petCastEffect[i])
                     petCastEffect[i].SetActive(false);
             }
-            if (petPOSTrans)
+            if (!petPOSTrans || petPOSTrans.transform.localPosition == petbaseLocalPos)
             {
-                if (petPOSTrans.transform.localPosition == petbaseLocalPos)
-                {
-                    updateAction -= PetAttackUpdate;
-                    character.PetAttack(false);
-                    // 通知角色攻擊結束
-                }
-                else
-                {
-                    petPOSTrans.transform.localPosition = Vector3.MoveTowards(petPOSTrans.transform.localPosition, petbaseLocalPos,
-                        (Mathf.Abs(CachedRigidbody.velocity.y) + 4.5f) * Time.deltaTime);
-                }
+                updateAction -= PetAttackUpdate;
+                character.PetAttack(false);
+                // 通知角色攻擊結束
+            }
+            else
+            {
+                petPOSTrans.transform.localPosition = Vector3.MoveTowards(petPOSTrans.transform.localPosition, petbaseLocalPos,
+                    (Mathf.Abs(CachedRigidbody.velocity.y) + 4.5f) * Time.deltaTime);
             }
         }
     }

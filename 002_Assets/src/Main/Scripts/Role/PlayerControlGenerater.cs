@@ -54,8 +54,10 @@ public static class PlayerControlGenerater
             player.SlideCollider.enabled = false;
             player.OtherPlayerTriggerReceiver = prefab.AddComponent<TriggerEnter2DReceiver>();
             prefab.GetComponent<PhotonView>().observed = player;
-            // The character-skill gauge: a child (Awake hides it, the race shows it) whose Fill child shows the charge.
+            // The character-skill gauge: a child (Awake hides it, the race shows it) whose Fill child shows the charge;
+            // kept over scene loads, as the prefab is.
             player.MainSkillMeter = new GameObject("SkillMeter").AddComponent<SkillMeterEffect>();
+            Object.DontDestroyOnLoad(player.MainSkillMeter.gameObject);
             player.MainSkillMeter.transform.parent = prefab.transform;
             player.MainSkillMeter.Fill = new GameObject("Fill").transform;
             player.MainSkillMeter.Fill.parent = player.MainSkillMeter.transform;
