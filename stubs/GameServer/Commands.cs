@@ -222,7 +222,7 @@ namespace GameServerStandIn
                     p.Level = Math.Min(99, 1 + (int)(p.Exp / 1000));
                     if (rank >= 1 && rank <= 4)
                         p.RankCounts[rank - 1]++;
-                    r["Items"] = Player.IdLevels(p.Items);
+                    r["Items"] = p.IdLevels(p.Items);
                     r["score"] = p.Score;
                     r["exp"] = p.Exp;
                     r["level"] = p.Level;
@@ -234,13 +234,13 @@ namespace GameServerStandIn
                 case "levelupchar":
                     if (!LevelUp(p.Characters, I(pl, "charid"), ref p.GoldCoin, 500))
                         return Error("cannot level up character");
-                    r["Characters"] = Player.IdLevels(p.Characters);
+                    r["Characters"] = p.IdLevels(p.Characters);
                     r["levelupcharid"] = I(pl, "charid");
                     break;
                 case "levelupskateboard":
                     if (!LevelUp(p.SkateBoards, I(pl, "skateid"), ref p.GoldCoin, 500))
                         return Error("cannot level up pet");
-                    r["SkateBoards"] = Player.IdLevels(p.SkateBoards);
+                    r["SkateBoards"] = p.IdLevels(p.SkateBoards);
                     r["levelupskateboardid"] = I(pl, "skateid");
                     break;
                 case "leveluptreasure":
@@ -265,7 +265,7 @@ namespace GameServerStandIn
                 default:
                     return Error("unknown type " + type);
             }
-            r["Treasures"] = Player.IdLevels(p.Treasures);
+            r["Treasures"] = p.IdLevels(p.Treasures);
             r["GoldCoin"] = p.GoldCoin;
             r["Jewel"] = p.Jewel;
             return r;
@@ -294,7 +294,7 @@ namespace GameServerStandIn
                         return Error("cannot buy character");
                     p.Jewel -= 30;
                     p.Characters[id] = 1;
-                    return new Dict { { "type", type }, { "Characters", Player.IdLevels(p.Characters) }, { "Jewel", p.Jewel }, { "GoldCoin", p.GoldCoin }, { "GiftPoint", p.GiftPoint } };
+                    return new Dict { { "type", type }, { "Characters", p.IdLevels(p.Characters) }, { "Jewel", p.Jewel }, { "GoldCoin", p.GoldCoin }, { "GiftPoint", p.GiftPoint } };
                 case "skateboard":
                 case "treasure":
                     if (p.Jewel < 10)
@@ -341,8 +341,8 @@ namespace GameServerStandIn
             return new Dict
             {
                 { "type", "skateboard" }, { "egg", egg }, { "new", got }, { "Jewel", p.Jewel }, { "GoldCoin", p.GoldCoin }, { "GiftPoint", p.GiftPoint },
-                { "Ap", p.Ap }, { "ApFullTime", Player.Time(p.ApFullTime) }, { "Characters", Player.IdLevels(p.Characters) },
-                { "SkateBoards", Player.IdLevels(p.SkateBoards) }, { "Treasures", Player.IdLevels(p.Treasures) },
+                { "Ap", p.Ap }, { "ApFullTime", Player.Time(p.ApFullTime) }, { "Characters", p.IdLevels(p.Characters) },
+                { "SkateBoards", p.IdLevels(p.SkateBoards) }, { "Treasures", p.IdLevels(p.Treasures) },
             };
         }
 

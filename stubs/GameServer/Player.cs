@@ -49,14 +49,16 @@ namespace GameServerStandIn
             return t.ToString("yyyy-MM-dd HH:mm:ss");
         }
 
-        public static string IdLevels(SortedDictionary<int, int> idLevels)
+        public string IdLevels(SortedDictionary<int, int> idLevels)
         {
             return MiniJSON.Json.Serialize(IdLevelList(idLevels));
         }
 
-        static List<object> IdLevelList(SortedDictionary<int, int> idLevels)
+        // Each owned entry with its use count, the kind told by which of this player's lists it is.
+        List<object> IdLevelList(SortedDictionary<int, int> idLevels)
         {
-            return idLevels.Select(p => (object)new Dictionary<string, object> { { "Id", p.Key }, { "Level", p.Value } }).ToList();
+            string kind = idLevels == Characters ? "c" : idLevels == SkateBoards ? "s" : idLevels == Treasures ? "t" : "i";
+            return idLevels.Select(p => (object)new Dictionary<string, object> { { "Id", p.Key }, { "Level", p.Value }, { "UseCount", UsedCount(kind, p.Key) } }).ToList();
         }
 
         public List<object> MailList()

@@ -858,16 +858,24 @@ public class PlayerControl : Photon.MonoBehaviour
                 if (petCastEffect[i])
                     petCastEffect[i].SetActive(false);
             }
-            if (!petPOSTrans || petPOSTrans.transform.localPosition == petbaseLocalPos)
+            if (petPOSTrans)
             {
-                updateAction -= PetAttackUpdate;
-                character.PetAttack(false);
-                // 通知角色攻擊結束
+                if (petPOSTrans.transform.localPosition == petbaseLocalPos)
+                {
+                    updateAction -= PetAttackUpdate;
+                    character.PetAttack(false);
+                    // 通知角色攻擊結束
+                }
+                else
+                {
+                    petPOSTrans.transform.localPosition = Vector3.MoveTowards(petPOSTrans.transform.localPosition, petbaseLocalPos,
+                        (Mathf.Abs(CachedRigidbody.velocity.y) + 4.5f) * Time.deltaTime);
+                }
             }
             else
             {
-                petPOSTrans.transform.localPosition = Vector3.MoveTowards(petPOSTrans.transform.localPosition, petbaseLocalPos,
-                    (Mathf.Abs(CachedRigidbody.velocity.y) + 4.5f) * Time.deltaTime);
+                updateAction -= PetAttackUpdate;
+                character.PetAttack(false);
             }
         }
     }

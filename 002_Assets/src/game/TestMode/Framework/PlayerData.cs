@@ -176,6 +176,7 @@ public class PlayerData
         }
 
         CurrentSelectCharacter = character;
+        SetDataValue(KEY_CURRENTCHARACTER, character);
     }
 
     public Skateboard CurrentSelectSkateboard
@@ -216,6 +217,7 @@ public class PlayerData
         }
 
         CurrentSelectSkateboard = skateboard;
+        SetDataValue(KEY_CURRENTSKATEBOARD, skateboard);
     }
 
     public Character CurrentRelayCharacter
