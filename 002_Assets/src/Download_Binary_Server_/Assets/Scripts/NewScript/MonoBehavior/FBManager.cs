@@ -262,6 +262,7 @@ public class FBManager : UnitySingleton<FBManager>
         if (result != null)
         {
             var responseObject = Json.Deserialize(result.Text) as Dictionary<string, object>;
+
             if (result.Error != null || responseObject == null)
             {
                 Debug.LogError(result.Error);
