@@ -399,11 +399,20 @@ public class LevelTests
 	}
 
 	[Fact]
-	public void HitSomeone_ShowsAThreeSecondMiniCameraOnTheVictimsSide()
+	public void HitSomeone_CountsTheDamageOnAFreshComputerPlayer_ShowsAThreeSecondMiniCameraOnTheVictimsSide()
 	{
 		LevelControl lc = Race();
 		PlayerControl victim = Npc(10001, 30f);
-		lc.SetMiniCamera(victim);
+		// the skill projectile prefab "Missile" as the art holds it
+		GameObject missile = (GameObject)ResourceCenter.Load("Prefabs/Effect/Missile");
+		if (!missile.GetComponent<Projectile>()) missile.AddComponent<Projectile>();
+		lc.MainPlayerControl.UseSkill(4003);
+		Projectile shot = UnityEngine.Object.FindObjectOfType<Projectile>();
+		EngineLoop.Frame();
+		shot.transform.position = victim.transform.position;
+		shot.SendMessage("OnTriggerEnter2D", victim.GetComponent<Collider2D>());
+		Assert.Equal(30f, Field<float>(lc, "totalDamage"));
+		Assert.Equal(victim.MaxHP - 30f, victim.HP);
 
 		Camera mini = victim.GetComponentInChildren<Camera>();
 		Assert.Equal(new Rect(0.89f, 0.71f, 0.1f, 0.14f), mini.rect);

@@ -768,6 +768,7 @@ public class PlayerControl : Photon.MonoBehaviour
             
             
             Attribute = new PlayerAttribute(playerCharacter, playerSkateboard, treasures);
+            HP = MaxHP;
             if(!photonView.isMine)
             {
                 _speed = Attribute.Speed;
