@@ -572,8 +572,8 @@ public class LevelControl : MonoBehaviour
             {
                 CountDownTimeGo.SetActive(true);
                 Animator anim = CountDownTimeGo.GetComponent<Animator>();
-                float toPlayerNormalizedTime = (3f - (float)(StartRunningTime - PhotonNetwork.time)) / 3f;
-                anim.Play("Action", -1, toPlayerNormalizedTime);
+                float normalizedTime = (3f - (float)(StartRunningTime - PhotonNetwork.time)) / 3f;
+                anim.Play("Action", -1, normalizedTime);
             }
         }
 
@@ -1043,8 +1043,8 @@ public class LevelControl : MonoBehaviour
                 if (Enemy != null)
                 {
                     comboBonus = comboCounter * 0.001f;
-                    int type1 = UnityEngine.Random.Range(0, 3) + 1;
-                    MainPlayerControl.PetAttack(type1);
+                    int attackType = UnityEngine.Random.Range(0, 3) + 1;
+                    MainPlayerControl.PetAttack(attackType);
                 }
                 break;
             case CollectionTypes.Coin:
@@ -1247,10 +1247,10 @@ public class LevelControl : MonoBehaviour
         }
         else
         {
-            TriggerEnter2DReceiver po2 = pogo.GetComponent<TriggerEnter2DReceiver>();
-            if (po2)
+            TriggerEnter2DReceiver receiver = pogo.GetComponent<TriggerEnter2DReceiver>();
+            if (receiver)
             {
-                intTag = po2.Tag;
+                intTag = receiver.Tag;
             }
         }
         if (intTag == 0) return;

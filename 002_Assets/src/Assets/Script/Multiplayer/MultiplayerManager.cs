@@ -676,11 +676,11 @@ public class MultiplayerManager : Photon.MonoBehaviour
 		}
 	}
 
-    private void SetPlayerColor(int platformIdx, int playerId)
+    private void SetPlayerColor(int platformIdx, int colorId)
     {
         string baseSprite = string.Empty;
         string lampSprite = string.Empty;
-        switch (playerId)
+        switch (colorId)
         {
             case 1:
                 baseSprite = "small_base_R";

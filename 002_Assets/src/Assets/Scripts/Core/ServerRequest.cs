@@ -14,7 +14,7 @@ public class ServerRequest : UnitySingleton<ServerRequest>, IConnectionObserver 
 	public float MaxIdleTime = 30.0f;
 	public static bool StrengthenAttributeLock = false;
 	private float StrengthenAttributeTimeOut = 0;
-	private string cach_mail_sender_guid;
+	private string cach_mail_sender_fbid;
 	private Queue<INetCmd> _queue = new Queue<INetCmd>();
 	private INetCmd _readyCmd;
 	private bool RemainMsg {
@@ -190,14 +190,14 @@ public class ServerRequest : UnitySingleton<ServerRequest>, IConnectionObserver 
         for (int i = 0; i < 3; i++) {
 			itemIDsInOrder[i] = GameManager.Instance.GetOrderStoreItemID(i + 1);
 		}
-		Dictionary<string, object> loginForm = RequestFactory.CreateRequestDictionary("playgame", new Dictionary<string, object>{
+		Dictionary<string, object> form = RequestFactory.CreateRequestDictionary("playgame", new Dictionary<string, object>{
 			{"access",GameManager.Instance.PlayerAccessToken},
 			{"useitems",itemIDsInOrder},
 			{"usecharacter",GameManager.Instance.CurrentCharacter.ID},
 			{"useskateboard",GameManager.Instance.CurrentSkateboard.ID},
 			{"usetreasure", GameManager.Instance.GetCurrentEquipedTreasureIDs()}
 		});
-		SendToServer(loginForm);
+		SendToServer(form);
 	}
 	//called from game over
 	public void FinishEnterLevel() {
@@ -456,7 +456,7 @@ public class ServerRequest : UnitySingleton<ServerRequest>, IConnectionObserver 
 
 		DateTime lastSendMailTime;
 		if (!GameManager.Instance.MailSendMark.TryGetValue(md.sender_fbid, out lastSendMailTime) || DateTime.UtcNow > lastSendMailTime) {
-			cach_mail_sender_guid = md.sender_fbid;
+			cach_mail_sender_fbid = md.sender_fbid;
 			string senderName = FBManager.Instance.GetFriendName(md.sender_fbid);
 			SharedMsgUI.Instance.ShowMsg(string.Format(DataTableManager.GetString((UInt16)5233), senderName), "Yes", "No", ReceiveMailCheckedYes, ReceiveMailCheckedNo);
 		} else {
@@ -464,10 +464,10 @@ public class ServerRequest : UnitySingleton<ServerRequest>, IConnectionObserver 
 		}
 	}
 	void ReceiveMailCheckedYes() {
-		ReceiveMail(cach_mail_sender_guid, true);
+		ReceiveMail(cach_mail_sender_fbid, true);
 	}
 	void ReceiveMailCheckedNo() {
-		ReceiveMail(cach_mail_sender_guid, false);
+		ReceiveMail(cach_mail_sender_fbid, false);
 	}
 	void ReceiveMail(string sender_fbid, bool sendBack) {
 		Dictionary<string, object> form = RequestFactory.CreateRequestDictionary("receivemail", new Dictionary<string, object>{

@@ -118,10 +118,10 @@ public class LoginResult : IProcessJsonResult
 
             //tutorial
             object isNewUser = jsonData["newuser"];
-            bool tutorialFinished = isNewUser == null ? false : (bool)isNewUser;
+            bool needsTutorial = isNewUser == null ? false : (bool)isNewUser;
             int tutorialFinishedLocal = PlayerPrefs.GetInt("tutorial_done");            
 
-            if (tutorialFinished)
+            if (needsTutorial)
             {
                 UnitySingleton<TutorialManager>.Instance.StartTutorial();
 

@@ -114,7 +114,7 @@ public class PlayerAttribute
         }
     }
 
-    public int testCharacterID
+    public int CharacterID
     {
         get { return CurrentCharacter.ID; }
     }

@@ -544,11 +544,11 @@ public class PlayerControl : Photon.MonoBehaviour
                 renderer.sortingOrder = sortingOrder;
             }
         }
-        var scaleSettings = charGO ? charGO.GetComponentsInChildren<RendererSortOrderSetting>(true) : new RendererSortOrderSetting[0];
-        var len = scaleSettings.Length;
+        var sortOrderSettings = charGO ? charGO.GetComponentsInChildren<RendererSortOrderSetting>(true) : new RendererSortOrderSetting[0];
+        var len = sortOrderSettings.Length;
         for (int j = 0; j < len; j++)
         {
-            var rendererSortOrderSetting = scaleSettings[j];
+            var rendererSortOrderSetting = sortOrderSettings[j];
             rendererSortOrderSetting.SetSortOrder("Default", 0);
         }
         CachedRigidbody.isKinematic = true;
@@ -581,11 +581,11 @@ public class PlayerControl : Photon.MonoBehaviour
                 renderer.sortingOrder = IsSelf ? 1 : 0;
             }
         }
-        var scaleSettings = charGO ? charGO.GetComponentsInChildren<RendererSortOrderSetting>(true) : new RendererSortOrderSetting[0];
-        var len = scaleSettings.Length;
+        var sortOrderSettings = charGO ? charGO.GetComponentsInChildren<RendererSortOrderSetting>(true) : new RendererSortOrderSetting[0];
+        var len = sortOrderSettings.Length;
         for (int j = 0; j < len; j++)
         {
-            var rendererSortOrderSetting = scaleSettings[j];
+            var rendererSortOrderSetting = sortOrderSettings[j];
             rendererSortOrderSetting.SetSortOrder("Characters", IsSelf ? 1 : -2);
         }
         CachedRigidbody.isKinematic = false;
@@ -1386,12 +1386,12 @@ public class PlayerControl : Photon.MonoBehaviour
     public void Bumped(GameObject target)
     {
         float dis = Vector3.Distance(target.transform.position, transform.position);
-        float dis2 = slide ? SlideCollider.bounds.size.magnitude : StandCollider.bounds.size.magnitude;
+        float touchDistance = slide ? SlideCollider.bounds.size.magnitude : StandCollider.bounds.size.magnitude;
         if (target.GetComponent<Collider2D>())
         {
-            dis2 += target.GetComponent<Collider2D>().bounds.size.magnitude;
+            touchDistance += target.GetComponent<Collider2D>().bounds.size.magnitude;
         }
-        if (dis > dis2)
+        if (dis > touchDistance)
         {
             return;
         }
@@ -1701,11 +1701,11 @@ public class PlayerControl : Photon.MonoBehaviour
                         {
                             continue;
                         }
-                        float tmp = Vector3.Distance(player.transform.position, this.transform.position);
-                        if (distance > tmp)
+                        float playerDistance = Vector3.Distance(player.transform.position, this.transform.position);
+                        if (distance > playerDistance)
                         {
                             target = player;
-                            distance = tmp;
+                            distance = playerDistance;
                         }
                     }
 
@@ -2085,9 +2085,9 @@ public class PlayerControl : Photon.MonoBehaviour
         if (!hasReachedGoal && PhotonNetwork.player.ID == attackerId)
         {
             GameManager.Instance.MainLevelControl.CountMyDamageToOthers(damage);
-            PlayerControl player = MultiplayerManager.NetworkPlayers.Find((PlayerControl player2) =>
+            PlayerControl player = MultiplayerManager.NetworkPlayers.Find((PlayerControl networkPlayer) =>
             {
-                return player2.ID == victimId;
+                return networkPlayer.ID == victimId;
             });
             if(player != null)
             {
@@ -2117,11 +2117,11 @@ public class PlayerControl : Photon.MonoBehaviour
         float damageValue = skillCarrier.CarrySkill.SkillValue01_1;
         if (skillCarrier.CarrySkill.EffectType == BuffEffectTypes.Explosion || skillCarrier.CarrySkill.EffectType == BuffEffectTypes.TimeBombExplosion)
         {
-            float damageHP = Attribute.CurrentShield;
-            if (damageHP > 0)
+            float shieldLeft = Attribute.CurrentShield;
+            if (shieldLeft > 0)
             {
-                damageHP -= skillCarrier.CarrySkill.SkillValue01_1;
-                damageValue = Mathf.Max(0f, -damageHP);
+                shieldLeft -= skillCarrier.CarrySkill.SkillValue01_1;
+                damageValue = Mathf.Max(0f, -shieldLeft);
             }
             if (damageValue > 0)
             {
@@ -2148,11 +2148,11 @@ public class PlayerControl : Photon.MonoBehaviour
         float damageValue = skill.SkillValue01_1;
         if (skill.EffectType == BuffEffectTypes.Explosion || skill.EffectType == BuffEffectTypes.TimeBombExplosion)
         {
-            float damageHP = Attribute.CurrentShield;
-            if (damageHP > 0)
+            float shieldLeft = Attribute.CurrentShield;
+            if (shieldLeft > 0)
             {
-                damageHP -= skill.SkillValue01_1;
-                damageValue = Mathf.Max(0f, -damageHP);
+                shieldLeft -= skill.SkillValue01_1;
+                damageValue = Mathf.Max(0f, -shieldLeft);
             }
             if (damageValue > 0)
             {
@@ -2180,9 +2180,9 @@ public class PlayerControl : Photon.MonoBehaviour
         }); ;
         if (PhotonNetwork.player.ID == attackerId)
         {
-            PlayerControl player = MultiplayerManager.NetworkPlayers.Find((PlayerControl player2) =>
+            PlayerControl player = MultiplayerManager.NetworkPlayers.Find((PlayerControl networkPlayer) =>
             {
-                return player2.ID == victimId;
+                return networkPlayer.ID == victimId;
             });
             if (player != null)
             {
@@ -2363,9 +2363,9 @@ public class PlayerControl : Photon.MonoBehaviour
     [RPC]
     void PlayerEncounter(int playerID)
     {
-        PlayerControl player = MultiplayerManager.NetworkPlayers.Find((PlayerControl player2) =>
+        PlayerControl player = MultiplayerManager.NetworkPlayers.Find((PlayerControl networkPlayer) =>
                     {
-                        return player2.ID == playerID;
+                        return networkPlayer.ID == playerID;
                     });
         if (!player)
         {
@@ -2387,33 +2387,33 @@ public class PlayerControl : Photon.MonoBehaviour
 	public void PlayerEncounter_BuffProcess (BuffEffect[] otherShiftBuffs, 
 	                                               BuffEffect[] otherCloneBuffs)
 	{
-		foreach (BuffEffect obj in otherShiftBuffs)
+		foreach (BuffEffect buff in otherShiftBuffs)
 		{
-			if (obj.EffectType == BuffEffectTypes.TimeBomb)
+			if (buff.EffectType == BuffEffectTypes.TimeBomb)
 			{
-				Attribute.AddBuff(obj);
+				Attribute.AddBuff(buff);
 			}
 			else
 			{
-				Skill skill2 = obj.Source as Skill;
-				if (skill2 != null)
+				Skill skill = buff.Source as Skill;
+				if (skill != null)
 				{
-					Attribute.AddBuff(skill2.GetBuffEffect(EffectTargetTypes.Other));
+					Attribute.AddBuff(skill.GetBuffEffect(EffectTargetTypes.Other));
 				}
 			}
 		}
-		foreach (BuffEffect obj in otherCloneBuffs)
+		foreach (BuffEffect buff in otherCloneBuffs)
 		{
-			if (obj.EffectType == BuffEffectTypes.TimeBomb)
+			if (buff.EffectType == BuffEffectTypes.TimeBomb)
 			{
-				Attribute.AddBuff(obj);
+				Attribute.AddBuff(buff);
 			}
 			else
 			{
-				Skill skill2 = obj.Source as Skill;
-				if (skill2 != null)
+				Skill skill = buff.Source as Skill;
+				if (skill != null)
 				{
-					Attribute.AddBuff(skill2.GetBuffEffect(EffectTargetTypes.Other));
+					Attribute.AddBuff(skill.GetBuffEffect(EffectTargetTypes.Other));
 				}
 			}
 		}

@@ -634,9 +634,9 @@ public class ResourceCenter : MonoBehaviour
 		_fileInfoData = new Dictionary <string, FileListInfoGenerator.FileInfoData> ();
 		
 		if (File.Exists (LocalUpdateInfoPath)) {
-			string jsonString = File.ReadAllText (LocalUpdateInfoPath, Encoding.UTF8);
+			string xmlString = File.ReadAllText (LocalUpdateInfoPath, Encoding.UTF8);
 			FileListInfoGenerator.FileInfoData[] fileInfoList = 
-				DataUtility.DeserializeObject<FileListInfoGenerator.FileInfoData[]> (jsonString);
+				DataUtility.DeserializeObject<FileListInfoGenerator.FileInfoData[]> (xmlString);
 			foreach (FileListInfoGenerator.FileInfoData fileData in fileInfoList) {
 				/// 若檔案遺失, 不加入fileInfoList
 				if (fileData.FileState == FileListInfoGenerator.eFileDataState.Lost) {

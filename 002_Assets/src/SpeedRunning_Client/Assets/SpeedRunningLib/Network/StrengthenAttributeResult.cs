@@ -14,19 +14,19 @@ public class StrengthenAttributeResult : IProcessJsonResult
 		
 		if (objError == null)
 		{
-			string levelSumValue = string.Empty;
+			string bonusLevelKey = string.Empty;
             byte kind = System.Convert.ToByte(jsonData["kind"]);			
 			
 			switch (kind)
 			{
 			case 0:
-				levelSumValue = "HpBonusLevel";
+				bonusLevelKey = "HpBonusLevel";
 				break;
 			case 1:
-                levelSumValue = "BallonBonusLevel";				
+                bonusLevelKey = "BallonBonusLevel";				
 				break;
 			case 2:
-				levelSumValue = "CoinBonusLevel";				
+				bonusLevelKey = "CoinBonusLevel";				
 				break;
 			default:
 				Debug.LogError("Kind Error");
@@ -37,7 +37,7 @@ public class StrengthenAttributeResult : IProcessJsonResult
 			UnitySingleton <GameManager>.Instance.UpdatePlayerData(
 				new Dictionary<string, object>
 					{{ "GoldCoin", jsonData["GoldCoin"] },
-					 { levelSumValue, jsonData["level"] }});
+					 { bonusLevelKey, jsonData["level"] }});
 			// Update UI
 			UnitySingleton<UIManager>.Instance.ReflashUI( UIType.Main );
 			SharedMsgUI.Instance.ShowMsg (DataTableManager.GetString (5064), 1f, true);

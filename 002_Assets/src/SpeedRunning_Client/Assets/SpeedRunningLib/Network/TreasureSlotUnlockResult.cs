@@ -55,14 +55,14 @@ public class TreasureSlotUnlockResult : IProcessJsonResult
                 }
 
                 object goldCoin = jsonData["GoldCoin"];
-                object newGoldCoin = jsonData["Jewel"];
+                object jewel = jsonData["Jewel"];
                 uint oldMoney = UnitySingleton<GameManager>.Instance.Money;
                 uint oldDiamond = UnitySingleton<GameManager>.Instance.Diamond;
 
                 if (goldCoin != null) {
                     UnitySingleton<GameManager>.Instance.UpdatePlayerData(new Dictionary<string, object> { { "GoldCoin", jsonData["GoldCoin"] } });
                 }
-                if (newGoldCoin != null) {
+                if (jewel != null) {
                     UnitySingleton<GameManager>.Instance.UpdatePlayerData(new Dictionary<string, object> { { "Jewel", jsonData["Jewel"] } });
                 }
 

@@ -201,7 +201,7 @@ public class UpdatePlayerDataResult : IProcessJsonResult
                                 } );
 
                             object goldCoin = jsonData["GoldCoin"];
-                            object newGoldCoin = jsonData["Jewel"];
+                            object jewel = jsonData["Jewel"];
                             uint oldMoney = UnitySingleton<GameManager>.Instance.Money;
                             uint oldDiamond = UnitySingleton<GameManager>.Instance.Diamond;
 
@@ -214,7 +214,7 @@ public class UpdatePlayerDataResult : IProcessJsonResult
                                 } );
                             }
 
-                            if (newGoldCoin != null)
+                            if (jewel != null)
                             {
                                 UnitySingleton<GameManager>.Instance.UpdatePlayerData(
                                     new Dictionary<string, object>
@@ -248,26 +248,26 @@ public class UpdatePlayerDataResult : IProcessJsonResult
                         }
                         break;
                     case "expandtreasurebox":
-                        uint oldBoxCapacity = UnitySingleton<GameManager>.Instance.Diamond;
+                        uint oldExpandBoxDiamond = UnitySingleton<GameManager>.Instance.Diamond;
                         UnitySingleton<GameManager>.Instance.UpdatePlayerData(new Dictionary<string, object> { 
                             { "TreasureBoxCapacity", jsonData["TreasureBoxCapacity"] }, 
                             { "Jewel", jsonData["Jewel"] } 
                         });
 
-                        if (oldBoxCapacity > UnitySingleton<GameManager>.Instance.Diamond)
+                        if (oldExpandBoxDiamond > UnitySingleton<GameManager>.Instance.Diamond)
                         {
-                            DCCoin.lost("ExpandTreasureBoxType", "JewelToken", (uint)(oldBoxCapacity - UnitySingleton<GameManager>.Instance.Diamond), (uint)UnitySingleton<GameManager>.Instance.Diamond);
+                            DCCoin.lost("ExpandTreasureBoxType", "JewelToken", (uint)(oldExpandBoxDiamond - UnitySingleton<GameManager>.Instance.Diamond), (uint)UnitySingleton<GameManager>.Instance.Diamond);
                             Debug.Log("LostDiamond_ExpandTreasureBoxType");
                         }
 
                         SharedMsgUI.Instance.ShowMsg(DataTableManager.GetString(5388), 1f, true);
                         break;
                     case "selltreasure":
-                        uint oldSellCost = UnitySingleton<GameManager>.Instance.Money;
+                        uint oldSellMoney = UnitySingleton<GameManager>.Instance.Money;
                         UnitySingleton<GameManager>.Instance.UpdatePlayerData(new Dictionary<string, object> { { "Treasures", Json.Deserialize(jsonData["Treasures"] as string) }, { "GoldCoin", jsonData["GoldCoin"] } });
-                        if (oldSellCost < UnitySingleton<GameManager>.Instance.Money)
+                        if (oldSellMoney < UnitySingleton<GameManager>.Instance.Money)
                         {
-                            DCCoin.gain("SellTreasureType", "GoldCoinToken", (uint)(UnitySingleton<GameManager>.Instance.Money - oldSellCost), (uint)UnitySingleton<GameManager>.Instance.Money);
+                            DCCoin.gain("SellTreasureType", "GoldCoinToken", (uint)(UnitySingleton<GameManager>.Instance.Money - oldSellMoney), (uint)UnitySingleton<GameManager>.Instance.Money);
                             Debug.Log("GainMoney_SellTreasureType");
                         }
 

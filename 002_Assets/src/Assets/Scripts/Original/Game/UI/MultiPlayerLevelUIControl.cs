@@ -206,16 +206,16 @@ public class MultiPlayerLevelUIControl : MonoBehaviour
             PetSkillButtons[i].SetFillAmount(UnitySingleton<GameManager>.Instance.MainLevelControl.GetPetSkillChargeProgress(i));
         }
 
-        foreach (var key in playerDisplay)
+        foreach (var pair in playerDisplay)
         {
-            float process = UnitySingleton<GameManager>.Instance.MainLevelControl.GetPlayerProgress(key.Key);
-            if (process >= 0)
+            float progress = UnitySingleton<GameManager>.Instance.MainLevelControl.GetPlayerProgress(pair.Key);
+            if (progress >= 0)
             {
-                key.Value.RootGO.transform.localPosition = Vector3.Lerp(RaceProgressStartPosition, RaceProgressEndPosition, process);
+                pair.Value.RootGO.transform.localPosition = Vector3.Lerp(RaceProgressStartPosition, RaceProgressEndPosition, progress);
             }
             else
             {
-                key.Value.RootGO.SetActive(false);
+                pair.Value.RootGO.SetActive(false);
             }
 
         }
@@ -358,7 +358,7 @@ public class MultiPlayerLevelUIControl : MonoBehaviour
                 {
                     if (characterIconRegex.IsMatch(spriteData.name))
                     {
-                        if (characterIconRegex.Match(spriteData.name).Groups[2].ToString().Equals(pc.Attribute.testCharacterID.ToString()))
+                        if (characterIconRegex.Match(spriteData.name).Groups[2].ToString().Equals(pc.Attribute.CharacterID.ToString()))
                         {
                             foundSpriteData = spriteData;
                         }

@@ -227,8 +227,8 @@ public class FBManager : UnitySingleton<FBManager>
 				return;
 			}
 			
-			string url2 = Util.DeserializePictureURLString(result.Text);
-			StartCoroutine(LoadPictureEnumerator(url2, callback));
+			string pictureUrl = Util.DeserializePictureURLString(result.Text);
+			StartCoroutine(LoadPictureEnumerator(pictureUrl, callback));
 		});
 	}
 	
