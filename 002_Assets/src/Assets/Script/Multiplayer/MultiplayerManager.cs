@@ -383,7 +383,7 @@ public class MultiplayerManager : Photon.MonoBehaviour
             {
                 skateboardID = (DataTableManager.GetAllDataOfOneType(EnumDataTables.Skateboard).ElementAt(0) as SkateboardData).ID;
             }
-            PlayerControl p = PlayerControlGenerater.GetNPCOverNetwork(playerId++, characterID, skateboardID, GetAvailableColorID(), data.ID);
+            PlayerControlGenerater.GetNPCOverNetwork(playerId++, characterID, skateboardID, GetAvailableColorID(), data.ID);
         }
     }
 	#endregion

@@ -458,7 +458,7 @@ public class ServerRequest : UnitySingleton<ServerRequest>, IConnectionObserver 
 		if (!GameManager.Instance.MailSendMark.TryGetValue(md.sender_fbid, out lastSendMailTime) || DateTime.UtcNow > lastSendMailTime) {
 			cach_mail_sender_fbid = md.sender_fbid;
 			string senderName = FBManager.Instance.GetFriendName(md.sender_fbid);
-			SharedMsgUI.Instance.ShowMsg(string.Format(DataTableManager.GetString((UInt16)5233), senderName), "Yes", "No", ReceiveMailCheckedYes, ReceiveMailCheckedNo);
+			SharedMsgUI.Instance.ShowMsg(string.Format(DataTableManager.GetString(5233), senderName), "Yes", "No", ReceiveMailCheckedYes, ReceiveMailCheckedNo);
 		} else {
 			ReceiveMail(md.sender_fbid, false);
 		}

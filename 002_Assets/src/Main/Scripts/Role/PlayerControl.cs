@@ -548,8 +548,7 @@ public class PlayerControl : Photon.MonoBehaviour
         var len = sortOrderSettings.Length;
         for (int j = 0; j < len; j++)
         {
-            var rendererSortOrderSetting = sortOrderSettings[j];
-            rendererSortOrderSetting.SetSortOrder("Default", 0);
+            sortOrderSettings[j].SetSortOrder("Default", 0);
         }
         CachedRigidbody.isKinematic = true;
     }
@@ -585,8 +584,7 @@ public class PlayerControl : Photon.MonoBehaviour
         var len = sortOrderSettings.Length;
         for (int j = 0; j < len; j++)
         {
-            var rendererSortOrderSetting = sortOrderSettings[j];
-            rendererSortOrderSetting.SetSortOrder("Characters", IsSelf ? 1 : -2);
+            sortOrderSettings[j].SetSortOrder("Characters", IsSelf ? 1 : -2);
         }
         CachedRigidbody.isKinematic = false;
         gameObject.transform.parent = null;
@@ -1434,8 +1432,7 @@ public class PlayerControl : Photon.MonoBehaviour
                 var colLen = cols.Length;
                 for (int i = 0; i < colLen; i++)
                 {
-                    var collider2D = cols[i];
-                    collider2D.enabled = false;
+                    cols[i].enabled = false;
                 }
                 Rigidbody2D rigi = objRoot.GetComponent<Rigidbody2D>();
                 if (rigi == null)
@@ -2177,7 +2174,7 @@ public class PlayerControl : Photon.MonoBehaviour
         skill.Caster = MultiplayerManager.NetworkPlayers.Find((PlayerControl player) =>
         {
             return player.ID == attackerId;
-        }); ;
+        });
         if (PhotonNetwork.player.ID == attackerId)
         {
             PlayerControl player = MultiplayerManager.NetworkPlayers.Find((PlayerControl networkPlayer) =>

@@ -553,7 +553,7 @@ public class PlayerData
                 {
                     break;
                 }
-                foreach (KeyValuePair<string,object> kvp in (value as Dictionary<string,object>))
+                foreach (KeyValuePair<string,object> kvp in mailsendmark)
                 {
                     if(!m_data.MailSendMark.ContainsKey(kvp.Key))
                     {
@@ -692,8 +692,8 @@ public class PlayerData
     {
         if (valueChangeCallBack.ContainsKey(key))
         {
-			valueChangeCallBack[key] = (Action<object>)System.Delegate.Remove(valueChangeCallBack[key], callBack);
-            valueChangeCallBack[key] = (Action<object>)System.Delegate.Combine(valueChangeCallBack[key], callBack);
+			valueChangeCallBack[key] -= callBack;
+            valueChangeCallBack[key] += callBack;
         }
         else
         {
@@ -705,7 +705,7 @@ public class PlayerData
     {
         if (valueChangeCallBack.ContainsKey(key))
         {
-            valueChangeCallBack[key] = (Action<object>)System.Delegate.Remove(valueChangeCallBack[key], callBack);
+            valueChangeCallBack[key] -= callBack;
         }
     }
 

@@ -198,7 +198,7 @@ public class ResourceCenter : MonoBehaviour
 		Object cacheObject = GetResource(resourcesPath);
 		if (cacheObject != null) return cacheObject as T;
 
-		Object resourceObj = (Object)Resources.Load<T>(resourcesPath);
+		Object resourceObj = Resources.Load<T>(resourcesPath);
 
 		resourcesCache.Add(Path.GetFileNameWithoutExtension(resourcesPath).ToLower(), new WeakReference(resourceObj));
 
@@ -321,8 +321,7 @@ public class ResourceCenter : MonoBehaviour
 	/// <returns>return string text</returns>
 	public static string LoadText(string resourcePath)
 	{
-		string text = LoadLocalText(resourcePath);
-		return text;
+		return LoadLocalText(resourcePath);
 	}
 	/// <summary>
 	/// 載入Local端Text資料
@@ -767,8 +766,7 @@ public class ResourceCenter : MonoBehaviour
 		FileListInfoGenerator.FileInfoData infoData;
 		if (_fileInfoData.TryGetValue(resourceName.ToLower(), out infoData))
 		{			
-			string str = LocalGameFilePath + infoData.RelatedPath;
-			return str;
+			return LocalGameFilePath + infoData.RelatedPath;
 		}
 		else
 		{

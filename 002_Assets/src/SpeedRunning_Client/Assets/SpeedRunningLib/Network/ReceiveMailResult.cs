@@ -30,7 +30,7 @@ public class ReceiveMailResult : IProcessJsonResult
                     { "GiftPoint", jsonData["GiftPoint"] },
                     { "Ap", jsonData["Ap"] },
                     { "ApFullTime", jsonData["fulltime"] } 
-                });;
+                });
 
             // Update MailBox
             string mid = (string)jsonData["mailguid"];

@@ -67,12 +67,12 @@ public class TreasureSlotUnlockResult : IProcessJsonResult
                 }
 
                 if (oldMoney > UnitySingleton<GameManager>.Instance.Money) {
-                    DCCoin.lost("TreasureSlotUnlock", "GoldCoinToken", (uint)(oldMoney - UnitySingleton<GameManager>.Instance.Money), (uint)UnitySingleton<GameManager>.Instance.Money);
+                    DCCoin.lost("TreasureSlotUnlock", "GoldCoinToken", oldMoney - UnitySingleton<GameManager>.Instance.Money, UnitySingleton<GameManager>.Instance.Money);
                     Debug.Log("LostMoney_TreasureSlotUnlock");
                 }
 
                 if (oldDiamond > UnitySingleton<GameManager>.Instance.Diamond) {
-                    DCCoin.lost("TreasureSlotUnlock", "JewelToken", (uint)(oldDiamond - UnitySingleton<GameManager>.Instance.Diamond), (uint)UnitySingleton<GameManager>.Instance.Diamond);
+                    DCCoin.lost("TreasureSlotUnlock", "JewelToken", oldDiamond - UnitySingleton<GameManager>.Instance.Diamond, UnitySingleton<GameManager>.Instance.Diamond);
                     Debug.Log("LostDiamond_TreasureSlotUnlock");
                 }
 

@@ -96,12 +96,12 @@ public class UpdatePlayerDataResult : IProcessJsonResult
 
                                 if (oldMoney < UnitySingleton<GameManager>.Instance.Money)
                                 {
-                                    DCCoin.gain("LevelCompleteType", "GoldCoinToken", (uint)(UnitySingleton<GameManager>.Instance.Money - oldMoney), (uint)UnitySingleton<GameManager>.Instance.Money);
+                                    DCCoin.gain("LevelCompleteType", "GoldCoinToken", UnitySingleton<GameManager>.Instance.Money - oldMoney, UnitySingleton<GameManager>.Instance.Money);
                                     Debug.Log("GainMoney_LevelCompleteType");
                                 }
                                                                 
                                 if (oldDiamond < UnitySingleton<GameManager>.Instance.Diamond) {
-                                    DCCoin.gain("LevelCompleteType", "JewelToken", (uint)(UnitySingleton<GameManager>.Instance.Diamond - oldDiamond), (uint)UnitySingleton<GameManager>.Instance.Diamond);
+                                    DCCoin.gain("LevelCompleteType", "JewelToken", UnitySingleton<GameManager>.Instance.Diamond - oldDiamond, UnitySingleton<GameManager>.Instance.Diamond);
                                     Debug.Log("GainDiamond_LevelCompleteType");
                                 }
 
@@ -152,13 +152,13 @@ public class UpdatePlayerDataResult : IProcessJsonResult
 
                         if (oldCharLvUpMoney > UnitySingleton<GameManager>.Instance.Money)
                         {
-                            DCCoin.lost("LevelUpCharacterType", "GoldCoinToken", (uint)(oldCharLvUpMoney - UnitySingleton<GameManager>.Instance.Money), (uint)UnitySingleton<GameManager>.Instance.Money);
+                            DCCoin.lost("LevelUpCharacterType", "GoldCoinToken", oldCharLvUpMoney - UnitySingleton<GameManager>.Instance.Money, UnitySingleton<GameManager>.Instance.Money);
                             Debug.Log("LostMoney_LevelUpCharacterType");
                         }
 
                         if (oldCharLvUpDiamond > UnitySingleton<GameManager>.Instance.Diamond)
                         {
-                            DCCoin.lost("LevelUpCharacterType", "JewelToken", (uint)(oldCharLvUpDiamond - UnitySingleton<GameManager>.Instance.Diamond), (uint)UnitySingleton<GameManager>.Instance.Diamond);
+                            DCCoin.lost("LevelUpCharacterType", "JewelToken", oldCharLvUpDiamond - UnitySingleton<GameManager>.Instance.Diamond, UnitySingleton<GameManager>.Instance.Diamond);
                             Debug.Log("LostDiamond_LevelUpCharacterType");
                         }
 
@@ -179,7 +179,7 @@ public class UpdatePlayerDataResult : IProcessJsonResult
 
                         if (oldSkateboardLvUpMoney > UnitySingleton<GameManager>.Instance.Money)
                         {
-                            DCCoin.lost("LevelUpSkateboardType", "GoldCoinToken", (uint)(oldSkateboardLvUpMoney - UnitySingleton<GameManager>.Instance.Money), (uint)UnitySingleton<GameManager>.Instance.Money);
+                            DCCoin.lost("LevelUpSkateboardType", "GoldCoinToken", oldSkateboardLvUpMoney - UnitySingleton<GameManager>.Instance.Money, UnitySingleton<GameManager>.Instance.Money);
                             Debug.Log("LostMoney_LevelUpSkateboardType");
                         }
 
@@ -225,13 +225,13 @@ public class UpdatePlayerDataResult : IProcessJsonResult
 
                             if (oldMoney > UnitySingleton<GameManager>.Instance.Money)
                             {
-                                DCCoin.lost("LevelUpTreasureType", "GoldCoinToken", (uint)(oldMoney - UnitySingleton<GameManager>.Instance.Money), (uint)UnitySingleton<GameManager>.Instance.Money);
+                                DCCoin.lost("LevelUpTreasureType", "GoldCoinToken", oldMoney - UnitySingleton<GameManager>.Instance.Money, UnitySingleton<GameManager>.Instance.Money);
                                 Debug.Log("LostMoney_LevelUpTreasureType");
                             }
 
                             if (oldDiamond > UnitySingleton<GameManager>.Instance.Diamond)
                             {
-                                DCCoin.lost("LevelUpTreasureType", "JewelToken", (uint)(oldDiamond - UnitySingleton<GameManager>.Instance.Diamond), (uint)UnitySingleton<GameManager>.Instance.Diamond);
+                                DCCoin.lost("LevelUpTreasureType", "JewelToken", oldDiamond - UnitySingleton<GameManager>.Instance.Diamond, UnitySingleton<GameManager>.Instance.Diamond);
                                 Debug.Log("LostDiamond_LevelUpTreasureType");
                             }                                                        
 
@@ -256,7 +256,7 @@ public class UpdatePlayerDataResult : IProcessJsonResult
 
                         if (oldExpandBoxDiamond > UnitySingleton<GameManager>.Instance.Diamond)
                         {
-                            DCCoin.lost("ExpandTreasureBoxType", "JewelToken", (uint)(oldExpandBoxDiamond - UnitySingleton<GameManager>.Instance.Diamond), (uint)UnitySingleton<GameManager>.Instance.Diamond);
+                            DCCoin.lost("ExpandTreasureBoxType", "JewelToken", oldExpandBoxDiamond - UnitySingleton<GameManager>.Instance.Diamond, UnitySingleton<GameManager>.Instance.Diamond);
                             Debug.Log("LostDiamond_ExpandTreasureBoxType");
                         }
 
@@ -267,7 +267,7 @@ public class UpdatePlayerDataResult : IProcessJsonResult
                         UnitySingleton<GameManager>.Instance.UpdatePlayerData(new Dictionary<string, object> { { "Treasures", Json.Deserialize(jsonData["Treasures"] as string) }, { "GoldCoin", jsonData["GoldCoin"] } });
                         if (oldSellMoney < UnitySingleton<GameManager>.Instance.Money)
                         {
-                            DCCoin.gain("SellTreasureType", "GoldCoinToken", (uint)(UnitySingleton<GameManager>.Instance.Money - oldSellMoney), (uint)UnitySingleton<GameManager>.Instance.Money);
+                            DCCoin.gain("SellTreasureType", "GoldCoinToken", UnitySingleton<GameManager>.Instance.Money - oldSellMoney, UnitySingleton<GameManager>.Instance.Money);
                             Debug.Log("GainMoney_SellTreasureType");
                         }
 

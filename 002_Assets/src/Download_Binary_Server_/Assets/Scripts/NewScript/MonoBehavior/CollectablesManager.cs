@@ -70,7 +70,7 @@ public class CollectablesManager: GameObjectPoolManager<CollectablesManager> {
 
     protected override void AfterObjSetup(GameObject go)
     {
-        foreach (var spr in ((GameObject)go).GetComponentsInChildren<SpriteRenderer>(true))
+        foreach (var spr in go.GetComponentsInChildren<SpriteRenderer>(true))
         {
             spr.sortingLayerName = "Foreground";
             if (spr.sortingOrder < 50)
