@@ -628,7 +628,7 @@ public class LevelControl : MonoBehaviour
             {
                 SceneDestroyer.transform.position = new Vector3(minX - 10f, SceneDestroyer.transform.position.y, SceneDestroyer.transform.position.z);
             }
-            if (!float.IsNegativeInfinity(LevelDesign.AllLevelDesignMinX) && minX - 46f > LevelDesign.AllLevelDesignMinX)
+            if (!float.IsNegativeInfinity(LevelDesign.AllLevelDesignMinX) && minX - LevelManager.LevelLength > LevelDesign.AllLevelDesignMinX)
             {
                 LevelDesign.RemoveMostFrontLevelDesignObject();
             }
@@ -1884,7 +1884,7 @@ public class LevelControl : MonoBehaviour
 
             UnitySingleton<LevelManager>.Instance.SetLevelRootPos(
                 UnitySingleton<LevelManager>.Instance.CurrentLevelRoot.transform.position +
-                new Vector3(46f, 0));
+                new Vector3(LevelManager.LevelLength, 0));
 
             UnitySingleton<LevelManager>.Instance.SetPreviousLevelRoot(UnitySingleton<LevelManager>.Instance.CurrentLevelRoot);
 
